@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+using RENBELIX.YarnConversation;
+
+public class ConditionHasQuest
+{
+    public static bool Condition(List<string> parameters)
+    {
+        return QuestManager.HasQuest(parameters[0]);
+    }
+}

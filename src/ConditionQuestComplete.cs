@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+using RENBELIX.YarnConversation;
+
+public class ConditionQuestComplete
+{
+    public static bool Condition(List<string> parameters)
+    {
+        return QuestManager.IsQuestComplete(parameters[0]);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+using RENBELIX.YarnConversation;
+
+public class ConditionQuestIsAtObjective
+{
+    public static bool Condition(List<string> parameters)
+    {
+        return QuestManager.GetCurrentObjective(parameters[0]) == int.Parse(parameters[1]);
+    }
+}

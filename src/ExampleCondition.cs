@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using UnityEngine;
+using RENBELIX.YarnConversation;
+using Mirror;
+
+public class ExampleCondition
+{
+    //parameters: [0] = player name
+    public static bool Condition(List<string> parameters)
+    {
+        return parameters[0] == NetworkClient.localPlayer.GetComponent<PlayerController>().username;
+    }
+}

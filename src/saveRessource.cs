@@ -1,0 +1,7 @@
+using UnityEngine;
+using Mirror;
+
+public class saveRessource : NetworkBehaviour
+{
+    
+}
