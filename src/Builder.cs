@@ -562,7 +562,7 @@ public class Builder : NetworkBehaviour
     public void CreateBuilding(Vector3 _hit, string _nameOfBuilding, Quaternion _rotation)
     {
         GameObject newbuildingComponent = Instantiate(ScriptableDictionnary.Instance.itemDictionnary[_nameOfBuilding].prefab, _hit, _rotation);
-        newbuildingComponent.GetComponent<buildingComponent>().NetworkbComponent = gameObject;
+        newbuildingComponent.GetComponent<buildingComponent>().bComponent = gameObject;
         newbuildingComponent.GetComponent<buildingComponent>().buildingComponentName = _nameOfBuilding;
         NetworkServer.Spawn(newbuildingComponent, connectionToClient);
         newbuildingComponent.GetComponent<NetworkIdentity>().RemoveClientAuthority();

@@ -162,8 +162,8 @@ public class ChestInventory : InventoryHolder
 
                 item.GetComponent<ItemObject>().ReduceVelocity();
 
-                item.GetComponent<ItemObject>().NetworkitemName = slot.ItemData.name;
-                item.GetComponent<ItemObject>().Networkquantity = slot.StackSize;
+                item.GetComponent<ItemObject>().itemName = slot.ItemData.name;
+                item.GetComponent<ItemObject>().quantity = slot.StackSize;
 
                 item.GetComponent<ItemObject>().SetITemDropped();
 

@@ -3,9 +3,11 @@ using UnityEngine;
 
 public enum ChooseSkinPlayer
 {
-    NONE,
-    ninja,
-    troll
+    NONE = -1,
+    DOGGO,
+    RABBIT,
+    MONKEY,
+    FELINE
 }
 
 public class ChoosePlayer : NetworkBehaviour

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RENBELIX.YarnConversation;
 using System.Linq;
 using Mirror;
 

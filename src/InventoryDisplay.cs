@@ -276,7 +276,7 @@ public abstract class InventoryDisplay : MonoBehaviour
     // manage the allowance of item in certain slot
     private bool isItemIsAllowedType(InventorySlot _slot, Item _itemData)
     {
-        if(_slot.itemAllowed == InventorySlot.typeOfItem.Nothing)
+        if(_slot.itemAllowed == InventorySlot.typeOfItem.All)
         {
             return true;
         }

@@ -383,10 +383,10 @@ public class PlayerController : NetworkBehaviour
                         CloseInventory();
                         return;
                     }
-                    else if (pauseMenu.currentMenuState == PauseManager.PauseMenuState.Default)
+                    else if (pauseMenu.currentMenuState == PauseManager.Menu.PAUSE)
                         pauseMenu.PauseMenuOpening();
                     else
-                        pauseMenu.SwitchMenu(PauseManager.PauseMenuState.Default);
+                        pauseMenu.SwitchMenu((int)PauseManager.Menu.PAUSE);
                 }
             }
         }

@@ -135,7 +135,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
 
     private void Awake()
     {
-        Networklife = lifeMax;
+        life = lifeMax;
         stamina = staminaMax;
 
         for (int i = 0; i < GetNumberMaxOfBufferLife(); i++)
@@ -272,11 +272,11 @@ public class PlayerHability : NetworkBehaviour, IDamageable
             Item specificItem = gameObject.GetComponent<PlayerInventory>().getItemByPlayerSelection(idSlotSelected);
             if (specificItem != null)
             {
-                NetworkitemInHand = specificItem.name;
+                itemInHand = specificItem.name;
             }
             else
             {
-                NetworkitemInHand = string.Empty;
+                itemInHand = string.Empty;
             }
             cmdChangeWithItemSelected(itemInHand);
         }
@@ -319,7 +319,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     [Command]
     void cmdChangeWithItemSelected(string _itemName)
     {
-        NetworkitemInHand = _itemName;
+        itemInHand = _itemName;
     }
 
     void CloseRadialMenu()
@@ -348,7 +348,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     [ClientRpc]
     protected void RpcCallOnDamage(int _amount)
     {
-        Networklife -= _amount;
+        life -= _amount;
         if (OnDamaged != null)
         {
             OnDamaged();
@@ -558,7 +558,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     [Command(requiresAuthority = false)]
     void CmdDeath(uint _netID)
     {
-        NetworkServer.spawned[_netID].GetComponent<PlayerHability>().Networkm_isDead = true;
+        NetworkServer.spawned[_netID].GetComponent<PlayerHability>().m_isDead = true;
         RpcDeath(_netID);
     }
 
@@ -579,10 +579,10 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     [Command]
     void CmdRespawn(uint _netID)
     {
-        NetworkServer.spawned[_netID].GetComponent<PlayerHability>().Networklife = lifeMax;
+        NetworkServer.spawned[_netID].GetComponent<PlayerHability>().life = lifeMax;
         NetworkServer.spawned[_netID].GetComponent<PlayerHability>().stamina = staminaMax;
         RpcRespawn(_netID);
-        NetworkServer.spawned[_netID].GetComponent<PlayerHability>().Networkm_isDead = false;
+        NetworkServer.spawned[_netID].GetComponent<PlayerHability>().m_isDead = false;
     }
 
     [ClientRpc]
@@ -843,10 +843,10 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     [ClientRpc]
     void RpcRegenLife(int lifeRegen, int lifeMax)
     {
-        Networklife += lifeRegen;
+        life += lifeRegen;
         if (life > lifeMax)
         {
-            Networklife = lifeMax;
+            life = lifeMax;
         }
         if (OnDamaged != null)
         {
@@ -864,7 +864,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     {
         if (life > lifeMax)
         {
-            Networklife = lifeMax;
+            life = lifeMax;
         }
         if (OnDamaged != null)
         {
@@ -1001,10 +1001,10 @@ public class PlayerHability : NetworkBehaviour, IDamageable
         string[] dataBigInventory = encodedFileBigInventory.Split(new string[] { saveSeparator }, System.StringSplitOptions.None);
         string[] dataSmallInventory = encodedFileSmallInventory.Split(new string[] { saveSeparator }, System.StringSplitOptions.None);
 
-        Networklife = int.Parse(dataParts[0]);
+        life = int.Parse(dataParts[0]);
         stamina = int.Parse(dataParts[1]);
         m_armor = int.Parse(dataParts[2]);
-        Networkm_isDead = bool.Parse(dataParts[3]);
+        m_isDead = bool.Parse(dataParts[3]);
         m_strengh = int.Parse(dataParts[4]);
         m_weight = int.Parse(dataParts[5]);
         gameObject.transform.position = new Vector3(

@@ -13,7 +13,7 @@ public class buildingComponent : NetworkBehaviour
 
     public enum buildingComponentType
     {
-        foundation,
+        floorFoundation,
         wall,
         wallWindow,
         wallDoor,
