@@ -106,6 +106,13 @@ namespace Mirror
         public static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
         public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
 
+        /// <summary>A callback that throws is logged and the others still run, as Mirror does.</summary>
+        internal static void Safe(Action callback)
+        {
+            try { callback(); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+
         public static void Spawn(GameObject obj, NetworkConnection ownerConnection = null)
         {
             if (!active) { Debug.LogWarning("SpawnObject for " + obj + ", NetworkServer is not active. Cannot spawn objects without an active server."); return; }
@@ -117,7 +124,7 @@ namespace Mirror
             identity.m_isServer = true;
             identity.m_isClient = NetworkClient.active;
             spawned[identity.m_netId] = identity;
-            foreach (var b in identity.Behaviours.ToList()) b.OnStartServer();
+            foreach (var b in identity.Behaviours.ToList()) Safe(b.OnStartServer);
             if (NetworkClient.active) NetworkClient.StartCallbacks(identity);
         }
         public static void Spawn(GameObject obj, GameObject ownerPlayer) => Spawn(obj, ownerPlayer.GetComponent<NetworkIdentity>()?.connectionToClient);
@@ -142,7 +149,7 @@ namespace Mirror
             if (spawned.Remove(identity.m_netId))
             {
                 if (identity.m_isClient) NetworkClient.StopCallbacks(identity);
-                foreach (var b in identity.Behaviours.ToList()) b.OnStopServer();
+                foreach (var b in identity.Behaviours.ToList()) Safe(b.OnStopServer);
             }
             identity.m_netId = 0;
             identity.m_isServer = identity.m_isClient = identity.m_isLocalPlayer = false;
@@ -187,16 +194,16 @@ namespace Mirror
         internal static void StartCallbacks(NetworkIdentity identity)
         {
             var behaviours = identity.Behaviours.ToList();
-            foreach (var b in behaviours) b.OnStartClient();
-            if (identity.isOwned) foreach (var b in behaviours) b.OnStartAuthority();
-            if (identity.isLocalPlayer) foreach (var b in behaviours) b.OnStartLocalPlayer();
+            foreach (var b in behaviours) NetworkServer.Safe(b.OnStartClient);
+            if (identity.isOwned) foreach (var b in behaviours) NetworkServer.Safe(b.OnStartAuthority);
+            if (identity.isLocalPlayer) foreach (var b in behaviours) NetworkServer.Safe(b.OnStartLocalPlayer);
         }
         internal static void StopCallbacks(NetworkIdentity identity)
         {
             var behaviours = identity.Behaviours.ToList();
-            if (identity.isLocalPlayer) foreach (var b in behaviours) b.OnStopLocalPlayer();
-            if (identity.isOwned) foreach (var b in behaviours) b.OnStopAuthority();
-            foreach (var b in behaviours) b.OnStopClient();
+            if (identity.isLocalPlayer) foreach (var b in behaviours) NetworkServer.Safe(b.OnStopLocalPlayer);
+            if (identity.isOwned) foreach (var b in behaviours) NetworkServer.Safe(b.OnStopAuthority);
+            foreach (var b in behaviours) NetworkServer.Safe(b.OnStopClient);
         }
     }
 

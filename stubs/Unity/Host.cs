@@ -27,18 +27,21 @@ namespace UnityEngine
         internal static int s_deferAwake;
 
         /// <summary>Creates a GameObject that is an asset (a prefab): never awakened, never found in scenes, only cloned.</summary>
-        public static GameObject CreateAsset(string name, Transform parent = null)
+        public static GameObject CreateAsset(string name, Transform parent = null, bool ui = false)
         {
-            var go = new GameObject(name, true);
+            var go = new GameObject(name, true, ui);
             if (parent != null) go.transform.SetParent(parent, false);
             else s_assets.Add(go);
             return go;
         }
+        /// <summary>Whether the object belongs to a prefab (an asset) rather than to a scene.</summary>
+        public static bool IsAsset(GameObject go) => go.IsAsset;
+
         /// <summary>Creates a GameObject whose transform is a RectTransform (UI), in the scene or under an asset parent.</summary>
         public static GameObject CreateUI(string name, Transform parent = null)
         {
-            bool asset = parent != null && parent.gameObject.IsAsset;
-            var go = new GameObject(name, asset, true);
+            if (parent != null && parent.gameObject.IsAsset) return CreateAsset(name, parent, true);
+            var go = new GameObject(name, false, true);
             if (parent != null) go.transform.SetParent(parent, false);
             return go;
         }
@@ -141,7 +144,7 @@ namespace UnityEngine
             Gather(go, comps);
             foreach (var c in comps)
             {
-                if (c.m_destroyed) continue;
+                if (c.m_destroyed || c.gameObject.activeInHierarchy != active) continue;
                 if (active)
                 {
                     if (!s_awoken.Contains(c)) Awaken(c);
