@@ -27,6 +27,9 @@ namespace UnityEngine.InputSystem
         public bool isPressed => m_value > 0.5f;
         public bool wasPressedThisFrame => m_pressedThisFrame;
         public bool wasReleasedThisFrame => m_releasedThisFrame;
+        /// <summary>Host: presses or releases the button before the next frame.</summary>
+        public void Press() => Set(true);
+        public void Release() => Set(false);
         internal void Set(bool down)
         {
             if (down == isPressed) return;
