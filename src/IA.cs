@@ -421,7 +421,7 @@ public abstract class IA : NetworkBehaviour, IDamageable
             if(gameObject.GetComponent<Boss>() != null) {
                 Destroy(GetComponent<FMODUnity.StudioEventEmitter>());
                 CmdRemoveHealthBar();
-                
+                UIManager._instance.player.GetComponent<PlayerHability>().CallOnDeadBoss();
             }
            
             StartCoroutine(CooldownDeath());

@@ -470,6 +470,7 @@ public class PlayerController : NetworkBehaviour
     public void CloseNPC()
     {
         playerInput.SwitchCurrentActionMap("Player");
+        inInteraction = false;
         LockCursor();
         DelockCamera(); 
         if (inventoryController.gameObject.activeSelf)

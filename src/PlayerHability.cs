@@ -369,6 +369,10 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     {
         if (OnStamChange != null) OnStamChange();
     }
+    public void CallOnDeadBoss()
+    {
+        if (OnDeadBoss != null) OnDeadBoss();
+    }
     #endregion
 
     #region Getters / Setters
