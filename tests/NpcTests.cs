@@ -98,4 +98,119 @@ public class NpcTests : GameTest
         Assert.False(e.isTalk);
         Assert.Equal("Shop", e.savedTypeString);
     }
+
+    static GameObject Shop => GameObject.Find("Shop(Clone)");
+    static Transform Offer(string content, int i) => Shop.transform.Find("Scroll View").GetComponentsInChildren<Transform>().First(t => t.name == content).GetChild(i);
+    static TMP_Text Count(Transform offer, string item) => offer.Find("PlayerOffer/PlayerTradeList/" + item + "Trade").GetComponentsInChildren<TMP_Text>()[1];
+    static Button TradeButton(Transform offer) => offer.GetComponentInChildren<Button>();
+
+    [Fact]
+    public void J28_shop_trades_what_the_player_can_afford()
+    {
+        StartWorld();
+        Host.Errors.Clear();
+        Inventory.AddItemToBackPack(World.Item("Pearl"), 6);
+        Inventory.AddItemToBackPack(World.Item("Wood"), 4);
+        Choose("Trade");
+        Assert.Null(Dialogue);
+        Assert.NotNull(Shop);
+        Transform axe = Offer("BuyContent", 0), leather = Offer("BuyContent", 1), wood = Offer("SellContent", 0);
+        Assert.Equal("Axe", axe.Find("NPCOffer/NPCTradeList").GetChild(0).GetComponentsInChildren<TMP_Text>()[0].text);
+        Assert.Equal("6 / 5", Count(axe, "Pearl").text);
+        Assert.Equal("4 / 10", Count(wood, "Wood").text);
+        Assert.Equal(Color.red, Count(wood, "Wood").color);
+        Frame();
+        Assert.True(TradeButton(axe).interactable);
+        Assert.False(TradeButton(wood).interactable);
+
+        TradeButton(axe).Click();
+        Frame();
+        Assert.Equal(1, Hotbar("Axe"));
+        Assert.Equal(1, Backpack("Pearl"));
+        Assert.Equal("1 / 5", Count(axe, "Pearl").text);
+        Assert.Equal(Color.red, Count(axe, "Pearl").color);
+        Assert.False(TradeButton(axe).interactable);
+        Assert.False(TradeButton(leather).interactable);
+
+        Inventory.AddItemToBackPack(World.Item("Wood"), 6);
+        Frame();
+        Assert.Equal(Color.white, Count(wood, "Wood").color);
+        TradeButton(wood).Click();
+        Frame();
+        Assert.Equal(0, Backpack("Wood"));
+        Assert.Equal(2, Backpack("Pearl"));
+        TradeButton(leather).Click();
+        Assert.Equal(3, Backpack("Leather"));
+        Assert.Equal(0, Backpack("Pearl"));
+
+        Hold("Pause");
+        Frame();
+        Assert.Null(Shop);
+        EndOfTalk();
+        Assert.Equal("", Errors());
+    }
+
+    [Fact]
+    public void J26_boss_spawns_scaled_fights_in_its_arena_and_ends_the_demo()
+    {
+        Random.InitState(26);
+        StartWorld();
+        Host.Errors.Clear();
+        World.Join(1, "Guest");
+        Host.Errors.Clear();
+        BossSpawner spawner = Object.FindObjectOfType<BossSpawner>();
+        spawner.SpawnBoss();
+        spawner.SpawnBoss();
+        Frame();
+        Assert.Single(Object.FindObjectsOfType<Boss>());
+        Boss boss = Object.FindObjectOfType<Boss>();
+        Assert.Equal(600, boss.TotalHealth);
+        Assert.Equal(40, boss.Get("damage"));
+        Run(0.1f);
+        HealthBarBoss bar = UIManager._instance.playerUI.transform.Find("PlayerUI").GetComponentInChildren<HealthBarBoss>();
+        Assert.Equal("Forest Guardian", bar.Get("nameIA") is TMP_Text t ? t.text : null);
+        Assert.Equal(1f, ((Image)bar.Get("healthVisual")).fillAmount);
+
+        // The roar ends the spawn animation; a player entering the arena is chased and attacked.
+        Animator animator = boss.GetComponentInChildren<Animator>();
+        Assert.Contains("Roar", animator.firedTriggers);
+        Host.Send(boss.GetComponentInChildren<AnimEventsIA>(), "BossRoar");
+        player.transform.position = World.BossSpawnerPosition + new Vector3(0, 0, -10);
+        Frame();
+        Assert.Equal(1, spawner.nbPlayerInArena);
+        World.RunUntil(() => animator.firedTriggers.Contains("Attack"), 10, 0.05f);
+        Assert.True(Vector3.Distance(boss.transform.position, player.transform.position) <= 3.01f);
+        var hits = new System.Collections.Generic.Dictionary<int, int>();
+        for (int attack = 0; hits.Count < 3; attack++)
+        {
+            int life = player.GetComponent<PlayerHability>().GetLife();
+            Host.Send(boss.GetComponentInChildren<AnimEventsIA>(), "BossActivateHitbox");
+            Frame(); Frame();
+            hits[animator.GetInteger("AttackType")] = life - player.GetComponent<PlayerHability>().GetLife();
+            Host.Send(boss.GetComponentInChildren<AnimEventsIA>(), "BossDeactivateHitbox");
+            Host.Send(boss.GetComponentInChildren<AnimEventsIA>(), "BossEndAttack");
+            World.RunUntil(() => !(bool)boss.Get("isAttacking"), 5, 0.1f);
+            World.RunUntil(() => (bool)boss.Get("isAttacking"), 5);
+        }
+        Assert.Equal(40, hits[0]);
+        Assert.Equal(0, hits[1]);
+        Assert.Equal(40, hits[2]);
+
+        // Out of the arena, it goes back to its spawn point.
+        player.transform.position = new Vector3(0, 0, 20);
+        Frame();
+        Assert.Equal(0, spawner.nbPlayerInArena);
+        Vector3 home = spawner.spawnPoint.transform.position;
+        World.RunUntil(() => new Vector2(home.x, home.z) == new Vector2(boss.transform.position.x, boss.transform.position.z), 10, 0.1f);
+
+        // Its death counts the kill, removes the bar and shows the end of the demo.
+        QuestManager.GiveQuest(World.Quest("Hunt_Quest"));
+        boss.TakeDamage(600, player);
+        Run(0.1f);
+        Assert.Equal(IA.State.DEAD, boss.IAState);
+        Assert.Null(UIManager._instance.playerUI.transform.Find("PlayerUI").GetComponentInChildren<HealthBarBoss>());
+        Assert.True(UIManager._instance.playerUI.transform.Find("DemoEndMenu").gameObject.activeSelf);
+        Assert.Equal(1, QuestManager.GetCurrentObjective("Hunt_Quest"));
+        Assert.Equal("", Errors());
+    }
 }
