@@ -383,7 +383,7 @@ public static partial class World
             .Set("fmodInteractableEvent", Sound("Interactable"));
         player.Add<PlayerHability>().Set("VFXGetHit", Vfx("GetHit"));
         PlayerInventory inventory = player.Add<PlayerInventory>();
-        inventory.Set("inventorySize", 10).Set("bigInventorySize", 24);
+        inventory.Set("inventorySize", 10).Set("bigInventorySize", 20);
         player.Add<Builder>();
         ChoosePlayer skin = player.Add<ChoosePlayer>();
         skin.choosePlayerSkin = ChooseSkinPlayer.DOGGO;

@@ -84,7 +84,7 @@ public class MenuManagement : MonoBehaviour
         int rand = Random.Range(0, 3);
         // GetComponentsInChildren includes creditMenu's own Image if it has one, and that Image
         // comes first.
-        creditMenu.GetComponentsInChildren<Image>()[0].sprite = creditBackground[rand];
+        creditMenu.GetComponentsInChildren<Image>(true)[0].sprite = creditBackground[rand];
 
     }
 

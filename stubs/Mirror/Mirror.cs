@@ -242,8 +242,12 @@ namespace Mirror
             if (autoCreatePlayer && playerPrefab != null) OnServerAddPlayer(NetworkServer.localConnection);
         }
 
-        /// <summary>In one process a client joins the session that this process hosts.</summary>
-        public void StartClient() => StartHost();
+        /// <summary>A client needs a server in this process to join: none answers at any other address.</summary>
+        public void StartClient()
+        {
+            if (!NetworkServer.active) { Debug.LogWarning($"Client could not connect to {networkAddress}: no server is running there."); return; }
+            OnStartClient();
+        }
 
         public void StopHost()
         {

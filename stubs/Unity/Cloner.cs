@@ -116,6 +116,15 @@ namespace UnityEngine
             foreach (var f in Fields(src.GetType())) f.SetValue(dst, Copy(f.GetValue(src), map));
         }
 
+        /// <summary>A listener on a cloned object, or a lambda over cloned objects, is bound to the clone's.</summary>
+        static Delegate Rebind(Delegate x, Map map)
+        {
+            if (x.Target == null) return x;
+            if (map.TryGetValue(x.Target, out var t)) return Delegate.CreateDelegate(x.GetType(), t, x.Method);
+            if (!x.Target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) return x;
+            return Delegate.CreateDelegate(x.GetType(), Copy(x.Target, map), x.Method);
+        }
+
         static object Copy(object v, Map map)
         {
             switch (v)
@@ -124,8 +133,7 @@ namespace UnityEngine
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
                 case string _: return v;
                 case Delegate d:
-                    return Delegate.Combine(d.GetInvocationList().Select(x =>
-                        x.Target != null && map.TryGetValue(x.Target, out var t) ? Delegate.CreateDelegate(x.GetType(), t, x.Method) : x).ToArray());
+                    return Delegate.Combine(d.GetInvocationList().Select(x => Rebind(x, map)).ToArray());
             }
             var type = v.GetType();
             if (type.IsPrimitive || type.IsEnum) return v;
