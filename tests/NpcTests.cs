@@ -213,4 +213,58 @@ public class NpcTests : GameTest
         Assert.Equal(1, QuestManager.GetCurrentObjective("Hunt_Quest"));
         Assert.Equal("", Errors());
     }
+
+    /// <summary>A session in the world of the third save slot.</summary>
+    void Session()
+    {
+        World.Register();
+        World.Boot();
+        Transform menu = GameObject.Find("MainMenuCanvas").transform;
+        menu.Find("MainMenu/PlayButton").GetComponent<Button>().Click();
+        menu.Find("PlayMenu/Saves/Save3").GetComponent<Button>().Click();
+        player = World.Play();
+        Host.Errors.Clear();
+    }
+
+    [Fact]
+    public void J29_quests_are_given_progress_complete_and_are_saved()
+    {
+        Session();
+        Choose("Quests");
+        EndOfTalk();
+        Assert.Equal(new[] { "HuntQuest", "MushroomsQuest" }, Tracker.Cast<Transform>().Select(t => t.name));
+        Assert.Equal("Slay the beast of the arena", TrackerText("HuntQuest/Objective"));
+        Assert.Equal("Kill the boss", TrackerText("HuntQuest/Tasks/Task-0/Description"));
+        Assert.Equal("0 / 1", TrackerText("HuntQuest/Tasks/Task-0/ProgressBar/Count"));
+
+        // Item tasks follow the backpack.
+        Inventory.AddItemToBackPack(World.Item("Mushroom"), 2);
+        QuestManager.UpdateItemTasks();
+        Assert.Equal("2 / 3", TrackerText("MushroomsQuest/Tasks/Task-0/ProgressBar/Count"));
+
+        // The boss's death completes the first objective; the NPC completes the last one.
+        Object.FindObjectOfType<BossSpawner>().SpawnBoss();
+        Frame();
+        Object.FindObjectOfType<Boss>().TakeDamage(300, player);
+        Run(0.1f);
+        Assert.Equal(1, QuestManager.GetCurrentObjective("Hunt_Quest"));
+        Assert.Equal("Report to Milia", TrackerText("HuntQuest/Objective"));
+        Assert.False(Tracker.Find("HuntQuest/Tasks/Task-0/ProgressBar").gameObject.activeSelf);
+        Choose("Quests");
+        EndOfTalk();
+        Assert.True(QuestManager.IsQuestComplete("Hunt_Quest"));
+        Assert.Equal(new[] { "MushroomsQuest" }, Tracker.Cast<Transform>().Select(t => t.name));
+        Assert.NotNull(GameObject.Find("VFXQuestCompleted(Clone)"));
+        Choose("Quests");
+        World.RunUntil(() => Said == "Thank you, Host!", 3);
+
+        // Stopping saves the quests; the next session in that world loads them.
+        EndOfTalk();
+        Assert.Equal("", Errors());
+        NetworkManager.singleton.StopHost();
+        Session();
+        Assert.True(QuestManager.IsQuestComplete("Hunt_Quest"));
+        Assert.Equal(2, World.Quest("Mushroom_Quest").objectives[0].tasks[0].currentValue);
+        Assert.Equal(new[] { "MushroomsQuest" }, Tracker.Cast<Transform>().Select(t => t.name));
+    }
 }
