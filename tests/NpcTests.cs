@@ -267,4 +267,111 @@ public class NpcTests : GameTest
         Assert.Equal(2, World.Quest("Mushroom_Quest").objectives[0].tasks[0].currentValue);
         Assert.Equal(new[] { "MushroomsQuest" }, Tracker.Cast<Transform>().Select(t => t.name));
     }
+
+    static NPCBrain.Event Event(NPCBrain.EventType type, int count = 0) =>
+        new NPCBrain.Event { eventType = type, defineLoop = new NPCBrain.EventDefineLoop { count = count }, giveItem = new NPCBrain.EventGiveItem { item = World.Item("Berry"), amount = 1 } };
+
+    [Fact]
+    public void Conditions_hold_only_for_what_they_check()
+    {
+        StartWorld();
+        Inventory.AddItemToHotbar(World.Item("Wood"), 5);
+        Assert.False(ConditionHasEnoughItems.Condition(new() { "Wood", "5" }));
+        Inventory.AddItemToBackPack(World.Item("Wood"), 5);
+        Assert.True(ConditionHasEnoughItems.Condition(new() { "Wood", "5" }));
+        Assert.False(ConditionHasEnoughItems.Condition(new() { "Wood", "6" }));
+        Assert.False(ConditionHasEnoughItems.Condition(new() { "Gold", "0" }));
+        Assert.False(ConditionHasQuest.Condition(new() { "Hunt_Quest" }) || ConditionQuestComplete.Condition(new() { "Hunt_Quest" }));
+        QuestManager.GiveQuest(World.Quest("Hunt_Quest"), 1);
+        Assert.True(ConditionHasQuest.Condition(new() { "Hunt_Quest" }) && ConditionQuestIsAtObjective.Condition(new() { "Hunt_Quest", "1" }));
+        Assert.False(ConditionQuestComplete.Condition(new() { "Hunt_Quest" }) || ConditionHasQuest.Condition(new() { "Mushroom_Quest" }));
+
+        // Another name fails the example condition, so the NPC asks who the player is.
+        Controller.username = "Bob";
+        TalkToNpc();
+        World.RunUntil(() => Said == "Hello Bob!", 3);
+        Run(0.2f);
+        Hold("Next");
+        World.RunUntil(() => Said == "Who are you?", 3);
+    }
+
+    [Fact]
+    public void Loops_repeat_their_count_and_bad_flow_events_are_skipped_with_a_warning()
+    {
+        StartWorld();
+        World.NpcBrain.eventsFlows[1].events = new() {
+            Event(NPCBrain.EventType.ExecuteLoop), Event(NPCBrain.EventType.Question),
+            Event(NPCBrain.EventType.DefineLoop, 2), Event(NPCBrain.EventType.GiveItem), Event(NPCBrain.EventType.ExecuteLoop),
+            Event(NPCBrain.EventType.DefineLoop, 3), Event(NPCBrain.EventType.GiveItem), Event(NPCBrain.EventType.ExecuteLoop),
+            Event(NPCBrain.EventType.DefineLoop, 4), Event(NPCBrain.EventType.GiveItem) };
+        Choose("Gifts");
+        EndOfTalk();
+        Assert.Equal(6, Hotbar("Berry"));
+        Assert.Contains("Warning: There's no loop running. Ignoring 'execute loop' event.", Debug.Messages);
+        Assert.Contains("Warning: Trying to ask a question with no preceeding 'talk' event. Ignoring 'question' event.", Debug.Messages);
+        Assert.Contains("Warning: Trying to create a loop with no closing 'execute loop' event. Ignoring 'define loop' event.", Debug.Messages);
+
+        World.NpcBrain.eventsFlows[1].events = new() { World.NpcBrain.eventsFlows[0].events[8] };
+        World.NpcBrain.eventsFlows[1].events[0].goTo = new NPCBrain.EventGoTo { eventsFlowId = 9 };
+        Choose("Gifts");
+        EndOfTalk();
+        Assert.Contains("Warning: Trying to access events flow 9 but it does not exist. Aborting interaction.", Debug.Messages);
+    }
+
+    [Fact]
+    public void Shop_offers_need_the_items_and_room_for_what_they_give()
+    {
+        StartWorld();
+        Inventory.AddItemToHotbar(World.Item("Pearl"), 5);
+        while (Inventory.AddItemToHotbar(World.Item("Stone"), 50)) { }
+        Choose("Trade");
+        Frame();
+        Transform axe = Offer("BuyContent", 0);
+        Assert.Equal("5 / 5", Count(axe, "Pearl").text);
+        Assert.False(TradeButton(axe).interactable);
+        Inventory.RemoveItem(World.Item("Stone"), 50);
+        Frame();
+        Assert.True(TradeButton(axe).interactable);
+        Assert.Equal(Color.white, Count(axe, "Pearl").color);
+        Assert.True(TradeButton(Offer("BuyContent", 1)).interactable);
+        Inventory.RemoveItem(World.Item("Pearl"), 1);
+        Frame();
+        Assert.False(TradeButton(axe).interactable);
+        Assert.Equal("4 / 5", Count(axe, "Pearl").text);
+    }
+
+    [Fact]
+    public void Quest_tasks_count_only_their_own_progress()
+    {
+        StartWorld();
+        QuestManager.GiveQuest(World.Quest("Mushroom_Quest"));
+        Quest.Task mushrooms = World.Quest("Mushroom_Quest").objectives[0].tasks[0], wolves = World.Quest("Mushroom_Quest").objectives[1].tasks[0];
+        QuestManager.UpdateKillTasks("Wolf");
+        Inventory.AddItemToHotbar(World.Item("Mushroom"), 4);
+        QuestManager.UpdateItemTasks();
+        Assert.Equal(0, mushrooms.currentValue);
+        Inventory.AddItemToBackPack(World.Item("Mushroom"), 5);
+        QuestManager.UpdateItemTasks();
+        Assert.Equal(3, mushrooms.currentValue);
+        Assert.Equal(1, QuestManager.GetCurrentObjective("Mushroom_Quest"));
+        Assert.Equal("0 / 2", TrackerText("MushroomsQuest/Tasks/Task-0/ProgressBar/Count"));
+        QuestManager.UpdateKillTasks("Fox");
+        QuestManager.UpdateKillTasks("Wolf");
+        Assert.Equal(1, wolves.currentValue);
+        Assert.Equal("1 / 2", TrackerText("MushroomsQuest/Tasks/Task-0/ProgressBar/Count"));
+        Assert.Equal(0.5f, Tracker.Find("MushroomsQuest/Tasks/Task-0/ProgressBar/Fill").GetComponent<Image>().fillAmount);
+        QuestManager.UpdateKillTasks("Wolf");
+        Assert.True(QuestManager.IsQuestComplete("Mushroom_Quest"));
+        QuestManager.UpdateKillTasks("Wolf");
+        Assert.Equal(2, wolves.currentValue);
+
+        // A task with no counter waits for the NPC: a kill does not advance it.
+        QuestManager.GiveQuest(World.Quest("Hunt_Quest"), 1);
+        QuestManager.UpdateKillTasks("Boss");
+        Assert.Equal(1, QuestManager.GetCurrentObjective("Hunt_Quest"));
+        QuestManager.AdvanceQuest(World.Quest("Hunt_Quest"));
+        QuestManager.AdvanceQuest(World.Quest("Hunt_Quest"));
+        Assert.True(QuestManager.IsQuestComplete("Hunt_Quest"));
+        Assert.Equal(1, QuestManager.GetCurrentObjective("Hunt_Quest"));
+    }
 }
