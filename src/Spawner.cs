@@ -232,7 +232,7 @@ public class Spawner : NetworkBehaviour
 
     private void Update()
     {
-        if (qsd == false)
+        if (qsd == false && nbExistingPlayer > 0)
         {
             switch (nbExistingPlayer)
             {
