@@ -17,6 +17,7 @@ public static partial class World
     // Far from the player's spawn point (the origin), so that other areas' tests meet none of them.
     public static readonly Vector3 WolfSpawnerPosition = new Vector3(120, 0.2f, 0);
     public static readonly Vector3 MeadowSpawnerPosition = new Vector3(0, 0.2f, 120);
+    public static readonly Vector3 FoxSpawnerPosition = new Vector3(0, 0.2f, -120);
     public static readonly Vector3 DemonSpawnerPosition = new Vector3(-120, 0.2f, 0);
     #endregion
 
@@ -70,7 +71,8 @@ public static partial class World
         Tree("Bamboo_2", bamboo, new Vector3(32, 0, 31), 6).GetComponent<Resource>().isMainResource = false;
 
         Spawner("WolfSpawner", WolfSpawnerPosition, 3, 2, new[] { WolfPrefab }, new[] { WolfPrefab, DemonPrefab });
-        Spawner("MeadowSpawner", MeadowSpawnerPosition, 2, 2, new[] { GoatPrefab, FoxPrefab }, new[] { GoatPrefab, FoxPrefab, WolfPrefab });
+        Spawner("MeadowSpawner", MeadowSpawnerPosition, 2, 2, new[] { GoatPrefab }, new[] { GoatPrefab, WolfPrefab });
+        Spawner("FoxSpawner", FoxSpawnerPosition, 1, 1, new[] { FoxPrefab }, new[] { FoxPrefab, FoxPrefab });
         Spawner("DemonSpawner", DemonSpawnerPosition, 1, 1, new[] { DemonPrefab }, new[] { DemonPrefab });
     }
 

@@ -32,7 +32,7 @@ public class CreaturesTests : GameTest
     void Swing(GameObject target)
     {
         player.GetComponent<PlayerController>().InputAttack(new InputAction.CallbackContext(null, InputActionPhase.Performed, 1f));
-        Vector3 at = target.transform.position;
+        Vector3 at = target.GetComponent<Collider>().bounds.center;
         player.transform.position = new Vector3(at.x - 0.4f, 0, at.z - 0.4f);
         Frame();
         player.transform.position = new Vector3(at.x, 0, at.z - 6);
@@ -76,7 +76,7 @@ public class CreaturesTests : GameTest
         Assert.Contains(UIManager._instance.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.text == "Wood");
 
         int woodDestroy = Starts("Resource/WoodDestroy");
-        while (tree) Swing(tree);
+        for (int i = 0; tree && i < 5; i++) Swing(tree);
         Assert.Equal(15, Backpack("Wood"));
         Assert.NotNull(GameObject.Find("VFXResourceDestruction(Clone)"));
         Assert.Equal(woodDestroy + 1, Starts("Resource/WoodDestroy"));
@@ -88,5 +88,137 @@ public class CreaturesTests : GameTest
         Swing(rock);
         Assert.InRange(Backpack("Stone"), 5, 7);
         Assert.Equal(5, hability.GetSkills((int)Skills.Mine).GetExpLevel());
+    }
+
+    [Fact]
+    public void J22_a_killed_goat_becomes_a_corpse_the_knife_empties_and_its_spawner_forgets()
+    {
+        StartWorld();
+        Random.InitState(22);
+        Equip("Axe", "Knife");
+        Spawner spawner = SpawnerNear("MeadowSpawner", 22);
+        Goat goat = Mob<Goat>(spawner);
+        uint netId = goat.netId;
+
+        for (int i = 0; goat.IAState != IA.State.DEAD && i < 6; i++) Swing(goat.gameObject);
+        World.RunUntil(() => goat.GetComponent<ResourceCorpse>().enabled, 2);
+        Frame();
+        Assert.Null(goat.GetComponentInChildren<HealthBar>());
+        Assert.True(goat.GetComponent<BoxCollider>().isTrigger);
+        Assert.Equal(-0.5f, goat.GetComponent<BoxCollider>().center.x);
+
+        Press(Key.Digit2);
+        int mobs = spawner.nbMobsSpawn;
+        for (int i = 0; goat && i < 5; i++) Swing(goat.gameObject);
+        Assert.Equal(5, Backpack("Leather"));
+        Assert.Equal(3, Backpack("Fur"));
+        Assert.Equal(2, Backpack("Meat"));
+        Assert.DoesNotContain(netId, spawner.syncSpawnedMobs);
+        Assert.Equal(mobs - 1, spawner.nbMobsSpawn);
+        Assert.NotNull(GameObject.Find("VFXPopProps(Clone)"));
+    }
+
+    [Fact]
+    public void J23_stopping_the_host_saves_the_bamboo_group()
+    {
+        StartWorld();
+        string file = Path.Combine(dataFolder, SteamLobby.instance.hostAddress2, "WorldData_RessourcesBambou.txt");
+
+        NetworkManager.singleton.StopHost();
+
+        string[] lines = File.ReadAllLines(file);
+        Assert.Equal(new[] { "Bamboo_1", "30", "0", "30" }, lines.Take(4));
+        Assert.Equal(0.7071068f, float.Parse(lines[5]), 4);
+        Assert.Equal("True", lines[13]);
+        Assert.Equal(new[] { "Bamboo_2", "32", "0", "31" }, lines.Skip(14).Take(4));
+        Assert.Equal("False", lines[27]);
+    }
+
+    [Fact]
+    public void J24_wolf_wanders_detects_chases_attacks_returns_and_dies()
+    {
+        StartWorld();
+        Random.InitState(24);
+        Spawner spawner = SpawnerNear("WolfSpawner", 22);
+        Wolf wolf = Mob<Wolf>(spawner);
+        Vector3 start = wolf.transform.position;
+        Run(3);
+        Assert.NotEqual(start, wolf.transform.position);
+        Assert.InRange(Vector3.Distance(wolf.transform.position, spawner.transform.position), 0, spawner.spawnRadius);
+
+        // In its detection radius: the yellow eye fills, then turns red and the wolf attacks.
+        player.transform.position = wolf.transform.position + new Vector3(0, -0.2f, -4);
+        Run(0.3f);
+        Assert.True(Eye(wolf).gameObject.activeSelf);
+        Assert.Equal("YellowEye", Eye(wolf).sprite.name);
+        World.RunUntil(() => wolf.IAState == IA.State.ALERT, 1);
+        Assert.Equal("RedEye", Eye(wolf).sprite.name);
+        Animator animator = wolf.GetComponentInChildren<Animator>();
+        World.RunUntil(() => animator.firedTriggers.Contains("Fight"), 3);
+        Host.Send(animator.GetComponent<AnimEventsIA>(), "AIAttack");
+        Assert.Equal(200 - 12, player.GetComponent<PlayerHability>().GetLife());
+
+        // Out of the spawner's circle: it calms down and comes back.
+        player.transform.position = spawner.transform.position + new Vector3(0, -0.2f, -30);
+        World.RunUntil(() => wolf.IAState == IA.State.BASIC, 3);
+        World.RunUntil(() => Vector3.Distance(wolf.transform.position, spawner.transform.position) < spawner.spawnRadius, 10);
+
+        // Hits lower its bar and kill it.
+        Equip("Axe");
+        Swing(wolf.gameObject);
+        Assert.Equal(16f / 24, ((Image)Bar(wolf).Get("healthVisual")).fillAmount, 3);
+        for (int i = 0; wolf.IAState != IA.State.DEAD && i < 4; i++) Swing(wolf.gameObject);
+        Assert.Contains("Death", animator.firedTriggers);
+        World.RunUntil(() => wolf.GetComponent<ResourceCorpse>().enabled, 2);
+    }
+
+    [Fact]
+    public void J24_goat_and_fox_flee_and_demons_sharpen_their_senses_at_night()
+    {
+        StartWorld();
+        Random.InitState(5);
+        foreach (string place in new[] { "MeadowSpawner", "FoxSpawner" })
+        {
+            IA prey = SpawnerNear(place, 22).GetComponentInChildren<IA>();
+            player.transform.position = prey.transform.position + new Vector3(0, -0.2f, -4);
+            World.RunUntil(() => prey.IAState == IA.State.ALERT, 2);
+            Run(0.5f);
+            Assert.True(Vector3.Distance(prey.transform.position, player.transform.position) > 5);
+        }
+
+        Spawner lair = SpawnerNear("DemonSpawner", 22);
+        CreatureX demon = Mob<CreatureX>(lair);
+        Assert.Equal(6f, demon.Get("detectionRadius"));
+        Object.FindObjectOfType<DayNightCycle>().timeOfDay = 0.499f;
+        World.RunUntil(() => Object.FindObjectOfType<DayNightCycle>().timeOfDay > 0.5f, 2);
+        Frame();
+        Assert.Equal(12f, demon.Get("detectionRadius"));
+        Assert.Equal(0.5f, demon.Get("alertTimer"));
+    }
+
+    [Fact]
+    public void J25_spawners_fill_up_by_batches_near_players_and_empty_far_from_them()
+    {
+        StartWorld();
+        Random.InitState(25);
+        Spawner spawner = GameObject.Find("WolfSpawner").GetComponent<Spawner>();
+        Run(1.5f);
+        Assert.Equal(0, spawner.nbMobsSpawn);
+
+        player.transform.position = spawner.transform.position + new Vector3(0, -0.2f, -22);
+        Run(1.1f);
+        Assert.Equal(2, spawner.nbMobsSpawn);
+        Run(1);
+        Run(1);
+        Assert.Equal(3, spawner.nbMobsSpawn);
+        Assert.Equal(3, spawner.GetComponentsInChildren<Wolf>().Length);
+        Assert.All(spawner.syncSpawnedMobs, id => Assert.NotNull(NetworkServer.spawned[id].GetComponent<Wolf>()));
+
+        player.transform.position = Vector3.zero;
+        Frame();
+        Frame();
+        Assert.Equal(0, spawner.nbMobsSpawn);
+        Assert.Empty(spawner.syncSpawnedMobs);
+        Assert.Empty(spawner.GetComponentsInChildren<Wolf>());
     }
 }
