@@ -221,4 +221,98 @@ public class CreaturesTests : GameTest
         Assert.Empty(spawner.syncSpawnedMobs);
         Assert.Empty(spawner.GetComponentsInChildren<Wolf>());
     }
+
+    GameObject StartWorldAs(ChooseSkinPlayer skin)
+    {
+        World.Register();
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = skin;
+        World.Boot();
+        return player = World.Play();
+    }
+
+    void SpecialSkill() => player.GetComponent<PlayerController>().InputSpecialSkill(new InputAction.CallbackContext(null, InputActionPhase.Performed, 1f));
+
+    [Fact]
+    public void Stealth_is_never_targeted_and_the_detection_meter_drains_when_the_player_leaves()
+    {
+        StartWorldAs(ChooseSkinPlayer.RABBIT);
+        Random.InitState(7);
+        Spawner spawner = SpawnerNear("WolfSpawner", 22);
+        Wolf wolf = Mob<Wolf>(spawner);
+
+        // Stealth: the meter still fills, but the wolf takes no target and never attacks.
+        SpecialSkill();
+        player.transform.position = wolf.transform.position + new Vector3(0, -0.2f, -2);
+        World.RunUntil(() => wolf.IAState == IA.State.ALERT, 2);
+        Run(1.5f);
+        Assert.Equal(0u, wolf.Get("targetNetId"));
+        Assert.DoesNotContain("Fight", wolf.GetComponentInChildren<Animator>().firedTriggers);
+
+        // Leaving before the meter is full drains it again.
+        player.transform.position = spawner.transform.position + new Vector3(0, -0.2f, -22);
+        World.RunUntil(() => wolf.IAState == IA.State.BASIC, 2);
+        Run(1.1f);
+        player.transform.position = wolf.transform.position + new Vector3(0, -0.2f, -4);
+        Run(0.4f);
+        Assert.Equal("YellowEye", Eye(wolf).sprite.name);
+        Assert.InRange(Eye(wolf).fillAmount, 0.2f, 0.6f);
+        player.transform.position = spawner.transform.position + new Vector3(0, -0.2f, -22);
+        Run(1);
+        Assert.False(Eye(wolf).gameObject.activeSelf);
+        Assert.Equal(IA.State.BASIC, wolf.IAState);
+    }
+
+    [Fact]
+    public void Harvest_takes_the_harvest_bonus_stops_at_what_is_left_and_needs_the_right_tool()
+    {
+        StartWorldAs(ChooseSkinPlayer.MONKEY);
+        Random.InitState(3);
+        Equip("Knife", "Axe", "Pickaxe");
+        GameObject tree = GameObject.Find("Terrain").transform.Find("Trees").GetChild(1).gameObject;
+        GameObject rock = GameObject.Find("Terrain").transform.Find("Rocks").GetChild(0).gameObject;
+
+        Swing(tree);
+        Assert.Equal(0, Backpack("Wood"));
+        Assert.Equal(15, tree.GetComponent<Resource>().amountHarvestedResources[0]);
+
+        SpecialSkill();
+        Press(Key.Digit2);
+        Swing(tree);
+        Assert.InRange(Backpack("Wood"), 10, 12);
+        Swing(tree);
+        Assert.Equal(15, Backpack("Wood"));
+        Assert.False(tree);
+
+        // A rock gives all its stone, then its flint.
+        Press(Key.Digit3);
+        Swing(rock);
+        Assert.Equal(8, Backpack("Stone"));
+        Assert.Equal(0, Backpack("Flint"));
+        Assert.Contains(ResourceManager.instance.harvestedResources, r => r.amount1 == 0 && r.amount2 == 4);
+        Swing(rock);
+        Assert.Equal(4, Backpack("Flint"));
+        Assert.False(rock);
+    }
+
+    [Fact]
+    public void Creature_attacks_miss_a_target_out_of_reach_and_a_corpse_takes_no_damage()
+    {
+        StartWorld();
+        Random.InitState(9);
+        Spawner spawner = SpawnerNear("WolfSpawner", 22);
+        Wolf wolf = Mob<Wolf>(spawner);
+        player.transform.position = wolf.transform.position + new Vector3(0, -0.2f, -4);
+        Animator animator = wolf.GetComponentInChildren<Animator>();
+        World.RunUntil(() => animator.firedTriggers.Contains("Fight"), 3);
+        player.transform.position = wolf.transform.position + new Vector3(0, -0.2f, -8);
+        Frame();
+        Host.Send(animator.GetComponent<AnimEventsIA>(), "AIAttack");
+        Assert.Equal(200, player.GetComponent<PlayerHability>().GetLife());
+
+        Equip("Axe");
+        for (int i = 0; wolf.IAState != IA.State.DEAD && i < 4; i++) Swing(wolf.gameObject);
+        Assert.Equal(0, wolf.CurrentHealth);
+        Swing(wolf.gameObject);
+        Assert.Equal(0, wolf.CurrentHealth);
+    }
 }
