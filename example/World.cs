@@ -164,7 +164,7 @@ public static partial class World
         var conn = new NetworkConnectionToClient(connectionId);
         GameObject player = UnityEngine.Object.Instantiate(PlayerPrefab, Vector3.right * 2 * connectionId, Quaternion.identity);
         NetworkServer.AddPlayerForConnection(conn, player);
-        player.GetComponent<PlayerController>().username = username;
+        player.GetComponent<PlayerController>().Call("CmdSetupPlayer", username); // as the joining client sends its name
         Host.Frame(0.02f);
         return player;
     }

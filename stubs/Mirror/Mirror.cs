@@ -37,7 +37,7 @@ namespace Mirror
     public class NetworkConnectionToClient : NetworkConnection
     {
         public NetworkConnectionToClient(int networkConnectionId) : base(networkConnectionId) { }
-        /// <summary>The server drops this client: its player is destroyed and the connection removed.</summary>
+        /// <summary>The server drops this client: its player and the objects it owns are destroyed and the connection removed.</summary>
         public override void Disconnect() => NetworkServer.RemoveConnection(this);
     }
 
@@ -159,8 +159,9 @@ namespace Mirror
         internal static void RemoveConnection(NetworkConnectionToClient conn)
         {
             connections.Remove(conn.connectionId);
+            // As Mirror's DestroyPlayerForConnection: every object the client owns goes with it (scene objects unspawn).
             foreach (var id in spawned.Values.Where(i => i.m_connectionToClient == conn).ToList())
-                if (id == conn.identity) Stop(id, true); else id.m_connectionToClient = null;
+                Stop(id, !id.m_sceneObject);
             conn.identity = null;
             conn.isReady = false;
         }
