@@ -37,7 +37,7 @@ namespace Mirror
     public class NetworkConnectionToClient : NetworkConnection
     {
         public NetworkConnectionToClient(int networkConnectionId) : base(networkConnectionId) { }
-        /// <summary>The server drops this client: its player is destroyed and the connection removed.</summary>
+        /// <summary>The server drops this client: its player and the objects it owns are destroyed and the connection removed.</summary>
         public override void Disconnect() => NetworkServer.RemoveConnection(this);
     }
 
@@ -159,8 +159,9 @@ namespace Mirror
         internal static void RemoveConnection(NetworkConnectionToClient conn)
         {
             connections.Remove(conn.connectionId);
+            // As Mirror's DestroyPlayerForConnection: every object the client owns goes with it (scene objects unspawn).
             foreach (var id in spawned.Values.Where(i => i.m_connectionToClient == conn).ToList())
-                if (id == conn.identity) Stop(id, true); else id.m_connectionToClient = null;
+                Stop(id, !id.m_sceneObject);
             conn.identity = null;
             conn.isReady = false;
         }
@@ -242,8 +243,12 @@ namespace Mirror
             if (autoCreatePlayer && playerPrefab != null) OnServerAddPlayer(NetworkServer.localConnection);
         }
 
-        /// <summary>In one process a client joins the session that this process hosts.</summary>
-        public void StartClient() => StartHost();
+        /// <summary>A client needs a server in this process to join: none answers at any other address.</summary>
+        public void StartClient()
+        {
+            if (!NetworkServer.active) { Debug.LogWarning($"Client could not connect to {networkAddress}: no server is running there."); return; }
+            OnStartClient();
+        }
 
         public void StopHost()
         {
