@@ -28,12 +28,12 @@ public static partial class World
         Item("Axe").prefab = Tool("Axe");
         Item("Pickaxe").prefab = Tool("Pickaxe");
         Item("Knife").prefab = Tool("Knife");
-        Item("Axe").damage = 8;
+        Item("Axe").damage = 10;
         Item("Pickaxe").damage = 8;
         Item("Knife").damage = 6;
         Resources.Register("VFX/Props/POP_VFX", Vfx("PopProps"));
 
-        WolfPrefab = Creature<Wolf>("Wolf", "CorpseWolf", 24, 12, a => a.Set("attackSpeed", 1f).Set("attackRange", 2.5f)
+        WolfPrefab = Creature<Wolf>("Wolf", "CorpseWolf", 30, 12, a => a.Set("attackSpeed", 1f).Set("attackRange", 2.5f)
             .Set("fmodAttackEvent", Sound("Wolf/Attack")).Set("fmodHurtEvent", Sound("Wolf/Hurt")));
         FoxPrefab = Creature<Fox>("Fox", "CorpseFox", 20, 0, a => a.Set("IABehaviour", Enum("PASSIVE")));
         GoatPrefab = Creature<Goat>("Goat", "CorpseGoat", 25, 0, a => a.Set("IABehaviour", Enum("PASSIVE")));

@@ -166,7 +166,7 @@ public class CreaturesTests : GameTest
         // Hits lower its bar and kill it.
         Equip("Axe");
         Swing(wolf.gameObject);
-        Assert.Equal(16f / 24, ((Image)Bar(wolf).Get("healthVisual")).fillAmount, 3);
+        Assert.Equal(20f / 30, ((Image)Bar(wolf).Get("healthVisual")).fillAmount, 3);
         for (int i = 0; wolf.IAState != IA.State.DEAD && i < 4; i++) Swing(wolf.gameObject);
         Assert.Contains("Death", animator.firedTriggers);
         World.RunUntil(() => wolf.GetComponent<ResourceCorpse>().enabled, 2);

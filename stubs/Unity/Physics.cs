@@ -39,8 +39,8 @@ namespace UnityEngine
             Vector3 half = new Vector3(Math.Abs(s.x * scale.x), Math.Abs(s.y * scale.y), Math.Abs(s.z * scale.z)) * 0.5f;
             Quaternion inv = Quaternion.Inverse(transform.rotation);
             Vector3 o = inv * (ray.origin - transform.TransformPoint(c)), d = inv * ray.direction;
-            // As Unity's, a ray that starts inside the collider does not hit it.
-            if (Math.Abs(o.x) < half.x && Math.Abs(o.y) < half.y && Math.Abs(o.z) < half.z) return false;
+            // As in Unity, a ray that starts inside a collider does not hit it.
+            if (Math.Abs(o.x) < half.x - 1e-4f && Math.Abs(o.y) < half.y - 1e-4f && Math.Abs(o.z) < half.z - 1e-4f) return false;
             float tmin = 0, tmax = maxDistance; int axis = -1; float sign = 0;
             for (int i = 0; i < 3; i++)
             {
