@@ -1,0 +1,237 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using FMODUnity;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+public class InventoryTests : GameTest
+{
+    PlayerController Controller => player.GetComponent<PlayerController>();
+    PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
+    int Weight => player.GetComponent<PlayerHability>().GetWeight();
+    static InventoryController Windows => Object.FindObjectOfType<InventoryController>();
+    static Item I(string name) => World.Item(name);
+
+    /// <summary>The Inventory action (Tab), as PlayerInput calls it.</summary>
+    void Tab()
+    {
+        Controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started));
+        Frame();
+    }
+
+    /// <summary>The slot widgets of an open window, in slot order.</summary>
+    static List<InventorySlotUI> Slots(DynamicInventory window) => window.SlotDictionary.Keys.ToList();
+    static InventorySlotUI Gear(int i) => Object.FindObjectOfType<StaticInventoryDisplay>().SlotDictionary.Keys.ElementAt(6 + i);
+
+    /// <summary>A left click on a slot, with a modifier key held if given: the mouse goes there, presses, releases.</summary>
+    static void Click(InventorySlotUI slot, Key modifier = Key.None)
+    {
+        if (modifier != Key.None) Keyboard.current.Press(modifier);
+        Mouse.current.Move(slot.transform.position);
+        Mouse.current.leftButton.Press();
+        Frame();
+        Mouse.current.leftButton.Release();
+        slot.GetComponent<Button>().Click();
+        Frame();
+        if (modifier != Key.None) Keyboard.current.Release(modifier);
+    }
+
+    /// <summary>Script errors raised in the inventory's own scripts.</summary>
+    static IEnumerable<string> InventoryErrors() => Host.Errors.Select(e => e.ToString()).Where(e => Regex.IsMatch(e, @" at (Inventory|PlayerInventory|Dynamic|Static|MouseItem|Chest|Craft|DIsplayCraft|SoundButtonCraft)\w*\."));
+
+    static string Held => Object.FindObjectOfType<MouseItemData>().mouseInventorySlot.ItemData?.itemName;
+    static int HeldCount => Object.FindObjectOfType<MouseItemData>().mouseInventorySlot.StackSize;
+    static string Show(InventorySlot s) => s.ItemData == null ? "-" : s.ItemData.itemName + " x" + s.StackSize;
+    static string Show(InventorySystem inv, int n) => string.Join(", ", inv.InventorySlots.Take(n).Select(Show));
+
+    /// <summary>The player turns to an object on the interactable layer and interacts with it.</summary>
+    void Interact(Transform target)
+    {
+        Camera.main.transform.LookAt(target.position + Vector3.up * 0.5f);
+        Frame();
+        Controller.InputInteraction(new InputAction.CallbackContext(null, InputActionPhase.Performed));
+        Frame();
+    }
+
+    [Fact]
+    public void J10_inventory_stacks_weighs_opens_moves_splits_swaps_equips_and_drops()
+    {
+        StartWorld();
+        Inventory.AddItemToBackPack(I("Wood"), 30);
+        Inventory.AddItemToBackPack(I("Wood"), 15);
+        Inventory.AddItemToBackPack(I("Wood"), 10);
+        Assert.Equal("Wood x45, Wood x10, -", Show(Inventory.bigInventory, 3));
+        Assert.Equal(55, Weight);
+        Inventory.RemoveItem(I("Wood"), 50);
+        Assert.Equal("-, Wood x5, -", Show(Inventory.bigInventory, 3));
+        Assert.Equal(5, Weight);
+        Inventory.AddItemToBackPack(I("Stone"), 20);
+        Inventory.AddItemToBackPack(I("Helmet"), 1);
+
+        Tab();
+        Assert.True(Controller.isInInventory);
+        Assert.True(Windows.playerInventory.gameObject.activeInHierarchy);
+        Assert.False(Windows.chestInventory.gameObject.activeInHierarchy);
+        Assert.True(GameObject.Find("CraftTab").activeInHierarchy);
+        var slots = Slots(Windows.playerInventory);
+        Assert.Equal(24, slots.Count);
+        Assert.Equal("20", slots[0].Get("itemQuantity") is TextMeshProUGUI t ? t.text : null);
+
+        Click(slots[0]);                       // pick the stones up
+        Assert.Equal("Stone", Held);
+        Click(slots[3]);                       // put them down in an empty slot
+        Click(slots[3], Key.LeftShift);        // split in two
+        Assert.Equal(("Stone", 10), (Held, HeldCount));
+        Click(slots[4]);
+        Assert.Equal("-, Wood x5, Helmet x1, Stone x10, Stone x10", Show(Inventory.bigInventory, 5));
+        Click(slots[1]);                       // wood in hand, swapped with stones
+        Click(slots[3]);
+        Assert.Equal(("Stone", 10), (Held, HeldCount));
+        Click(slots[1]);
+        Assert.Equal("-, Stone x10, Helmet x1, Wood x5, Stone x10", Show(Inventory.bigInventory, 5));
+        Assert.Equal(26, Weight);
+
+        Click(slots[2]);                       // the helmet does not fit the boots slot, but fits its own
+        Click(Gear(3));
+        Assert.Null(Gear(3).InventorySlot.ItemData);
+        Assert.Equal("Helmet", Held);
+        Click(Gear(0));
+        Assert.Equal("Helmet", Gear(0).InventorySlot.ItemData.itemName);
+        Assert.Equal(5, player.GetComponent<PlayerHability>().GetArmor());
+        Assert.Contains(RuntimeManager.Instances, r => r.path == "event:/Equip" && r.starts == 1);
+
+        Click(slots[4]);                       // stones in hand, clicked outside the windows: a bag falls
+        Mouse.current.Move(new Vector2(1650, 250));
+        Mouse.current.leftButton.Press();
+        Frame();
+        Mouse.current.leftButton.Release();
+        Assert.Null(Held);
+        ItemObject bag = Object.FindObjectsOfType<ItemObject>().Single(i => i.itemName == "Stone");
+        Assert.Equal(10, bag.quantity);
+        Assert.Equal(16, Weight);
+
+        Tab();
+        Assert.False(Controller.isInInventory);
+        Assert.False(Windows.playerInventory.gameObject.activeInHierarchy);
+        Assert.False(GameObject.Find("UI_Inventory").transform.Find("CraftTab").gameObject.activeSelf);
+        Assert.Empty(InventoryErrors());
+    }
+
+    [Fact]
+    public void J11_chest_opens_moves_both_ways_syncs_and_drops_bags()
+    {
+        StartWorld();
+        ChestInventory chest = Object.FindObjectOfType<ChestInventory>();
+        Inventory.AddItemToBackPack(I("Wood"), 12);
+        Inventory.AddItemToBackPack(I("Stone"), 7);
+
+        Interact(chest.transform.GetChild(0));
+        Assert.True(Controller.isInChest && chest.isInChest);
+        Assert.Same(chest, InventoryManager.Instance.chestInventory);
+        Assert.True(Windows.chestInventory.gameObject.activeInHierarchy && Windows.playerInventory.gameObject.activeInHierarchy);
+        Assert.True(chest.GetComponent<Animator>().GetBool("isOpen"));
+        var bag = Slots(Windows.playerInventory);
+        var box = Slots(Windows.chestInventory);
+        Assert.Equal(18, box.Count);
+
+        Click(bag[0], Key.LeftCtrl);           // wood into the chest
+        Assert.Equal("Wood x12, -", Show(chest.inventorySystem, 2));
+        Assert.Equal("-, Stone x7", Show(Inventory.bigInventory, 2));
+        Assert.Equal(new[] { "Wood" }, chest.InventoryChestItemsName);
+        Assert.Equal(new[] { 12 }, chest.InventoryChestItemsAmount);
+        Assert.Equal(new[] { 0 }, chest.InventoryChestSlotID);
+        Assert.Equal(7, Weight);
+        Click(box[0], Key.LeftCtrl);           // and back
+        Assert.Equal("-, -", Show(chest.inventorySystem, 2));
+        Assert.Equal("Wood x12, Stone x7", Show(Inventory.bigInventory, 2));
+        Assert.Empty(chest.InventoryChestItemsName);
+        Assert.Equal(19, Weight);
+        Click(bag[1], Key.LeftCtrl);
+
+        // Another player puts flint in slot 5: the synced lists rebuild the slot on this side.
+        chest.CmdAddItemNameInChestInventory("Flint");
+        chest.CmdAddItemAmountInChestInventory(4);
+        chest.CmdAddSlotIDInChestInventory(5);
+        Frame();
+        Assert.Equal("Stone x7, -, -, -, -, Flint x4", Show(chest.inventorySystem, 6));
+        Assert.Equal("4", ((TextMeshProUGUI)box[5].Get("itemQuantity")).text);
+
+        Tab();
+        Assert.False(Controller.isInChest || chest.isInChest);
+        Assert.False(Windows.chestInventory.gameObject.activeInHierarchy);
+        Assert.False(chest.GetComponent<Animator>().GetBool("isOpen"));
+
+        chest.CmdDestroyChest();               // as the hammer does
+        Frame();
+        var bags = Object.FindObjectsOfType<ItemObject>().OrderBy(i => i.itemName).Select(i => i.itemName + " x" + i.quantity);
+        Assert.Equal(new[] { "Flint x4", "Stone x7" }, bags);
+        Assert.Empty(InventoryErrors());
+    }
+
+    [Fact]
+    public void J13_crafting_lists_recipes_counts_ingredients_and_crafts()
+    {
+        StartWorld();
+        Tab();
+        Frame();
+        Transform tab = GameObject.Find("CraftTab").transform;
+        string[] Recipes() => tab.Find("CraftList").GetComponentsInChildren<DIsplayCraftUI>().Select(d => d.craftToDisplay.craftResult.itemName).ToArray();
+        string Line(int i) { var texts = tab.Find("Details/Ingredients/Ingredient" + i).GetComponentsInChildren<TextMeshProUGUI>(); return texts[0].text + " " + texts[1].text + (texts[1].color == Color.red ? " red" : ""); }
+        Button craft = tab.Find("CraftButton").GetComponent<Button>();
+
+        Assert.Equal(new[] { "Axe", "Knife", "Helmet" }, Recipes());
+        Assert.Equal("Axe", tab.Find("Details/Name").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal(("Wood 0 / 3 red", "Flint 0 / 2 red"), (Line(0), Line(1)));
+        Assert.False(craft.enabled);
+
+        Inventory.AddItemToBackPack(I("Wood"), 4);
+        Inventory.AddItemToBackPack(I("Flint"), 1);
+        Frame();
+        Assert.Equal(("Wood 4 / 3", "Flint 1 / 2 red"), (Line(0), Line(1)));
+        Assert.False(craft.enabled);
+        Inventory.AddItemToBackPack(I("Flint"), 1);
+        Frame();
+        Assert.True(craft.enabled);
+        craft.Click();
+        Frame();
+        Assert.Equal("Axe x1", Show(Inventory.inventorySystem.InventorySlots[0]));
+        Assert.Equal("Wood x1, -", Show(Inventory.bigInventory, 2));
+        Assert.Equal(("Wood 1 / 3 red", "Flint 0 / 2 red"), (Line(0), Line(1)));
+        Assert.Contains(RuntimeManager.Instances, r => r.path == "event:/Craft" && r.starts == 1);
+
+        tab.Find("CraftList").GetComponentsInChildren<Button>()[2].Click();   // the helmet: clothes sound
+        Frame();
+        Inventory.AddItemToBackPack(I("Leather"), 3);
+        Inventory.AddItemToBackPack(I("Fur"), 1);
+        Frame();
+        Assert.Equal(("Leather 3 / 3", "Fur 1 / 1"), (Line(0), Line(1)));
+        craft.Click();
+        Assert.Equal("Helmet x1", Show(Inventory.inventorySystem.InventorySlots[1]));
+        Assert.Contains(RuntimeManager.Instances, r => r.path == "event:/CraftClothes" && r.starts == 1);
+
+        Tab();                                 // at a crafting table the high recipes show too
+        GameObject table = new GameObject("CraftingTable");
+        table.transform.position = new Vector3(-4, 0, 0);
+        table.AddComponent<NetworkIdentity>();
+        table.AddComponent<buildingComponent>().componentType = buildingComponent.buildingComponentType.craftingTable;
+        table.AddComponent<BuildingObjectInteraction>();
+        GameObject model = new GameObject("TableModel") { layer = World.InteractableLayer };
+        model.transform.SetParent(table.transform, false);
+        model.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+        NetworkServer.Spawn(table);
+        Interact(model.transform);
+        Assert.True(InventoryManager.Instance.isInCraftingTable && Controller.isInInventory);
+        Assert.Equal(new[] { "Axe", "Knife", "Helmet", "Pickaxe", "Chestplate" }, Recipes());
+        Tab();
+        Assert.False(InventoryManager.Instance.isInCraftingTable);
+        Tab();
+        Frame();
+        Assert.Equal(new[] { "Axe", "Knife", "Helmet" }, Recipes());
+        Assert.Empty(InventoryErrors());
+    }
+}
