@@ -227,7 +227,7 @@ public abstract class InventoryDisplay : MonoBehaviour
                         mouseInventoryItem.ClearSlot();
                         mouseInventoryItem.UpdateMouseSlot(newSlot);
                         // meme chose que au dessus sauf que la on retire l'ancien
-                        playerInventory.AddWeightInventory(mouseInventoryItem.mouseInventorySlot.ItemData, mouseInventoryItem.mouseInventorySlot.StackSize);
+                        if (clickedSlot.InventorySlot.isInChestInventory) playerInventory.AddWeightInventory(mouseInventoryItem.mouseInventorySlot.ItemData, mouseInventoryItem.mouseInventorySlot.StackSize);
                     }
                 }
                 // swap both of them if it's not the same item

@@ -234,4 +234,99 @@ public class InventoryTests : GameTest
         Assert.Equal(new[] { "Axe", "Knife", "Helmet" }, Recipes());
         Assert.Empty(InventoryErrors());
     }
+
+    [Fact]
+    public void Stacks_fill_then_take_free_slots_locked_gear_slots_stay_free_and_a_full_inventory_refuses()
+    {
+        StartWorld();
+        Assert.True(Inventory.AddItemToBackPack(I("Wood"), 50));
+        Assert.True(Inventory.AddItemToBackPack(I("Wood"), 1));
+        Assert.Equal("Wood x50, Wood x1", Show(Inventory.bigInventory, 2));
+        Assert.True(Inventory.isInventoryContainsItemWithAmount(I("Wood"), 51));
+        Assert.False(Inventory.isInventoryContainsItemWithAmount(I("Wood"), 52));
+
+        for (int i = 0; i < 7; i++) Assert.True(Inventory.AddItemToHotbar(I("Axe"), 1));
+        Assert.Equal("Axe x1, Axe x1, Axe x1, Axe x1, Axe x1, Axe x1, -, -, -, -", Show(Inventory.inventorySystem, 10));
+        Assert.Equal("Axe x1", Show(Inventory.bigInventory.InventorySlots[2]));
+        Assert.Equal(51 + 7 * 5, Weight);
+
+        Assert.True(Inventory.AddItemToBackPack(I("Flint"), 2));
+        for (int i = 4; i < 24; i++) Assert.True(Inventory.AddItemToBackPack(I("Stone"), 50));
+        Assert.False(Inventory.AddItemToBackPack(I("Fur"), 1));
+        Assert.Equal(51 + 35 + 2 + 20 * 50, Weight);
+
+        // With the ingredients of the axe but no room left, the craft button stays off.
+        Tab();
+        Frame();
+        Assert.False(GameObject.Find("CraftButton").GetComponent<Button>().enabled);
+        Assert.True(Inventory.RemoveItem(I("Axe"), 1));
+        Frame();
+        Assert.True(GameObject.Find("CraftButton").GetComponent<Button>().enabled);
+    }
+
+    [Fact]
+    public void Clicks_merge_split_and_swap_stacks_without_changing_the_carried_weight()
+    {
+        StartWorld();
+        Inventory.AddItemToBackPack(I("Wood"), 45);
+        Inventory.AddItemToBackPack(I("Berry"), 1);
+        Inventory.AddItemToBackPack(I("Wood"), 10);
+        Tab();
+        var slots = Slots(Windows.playerInventory);
+        Assert.Equal("Wood x45, Berry x1, Wood x10", Show(Inventory.bigInventory, 3));
+
+        Click(slots[1], Key.LeftShift);        // a single item is taken whole
+        Assert.Equal(("Berry", 1), (Held, HeldCount));
+        Click(slots[1]);
+        Click(slots[2], Key.LeftShift);        // an even stack splits in halves, an odd one keeps the bigger part
+        Click(slots[3]);
+        Click(slots[3], Key.LeftShift);
+        Assert.Equal(("Wood", 2), (Held, HeldCount));
+        Click(slots[2]);                       // same item with room: merged
+        Assert.Equal("Wood x45, Berry x1, Wood x7, Wood x3", Show(Inventory.bigInventory, 4));
+        Assert.Null(Held);
+
+        Click(slots[2]);                       // same item, not enough room: the stack is filled, the rest stays in hand
+        Click(slots[0]);
+        Assert.Equal(("Wood", 2), (Held, HeldCount));
+        Assert.Equal("Wood x50", Show(Inventory.bigInventory.InventorySlots[0]));
+        Click(slots[0]);                       // onto a full stack: swapped
+        Assert.Equal(("Wood", 50), (Held, HeldCount));
+        Click(slots[1]);                       // another item: swapped
+        Assert.Equal(("Berry", 1), (Held, HeldCount));
+        Click(slots[2]);
+        Assert.Equal("Wood x2, Wood x50, Berry x1, Wood x3", Show(Inventory.bigInventory, 4));
+        Assert.Equal(56, Weight);
+    }
+
+    [Fact]
+    public void Gear_slots_take_only_their_kind_of_armour_and_the_hotbar_no_resources()
+    {
+        StartWorld();
+        Inventory.AddItemToBackPack(I("Boots"), 1);
+        Inventory.AddItemToBackPack(I("Wood"), 1);
+        Tab();
+        var slots = Slots(Windows.playerInventory);
+        var hotbar = Object.FindObjectOfType<StaticInventoryDisplay>().SlotDictionary.Keys.ToList();
+
+        Click(slots[1]);
+        Click(hotbar[0]);                      // a resource does not go in the hotbar
+        Click(Gear(3));                        // nor in a gear slot
+        Assert.Equal("Wood", Held);
+        Assert.Null(hotbar[0].InventorySlot.ItemData);
+        Click(slots[1]);
+
+        Click(slots[0]);
+        foreach (int gear in new[] { 0, 1, 2 }) Click(Gear(gear));
+        Assert.Equal("Boots", Held);
+        Assert.Equal(0, player.GetComponent<PlayerHability>().GetArmor());
+        Click(Gear(3));
+        Assert.Equal("Boots", Gear(3).InventorySlot.ItemData.itemName);
+        Assert.Equal(5, player.GetComponent<PlayerHability>().GetArmor());
+        Click(Gear(3));                        // taken off again
+        Assert.Equal(0, player.GetComponent<PlayerHability>().GetArmor());
+        Click(hotbar[0]);                      // armour may wait in the hotbar
+        Assert.Equal("Boots", hotbar[0].InventorySlot.ItemData.itemName);
+        Assert.Equal(0, player.GetComponent<PlayerHability>().GetArmor());
+    }
 }
