@@ -230,6 +230,8 @@ public static partial class World
         GameObject bag = WorldItem("", false);
         bag.name = "Bag";
         bag.GetComponent<Rigidbody>().isKinematic = false;
+        // A bag of wood or berries looks for its mesh on its first child, as those items' own prefabs keep it.
+        Obj("Model", bag.transform, layer: InteractableLayer).Add<MeshRenderer>().sharedMaterials = new[] { new Material(), OutlineMaterial() };
         return bag;
     }
     #endregion

@@ -42,7 +42,7 @@ public class InventoryTests : GameTest
     }
 
     /// <summary>Script errors raised in the inventory's own scripts.</summary>
-    static IEnumerable<string> InventoryErrors() => Host.Errors.Select(e => e.ToString()).Where(e => Regex.IsMatch(e, @" at (Inventory|PlayerInventory|Dynamic|Static|MouseItem|Chest|Craft|DIsplayCraft|SoundButtonCraft)\w*\."));
+    static IEnumerable<string> InventoryErrors() => Host.Errors.Select(e => e.ToString()).Where(e => Regex.IsMatch(e, @" at (Inventory|PlayerInventory|Dynamic|Static|MouseItem|Chest|Craft|DIsplayCraft|SoundButtonCraft|ItemObject)\w*\."));
 
     static string Held => Object.FindObjectOfType<MouseItemData>().mouseInventorySlot.ItemData?.itemName;
     static int HeldCount => Object.FindObjectOfType<MouseItemData>().mouseInventorySlot.StackSize;
@@ -105,15 +105,16 @@ public class InventoryTests : GameTest
         Assert.Equal(5, player.GetComponent<PlayerHability>().GetArmor());
         Assert.Contains(RuntimeManager.Instances, r => r.path == "event:/Equip" && r.starts == 1);
 
-        Click(slots[4]);                       // stones in hand, clicked outside the windows: a bag falls
+        Click(slots[3]);                       // wood in hand, clicked outside the windows: a bag falls
         Mouse.current.Move(new Vector2(1650, 250));
         Mouse.current.leftButton.Press();
         Frame();
         Mouse.current.leftButton.Release();
         Assert.Null(Held);
-        ItemObject bag = Object.FindObjectsOfType<ItemObject>().Single(i => i.itemName == "Stone");
-        Assert.Equal(10, bag.quantity);
-        Assert.Equal(16, Weight);
+        Frame();
+        ItemObject bag = Object.FindObjectsOfType<ItemObject>().Single();
+        Assert.Equal(("Wood", 5), (bag.itemInThebag.itemName, bag.quantity));
+        Assert.Equal(21, Weight);
 
         Tab();
         Assert.False(Controller.isInInventory);
