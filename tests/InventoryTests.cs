@@ -15,7 +15,9 @@ public class InventoryTests : GameTest
     PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
     int Weight => player.GetComponent<PlayerHability>().GetWeight();
     static InventoryController Windows => Object.FindObjectOfType<InventoryController>();
+    int Armor => player.GetComponent<PlayerHability>().GetArmor();
     static Item I(string name) => World.Item(name);
+    bool Add(string item, int amount) => Inventory.AddItemToBackPack(I(item), amount);
 
     /// <summary>The Inventory action (Tab), as PlayerInput calls it.</summary>
     void Tab()
@@ -24,11 +26,10 @@ public class InventoryTests : GameTest
         Frame();
     }
 
-    /// <summary>The slot widgets of an open window, in slot order.</summary>
     static List<InventorySlotUI> Slots(DynamicInventory window) => window.SlotDictionary.Keys.ToList();
     static InventorySlotUI Gear(int i) => Object.FindObjectOfType<StaticInventoryDisplay>().SlotDictionary.Keys.ElementAt(6 + i);
 
-    /// <summary>A left click on a slot, with a modifier key held if given: the mouse goes there, presses, releases.</summary>
+    /// <summary>A left click on a slot (a modifier key held if given): the mouse goes there, presses, releases.</summary>
     static void Click(InventorySlotUI slot, Key modifier = Key.None)
     {
         if (modifier != Key.None) Keyboard.current.Press(modifier);
@@ -37,16 +38,16 @@ public class InventoryTests : GameTest
         Frame();
         Mouse.current.leftButton.Release();
         slot.GetComponent<Button>().Click();
-        Frame();
         if (modifier != Key.None) Keyboard.current.Release(modifier);
     }
 
-    /// <summary>Script errors raised in the inventory's own scripts.</summary>
+    /// <summary>Script errors raised in the inventory's scripts.</summary>
     static IEnumerable<string> InventoryErrors() => Host.Errors.Select(e => e.ToString()).Where(e => Regex.IsMatch(e, @" at (Inventory|PlayerInventory|Dynamic|Static|MouseItem|Chest|Craft|DIsplayCraft|SoundButtonCraft|ItemObject)\w*\."));
 
     static string Held => Object.FindObjectOfType<MouseItemData>().mouseInventorySlot.ItemData?.itemName;
     static int HeldCount => Object.FindObjectOfType<MouseItemData>().mouseInventorySlot.StackSize;
     static string Show(InventorySlot s) => s.ItemData == null ? "-" : s.ItemData.itemName + " x" + s.StackSize;
+    static string Synced(ChestInventory c) => string.Join(", ", c.InventoryChestItemsName.Select((n, i) => $"{n} x{c.InventoryChestItemsAmount[i]} @{c.InventoryChestSlotID[i]}"));
     static string Show(InventorySystem inv, int n) => string.Join(", ", inv.InventorySlots.Take(n).Select(Show));
 
     /// <summary>The player turns to an object on the interactable layer and interacts with it.</summary>
@@ -62,16 +63,16 @@ public class InventoryTests : GameTest
     public void J10_inventory_stacks_weighs_opens_moves_splits_swaps_equips_and_drops()
     {
         StartWorld();
-        Inventory.AddItemToBackPack(I("Wood"), 30);
-        Inventory.AddItemToBackPack(I("Wood"), 15);
-        Inventory.AddItemToBackPack(I("Wood"), 10);
+        Add("Wood", 30);
+        Add("Wood", 15);
+        Add("Wood", 10);
         Assert.Equal("Wood x45, Wood x10, -", Show(Inventory.bigInventory, 3));
         Assert.Equal(55, Weight);
         Inventory.RemoveItem(I("Wood"), 50);
         Assert.Equal("-, Wood x5, -", Show(Inventory.bigInventory, 3));
         Assert.Equal(5, Weight);
-        Inventory.AddItemToBackPack(I("Stone"), 20);
-        Inventory.AddItemToBackPack(I("Helmet"), 1);
+        Add("Stone", 20);
+        Add("Helmet", 1);
 
         Tab();
         Assert.True(Controller.isInInventory);
@@ -80,7 +81,7 @@ public class InventoryTests : GameTest
         Assert.True(GameObject.Find("CraftTab").activeInHierarchy);
         var slots = Slots(Windows.playerInventory);
         Assert.Equal(24, slots.Count);
-        Assert.Equal("20", slots[0].Get("itemQuantity") is TextMeshProUGUI t ? t.text : null);
+        Assert.Equal("20", ((TextMeshProUGUI)slots[0].Get("itemQuantity")).text);
 
         Click(slots[0]);                       // pick the stones up
         Assert.Equal("Stone", Held);
@@ -102,7 +103,7 @@ public class InventoryTests : GameTest
         Assert.Equal("Helmet", Held);
         Click(Gear(0));
         Assert.Equal("Helmet", Gear(0).InventorySlot.ItemData.itemName);
-        Assert.Equal(5, player.GetComponent<PlayerHability>().GetArmor());
+        Assert.Equal(5, Armor);
         Assert.Contains(RuntimeManager.Instances, r => r.path == "event:/Equip" && r.starts == 1);
 
         Click(slots[3]);                       // wood in hand, clicked outside the windows: a bag falls
@@ -128,8 +129,8 @@ public class InventoryTests : GameTest
     {
         StartWorld();
         ChestInventory chest = Object.FindObjectOfType<ChestInventory>();
-        Inventory.AddItemToBackPack(I("Wood"), 12);
-        Inventory.AddItemToBackPack(I("Stone"), 7);
+        Add("Wood", 12);
+        Add("Stone", 7);
 
         Interact(chest.transform.GetChild(0));
         Assert.True(Controller.isInChest && chest.isInChest);
@@ -143,14 +144,12 @@ public class InventoryTests : GameTest
         Click(bag[0], Key.LeftCtrl);           // wood into the chest
         Assert.Equal("Wood x12, -", Show(chest.inventorySystem, 2));
         Assert.Equal("-, Stone x7", Show(Inventory.bigInventory, 2));
-        Assert.Equal(new[] { "Wood" }, chest.InventoryChestItemsName);
-        Assert.Equal(new[] { 12 }, chest.InventoryChestItemsAmount);
-        Assert.Equal(new[] { 0 }, chest.InventoryChestSlotID);
+        Assert.Equal("Wood x12 @0", Synced(chest));
         Assert.Equal(7, Weight);
         Click(box[0], Key.LeftCtrl);           // and back
         Assert.Equal("-, -", Show(chest.inventorySystem, 2));
         Assert.Equal("Wood x12, Stone x7", Show(Inventory.bigInventory, 2));
-        Assert.Empty(chest.InventoryChestItemsName);
+        Assert.Equal("", Synced(chest));
         Assert.Equal(19, Weight);
         Click(bag[1], Key.LeftCtrl);
 
@@ -160,6 +159,7 @@ public class InventoryTests : GameTest
         chest.CmdAddSlotIDInChestInventory(5);
         Frame();
         Assert.Equal("Stone x7, -, -, -, -, Flint x4", Show(chest.inventorySystem, 6));
+        Assert.Equal("Stone x7 @0, Flint x4 @5", Synced(chest));
         Assert.Equal("4", ((TextMeshProUGUI)box[5].Get("itemQuantity")).text);
 
         Tab();
@@ -190,12 +190,12 @@ public class InventoryTests : GameTest
         Assert.Equal(("Wood 0 / 3 red", "Flint 0 / 2 red"), (Line(0), Line(1)));
         Assert.False(craft.enabled);
 
-        Inventory.AddItemToBackPack(I("Wood"), 4);
-        Inventory.AddItemToBackPack(I("Flint"), 1);
+        Add("Wood", 4);
+        Add("Flint", 1);
         Frame();
         Assert.Equal(("Wood 4 / 3", "Flint 1 / 2 red"), (Line(0), Line(1)));
         Assert.False(craft.enabled);
-        Inventory.AddItemToBackPack(I("Flint"), 1);
+        Add("Flint", 1);
         Frame();
         Assert.True(craft.enabled);
         craft.Click();
@@ -207,8 +207,8 @@ public class InventoryTests : GameTest
 
         tab.Find("CraftList").GetComponentsInChildren<Button>()[2].Click();   // the helmet: clothes sound
         Frame();
-        Inventory.AddItemToBackPack(I("Leather"), 3);
-        Inventory.AddItemToBackPack(I("Fur"), 1);
+        Add("Leather", 3);
+        Add("Fur", 1);
         Frame();
         Assert.Equal(("Leather 3 / 3", "Fur 1 / 1"), (Line(0), Line(1)));
         craft.Click();
@@ -216,14 +216,13 @@ public class InventoryTests : GameTest
         Assert.Contains(RuntimeManager.Instances, r => r.path == "event:/CraftClothes" && r.starts == 1);
 
         Tab();                                 // at a crafting table the high recipes show too
-        GameObject table = new GameObject("CraftingTable");
+        GameObject table = Build.Obj("CraftingTable");
         table.transform.position = new Vector3(-4, 0, 0);
-        table.AddComponent<NetworkIdentity>();
-        table.AddComponent<buildingComponent>().componentType = buildingComponent.buildingComponentType.craftingTable;
-        table.AddComponent<BuildingObjectInteraction>();
-        GameObject model = new GameObject("TableModel") { layer = World.InteractableLayer };
-        model.transform.SetParent(table.transform, false);
-        model.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
+        table.Add<NetworkIdentity>();
+        table.Add<buildingComponent>().componentType = buildingComponent.buildingComponentType.craftingTable;
+        table.Add<BuildingObjectInteraction>();
+        GameObject model = Build.Obj("TableModel", table.transform, layer: World.InteractableLayer);
+        model.Add<BoxCollider>().center = new Vector3(0, 0.5f, 0);
         NetworkServer.Spawn(table);
         Interact(model.transform);
         Assert.True(InventoryManager.Instance.isInCraftingTable && Controller.isInInventory);
@@ -240,8 +239,8 @@ public class InventoryTests : GameTest
     public void Stacks_fill_then_take_free_slots_locked_gear_slots_stay_free_and_a_full_inventory_refuses()
     {
         StartWorld();
-        Assert.True(Inventory.AddItemToBackPack(I("Wood"), 50));
-        Assert.True(Inventory.AddItemToBackPack(I("Wood"), 1));
+        Assert.True(Add("Wood", 50));
+        Assert.True(Add("Wood", 1));
         Assert.Equal("Wood x50, Wood x1", Show(Inventory.bigInventory, 2));
         Assert.True(Inventory.isInventoryContainsItemWithAmount(I("Wood"), 51));
         Assert.False(Inventory.isInventoryContainsItemWithAmount(I("Wood"), 52));
@@ -251,9 +250,9 @@ public class InventoryTests : GameTest
         Assert.Equal("Axe x1", Show(Inventory.bigInventory.InventorySlots[2]));
         Assert.Equal(51 + 7 * 5, Weight);
 
-        Assert.True(Inventory.AddItemToBackPack(I("Flint"), 2));
-        for (int i = 4; i < 24; i++) Assert.True(Inventory.AddItemToBackPack(I("Stone"), 50));
-        Assert.False(Inventory.AddItemToBackPack(I("Fur"), 1));
+        Assert.True(Add("Flint", 2));
+        for (int i = 4; i < 24; i++) Assert.True(Add("Stone", 50));
+        Assert.False(Add("Fur", 1));
         Assert.Equal(51 + 35 + 2 + 20 * 50, Weight);
 
         // With the ingredients of the axe but no room left, the craft button stays off.
@@ -269,9 +268,9 @@ public class InventoryTests : GameTest
     public void Clicks_merge_split_and_swap_stacks_without_changing_the_carried_weight()
     {
         StartWorld();
-        Inventory.AddItemToBackPack(I("Wood"), 45);
-        Inventory.AddItemToBackPack(I("Berry"), 1);
-        Inventory.AddItemToBackPack(I("Wood"), 10);
+        Add("Wood", 45);
+        Add("Berry", 1);
+        Add("Wood", 10);
         Tab();
         var slots = Slots(Windows.playerInventory);
         Assert.Equal("Wood x45, Berry x1, Wood x10", Show(Inventory.bigInventory, 3));
@@ -304,8 +303,8 @@ public class InventoryTests : GameTest
     public void Gear_slots_take_only_their_kind_of_armour_and_the_hotbar_no_resources()
     {
         StartWorld();
-        Inventory.AddItemToBackPack(I("Boots"), 1);
-        Inventory.AddItemToBackPack(I("Wood"), 1);
+        Add("Boots", 1);
+        Add("Wood", 1);
         Tab();
         var slots = Slots(Windows.playerInventory);
         var hotbar = Object.FindObjectOfType<StaticInventoryDisplay>().SlotDictionary.Keys.ToList();
@@ -320,14 +319,14 @@ public class InventoryTests : GameTest
         Click(slots[0]);
         foreach (int gear in new[] { 0, 1, 2 }) Click(Gear(gear));
         Assert.Equal("Boots", Held);
-        Assert.Equal(0, player.GetComponent<PlayerHability>().GetArmor());
+        Assert.Equal(0, Armor);
         Click(Gear(3));
         Assert.Equal("Boots", Gear(3).InventorySlot.ItemData.itemName);
-        Assert.Equal(5, player.GetComponent<PlayerHability>().GetArmor());
+        Assert.Equal(5, Armor);
         Click(Gear(3));                        // taken off again
-        Assert.Equal(0, player.GetComponent<PlayerHability>().GetArmor());
+        Assert.Equal(0, Armor);
         Click(hotbar[0]);                      // armour may wait in the hotbar
         Assert.Equal("Boots", hotbar[0].InventorySlot.ItemData.itemName);
-        Assert.Equal(0, player.GetComponent<PlayerHability>().GetArmor());
+        Assert.Equal(0, Armor);
     }
 }
