@@ -80,7 +80,7 @@ public class InventoryTests : GameTest
         Assert.False(Windows.chestInventory.gameObject.activeInHierarchy);
         Assert.True(GameObject.Find("CraftTab").activeInHierarchy);
         var slots = Slots(Windows.playerInventory);
-        Assert.Equal(24, slots.Count);
+        Assert.Equal(20, slots.Count);
         Assert.Equal("20", ((TextMeshProUGUI)slots[0].Get("itemQuantity")).text);
 
         Click(slots[0]);                       // pick the stones up
@@ -251,9 +251,9 @@ public class InventoryTests : GameTest
         Assert.Equal(51 + 7 * 5, Weight);
 
         Assert.True(Add("Flint", 2));
-        for (int i = 4; i < 24; i++) Assert.True(Add("Stone", 50));
+        for (int i = 4; i < 20; i++) Assert.True(Add("Stone", 50));
         Assert.False(Add("Fur", 1));
-        Assert.Equal(51 + 35 + 2 + 20 * 50, Weight);
+        Assert.Equal(51 + 35 + 2 + 16 * 50, Weight);
 
         // With the ingredients of the axe but no room left, the craft button stays off.
         Tab();
