@@ -230,6 +230,8 @@ public static partial class World
         GameObject bag = WorldItem("", false);
         bag.name = "Bag";
         bag.GetComponent<Rigidbody>().isKinematic = false;
+        // A bag of wood or berries looks for its mesh on its first child, as those items' own prefabs keep it.
+        Obj("Model", bag.transform, layer: InteractableLayer).Add<MeshRenderer>().sharedMaterials = new[] { new Material(), OutlineMaterial() };
         return bag;
     }
     #endregion
@@ -458,6 +460,8 @@ public static partial class World
         ui.Add<DemoEnd>().Set("demoEndMenu", demoEnd);
 
         Bars(playerUI.transform);
+        GameObject quests = Ui("QuestTracker", playerUI.transform);
+        quests.Add<QuestInitUI>().Set("questPanel", quests).Set("listOfQuests", Ui("Quests", quests.transform));
         GameObject radial = Ui("RadialMenu", playerUI.transform);
         GameObject radialPanel = Ui("Entries", radial.transform);
         radial.Add<RadialMenu>().Set("menu", radialPanel).Set("entries", radialPanel.transform).Set("entryPrefab", RadialEntry());
