@@ -460,8 +460,6 @@ public static partial class World
         ui.Add<DemoEnd>().Set("demoEndMenu", demoEnd);
 
         Bars(playerUI.transform);
-        GameObject quests = Ui("QuestTracker", playerUI.transform);
-        quests.Add<QuestInitUI>().Set("questPanel", quests).Set("listOfQuests", Ui("Quests", quests.transform));
         GameObject radial = Ui("RadialMenu", playerUI.transform);
         GameObject radialPanel = Ui("Entries", radial.transform);
         radial.Add<RadialMenu>().Set("menu", radialPanel).Set("entries", radialPanel.transform).Set("entryPrefab", RadialEntry());

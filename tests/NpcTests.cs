@@ -223,9 +223,9 @@ public class NpcTests : GameTest
         Assert.Equal("Kill the boss", Task0("Hunt", "Description"));
         Assert.Equal("0 / 1", Task0("Hunt", "ProgressBar/Count"));
 
-        // Item tasks follow the backpack.
+        // Item tasks follow the backpack, as the craft list (shown once the inventory has opened) sees it change.
+        for (int i = 0; i < 2; i++) { Controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started)); Frame(); }
         Inventory.AddItemToBackPack(World.Item("Mushroom"), 2);
-        QuestManager.UpdateItemTasks();
         Assert.Equal("2 / 3", Task0("Mushrooms", "ProgressBar/Count"));
 
         // The boss's death completes the first objective; the NPC completes the last one.

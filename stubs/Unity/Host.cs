@@ -86,6 +86,7 @@ namespace UnityEngine
             foreach (var go in s_objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             s_objects.Clear(); s_assets.Clear(); s_awoken.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroys.Clear(); Errors.Clear();
+            s_scriptables.Clear(); // assets of the last engine are gone, as in a new session of Unity
             SceneManager.Reset(); Resources.Reset(); LayerMask.Reset();
             InputSystem.InputState.Reset();
             Time.time = 0; Time.frameCount = 0; Time.timeScale = 1;
