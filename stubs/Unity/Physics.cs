@@ -39,6 +39,8 @@ namespace UnityEngine
             Vector3 half = new Vector3(Math.Abs(s.x * scale.x), Math.Abs(s.y * scale.y), Math.Abs(s.z * scale.z)) * 0.5f;
             Quaternion inv = Quaternion.Inverse(transform.rotation);
             Vector3 o = inv * (ray.origin - transform.TransformPoint(c)), d = inv * ray.direction;
+            // As in Unity, a ray that starts inside a collider does not hit it.
+            if (Math.Abs(o.x) < half.x - 1e-4f && Math.Abs(o.y) < half.y - 1e-4f && Math.Abs(o.z) < half.z - 1e-4f) return false;
             float tmin = 0, tmax = maxDistance; int axis = -1; float sign = 0;
             for (int i = 0; i < 3; i++)
             {
@@ -133,7 +135,7 @@ namespace UnityEngine
             float bottom = center.y - height * 0.5f;
             var flags = CollisionFlags.None;
             isGrounded = false;
-            Vector3 probe = target + Vector3.up * (Math.Max(height, stepOffset) + Math.Max(0, -motion.y) + 0.01f - bottom);
+            Vector3 probe = target + Vector3.up * (bottom + Math.Max(stepOffset, -motion.y) + 0.02f);
             if (Physics.Raycast(new Ray(probe, Vector3.down), out var hit, float.MaxValue, ~0, c => !c.isTrigger && c.transform.root != transform.root))
             {
                 float feet = target.y + bottom;
