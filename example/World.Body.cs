@@ -28,7 +28,7 @@ public static partial class World
         // The spear's attack is the throw; the code knows it by its id.
         Item("Spear").id = "T_5";
 
-        foreach (var (food, buff, timer, tic) in new[] { ("Berry", 20, 10, 5), ("Meat", 40, 30, 10), ("Water", 50, 20, 0) })
+        foreach (var (food, buff, timer, tic) in new[] { ("Berry", 20, 10, 5), ("Meat", 40, 15, 10), ("Water", 50, 20, 0) })
         {
             Item item = Item(food);
             item.buff = buff;

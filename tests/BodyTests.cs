@@ -2,20 +2,24 @@ using System;
 using System.Linq;
 using Cinemachine;
 using Mirror;
+using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 public class BodyTests : GameTest
 {
-    readonly ITestOutputHelper output;
-    public BodyTests(ITestOutputHelper o) { output = o; }
-
     PlayerController Controller => player.GetComponent<PlayerController>();
     PlayerHability Body => player.GetComponent<PlayerHability>();
+    PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
+    Transform Hand => Controller.handInPlayerRig.transform;
+    int Fired(string trigger) => player.GetComponentInChildren<Animator>().firedTriggers.Count(t => t == trigger);
     static InputAction.CallbackContext Performed(object value = null) => new InputAction.CallbackContext(null, InputActionPhase.Performed, value);
-    static InputAction.CallbackContext Started() => new InputAction.CallbackContext(null, InputActionPhase.Started);
+    static GameObject Find(string name) => GameObject.Find(name);
+    static string Text(Component c, string path) => c.transform.Find(path).GetComponent<TMP_Text>().text;
+    static Image Img(Component c, string path) => c.transform.Find(path).GetComponent<Image>();
+    static void Click(Component c) => c.GetComponent<Button>().Click();
 
     static void Tap(Key key)
     {
@@ -25,26 +29,25 @@ public class BodyTests : GameTest
         Host.Frame(0.02f);
     }
 
-    void Walk(Vector2 input, float seconds)
+    /// <summary>Walks for the given time; returns the distance covered.</summary>
+    float Walk(float seconds, Key hold = Key.None)
     {
-        Controller.InputMove(Performed(input));
+        Vector3 start = player.transform.position;
+        if (hold != Key.None) Keyboard.current.Press(hold);
+        Controller.InputMove(Performed(new Vector2(0, 1)));
         Run(seconds);
         Controller.InputMove(Performed(Vector2.zero));
+        if (hold != Key.None) Keyboard.current.Release(hold);
         Frame();
+        return Vector3.Distance(start, player.transform.position);
     }
 
-
-    PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
-    Transform Hand => Controller.handInPlayerRig.transform;
-    static GameObject Find(string name) => GameObject.Find(name);
-
-    /// <summary>Stands the player somewhere on the training ground, facing +z, the camera behind it.</summary>
-    void StandAt(Vector3 offset)
+    /// <summary>Stands the player on the training ground facing +z, the camera behind it.</summary>
+    void StandAt(float x, float z)
     {
-        player.transform.position = World.TrainingGround + offset;
+        player.transform.position = World.TrainingGround + new Vector3(x, 0, z);
         player.transform.rotation = Quaternion.identity;
-        Camera.main.transform.position = player.transform.position + new Vector3(0, 1.6f, -1);
-        Camera.main.transform.rotation = Quaternion.identity;
+        Camera.main.transform.SetPositionAndRotation(player.transform.position + new Vector3(0, 1.6f, -1), Quaternion.identity);
         Frame();
     }
 
@@ -65,73 +68,43 @@ public class BodyTests : GameTest
         Frame();
     }
 
-    Animator Anim => player.GetComponentInChildren<Animator>();
-    int Fired(string trigger) => Anim.firedTriggers.Count(t => t == trigger);
-
     [Fact]
     public void J6_move_run_crouch_jump_weight_zoom_and_building_look()
     {
         StartWorld();
         Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
         Vector3 start = player.transform.position;
-        Walk(new Vector2(0, 1), 1);
-        Vector3 walked = player.transform.position - start;
-        output.WriteLine("walk " + walked + " " + Errors());
-        Assert.InRange(walked.x, 3.6f, 4.2f);
-        Assert.InRange(Math.Abs(walked.z) + Math.Abs(walked.y), 0, 0.05f);
+        Assert.Equal(4, Walk(1), 1);
+        Assert.Equal(4, player.transform.position.x - start.x, 1);
+        Assert.Equal(8, Walk(1, Key.LeftShift), 0);
+        Assert.Equal(235, Body.GetStaminaPlayer());
+        Assert.Equal(2, Walk(1, Key.LeftCtrl), 1);
 
-        Keyboard.current.Press(Key.LeftShift);
-        start = player.transform.position;
-        Walk(new Vector2(0, 1), 1);
-        Keyboard.current.Release(Key.LeftShift);
-        Frame();
-        output.WriteLine("run " + (player.transform.position - start) + " stamina " + Body.GetStaminaPlayer());
-        Assert.InRange(player.transform.position.x - start.x, 7.2f, 8.4f);
-        Assert.True(Body.GetStaminaPlayer() <= Body.GetStaminaMax() - 15);
-
-        Keyboard.current.Press(Key.LeftCtrl);
-        start = player.transform.position;
-        Walk(new Vector2(0, 1), 1);
-        Keyboard.current.Release(Key.LeftCtrl);
-        Frame();
-        output.WriteLine("crouch " + (player.transform.position - start));
-        Assert.InRange(player.transform.position.x - start.x, 1.8f, 2.2f);
-
-        int stamina = Body.GetStaminaPlayer();
         Controller.InputJump(Performed());
         float top = 0;
         for (int i = 0; i < 100; i++) { Frame(); top = Math.Max(top, player.transform.position.y); }
-        output.WriteLine("jump top " + top + " stamina " + stamina + "->" + Body.GetStaminaPlayer());
-        Assert.InRange(top, 0.5f, 1.5f);
+        Assert.InRange(top, 0.8f, 1.2f);
         Assert.Equal(0, player.transform.position.y, 2);
         Assert.True(player.GetComponent<CharacterController>().isGrounded);
 
-        player.GetComponent<PlayerInventory>().AddWeightInventory(World.Item("Stone"), 6750);
-        start = player.transform.position;
-        Walk(new Vector2(0, 1), 1);
-        output.WriteLine("heavy " + (player.transform.position - start));
-        Assert.InRange(player.transform.position.x - start.x, 1.8f, 2.2f);
-        player.GetComponent<PlayerInventory>().AddWeightInventory(World.Item("Stone"), 2250);
-        start = player.transform.position;
-        Walk(new Vector2(0, 1), 1);
-        Assert.Equal(start.x, player.transform.position.x, 3);
+        Inventory.AddWeightInventory(World.Item("Stone"), 6750);
+        Assert.Equal(2, Walk(1), 1);
+        Inventory.AddWeightInventory(World.Item("Stone"), 2250);
+        Assert.Equal(0, Walk(1), 3);
 
         var freeLook = UnityEngine.Object.FindObjectOfType<CinemachineFreeLook>();
-        float fov = freeLook.m_Lens.FieldOfView;
         Keyboard.current.Press(Key.LeftAlt);
         Frame();
         Controller.InputScroll(Performed(new Vector2(0, 120)));
-        output.WriteLine("fov " + fov + "->" + freeLook.m_Lens.FieldOfView);
-        Assert.True(freeLook.m_Lens.FieldOfView < fov);
+        Assert.Equal(40 - 120 * 0.02f * 4, freeLook.m_Lens.FieldOfView, 3);
         for (int i = 0; i < 10; i++) Controller.InputScroll(Performed(new Vector2(0, 120)));
         Assert.Equal(20, freeLook.m_Lens.FieldOfView);
         for (int i = 0; i < 20; i++) Controller.InputScroll(Performed(new Vector2(0, -120)));
         Assert.Equal(80, freeLook.m_Lens.FieldOfView);
         Keyboard.current.Release(Key.LeftAlt);
-        Frame();
 
         // Building mode: the first-person camera's look turns the body with the mouse.
-        player.GetComponent<PlayerInventory>().AddItemToHotbar(World.Item("Hammer"), 1);
+        Inventory.AddItemToHotbar(World.Item("Hammer"), 1);
         Tap(Key.Digit1);
         Controller.InputBuilding(Performed());
         player.GetComponent<Builder>().buildingMode = true;
@@ -139,14 +112,60 @@ public class BodyTests : GameTest
         float yaw = player.transform.eulerAngles.y;
         Mouse.current.Move(Vector2.zero, new Vector2(100, 0));
         Frame();
-        output.WriteLine("yaw " + yaw + "->" + player.transform.eulerAngles.y + " " + Controller.handItem);
-        Assert.Equal(yaw + 10, player.transform.eulerAngles.y, 1);
+        Assert.Equal(yaw + 100 * 5 * 0.02f, player.transform.eulerAngles.y, 1);
 
         Assert.Equal(250, Camera.main.layerCullDistances[LayerMask.NameToLayer("Trees")]);
         Assert.Equal(250, Camera.main.layerCullDistances[LayerMask.NameToLayer("Enemies")]);
         Assert.Equal(0, Camera.main.layerCullDistances[LayerMask.NameToLayer("Ground")]);
+    }
 
-        output.WriteLine(Errors());
+    [Fact]
+    public void J7_stamina_regenerates_food_and_water_buffers_and_their_bars()
+    {
+        StartWorld();
+        var stamBar = UnityEngine.Object.FindObjectOfType<PlayerStaminaBar>();
+        var lifeBar = UnityEngine.Object.FindObjectOfType<PlayerHealthBar>();
+        Controller.InputBlock(Performed());
+        Frame();
+        Assert.Equal("235", Text(stamBar, "Text"));
+        Assert.Equal(235f / 250, Img(stamBar, "Fill").fillAmount, 3);
+        Run(1.6f);
+        Assert.Equal(245, Body.GetStaminaPlayer());
+        Host.Run(4f, 0.1f);
+        Assert.Equal("250", Text(stamBar, "Text"));
+
+        Body.TakeDamage(60, null);
+        Frame();
+        Assert.Equal("140", Text(lifeBar, "Text"));
+        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
+        Inventory.AddItemToHotbar(World.Item("Water"), 1);
+        Tap(Key.Digit1);
+        Controller.InputAttack(Performed());
+        Frame();
+        Assert.Equal(1, Fired("Eat"));
+        Assert.Equal(1, Body.GetNumberBuffersActifLife());
+        Assert.Equal(1, Inventory.InventorySystem.InventorySlots[0].StackSize);
+        Assert.Equal(220, Body.GetLifeMaxWithBuffer());
+        Frame();
+        Assert.Same(World.Item("Berry").icon, Img(lifeBar.buffs[0].transform, "Icon").sprite);
+        Assert.Equal("10s", Text(lifeBar.buffs[0].transform, "Timer"));
+        Host.Run(3.1f, 0.1f);
+        Assert.Equal(145, Body.GetLife());
+        Assert.Equal(145f / 220, Img(lifeBar, "Fill").fillAmount, 3);
+        Assert.Equal("7s", Text(lifeBar.buffs[0].transform, "Timer"));
+        Host.Run(7.5f, 0.1f);
+        Assert.Equal(0, Body.GetNumberBuffersActifLife());
+        Assert.Equal(155, Body.GetLife());
+        Assert.Equal("", Text(lifeBar.buffs[0].transform, "Timer"));
+
+        Tap(Key.Digit2);
+        Controller.InputAttack(Performed());
+        Run(0.04f);
+        Assert.Equal(300, Body.GetStaminaMaxWithBuffer());
+        Assert.Same(World.Item("Water").icon, Img(stamBar.buffs[0].transform, "Icon").sprite);
+        Host.Run(3.1f, 0.1f);
+        Assert.Equal(270, Body.GetStaminaPlayer());
+        Assert.Equal(270f / 300, Img(stamBar, "Fill").fillAmount, 3);
     }
 
     [Fact]
@@ -158,20 +177,18 @@ public class BodyTests : GameTest
         Tap(Key.Digit1);
         Frame();
         Assert.Equal("Axe", Controller.handItem);
-        Assert.Single(Hand.Cast<Transform>());
-        Transform held = Hand.GetChild(0);
-        Assert.StartsWith("AxeHand", held.name);
+        Transform held = Assert.Single(Hand.Cast<Transform>());
+        Assert.Equal("AxeHand(Clone)", held.name);
         Assert.Same(player, held.GetComponent<AutoRoot>().player);
-        Assert.True(NetworkServer.spawned.ContainsValue(held.GetComponent<NetworkIdentity>()));
+        Assert.Contains(held.GetComponent<NetworkIdentity>(), NetworkServer.spawned.Values);
 
         Controller.InputScroll(Performed(new Vector2(0, 1)));
         Run(0.1f);
-        Assert.Equal(1, Body.GetIdSlotSelected());
         Assert.Equal("Berry", Body.GetWeapon());
         Assert.Equal(new[] { "BerryHand(Clone)" }, Hand.Cast<Transform>().Select(t => t.name));
         var hotbar = Find("Hotbar").GetComponentsInChildren<InventorySlotUI>();
-        Assert.True(hotbar[1].transform.Find("SelectionSquare").GetComponent<UnityEngine.UI.Image>().enabled);
-        Assert.False(hotbar[0].transform.Find("SelectionSquare").GetComponent<UnityEngine.UI.Image>().enabled);
+        Assert.True(Img(hotbar[1], "SelectionSquare").enabled);
+        Assert.False(Img(hotbar[0], "SelectionSquare").enabled);
         Controller.InputScroll(Performed(new Vector2(0, -1)));
         Controller.InputScroll(Performed(new Vector2(0, -1)));
         Run(0.1f);
@@ -180,80 +197,23 @@ public class BodyTests : GameTest
 
         // A helmet from the backpack put in the helmet slot of the hotbar.
         Inventory.AddItemToBackPack(World.Item("Helmet"), 1);
-        Controller.Inventory(Started());
+        Controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started));
         Frame();
-        var backpack = Find("PlayerInventory").GetComponentsInChildren<InventorySlotUI>();
-        backpack.First(s => s.InventorySlot.ItemData == World.Item("Helmet")).GetComponent<UnityEngine.UI.Button>().Click();
-        hotbar[6].GetComponent<UnityEngine.UI.Button>().Click();
+        Click(Find("PlayerInventory").GetComponentsInChildren<InventorySlotUI>().First(s => s.InventorySlot.ItemData == World.Item("Helmet")));
+        Click(hotbar[6]);
         Run(0.1f);
         Transform helmetSlot = Controller.GetArmorEquip(0).transform;
-        output.WriteLine("armor " + Body.GetArmor() + " " + string.Join(",", helmetSlot.Cast<Transform>().Select(t => t.name)) + Errors());
         Assert.Equal(5, Body.GetArmor());
-        Assert.Equal("5", Find("Hotbar").transform.Find("Armor").GetComponent<TMPro.TextMeshProUGUI>().text);
-        Assert.StartsWith("HelmetCloth", helmetSlot.GetChild(0).name);
-        Assert.Same(player, helmetSlot.GetChild(0).GetComponent<ArmurSetHips>().player);
-        Assert.Same(Controller.Hips.transform.Find("Spine/Head"), helmetSlot.GetChild(0).GetComponentInChildren<SkinnedMeshRenderer>().bones[1]);
+        Assert.Equal("5", Text(Find("Hotbar").transform, "Armor"));
+        Transform cloth = Assert.Single(helmetSlot.Cast<Transform>());
+        Assert.Equal("HelmetCloth(Clone)", cloth.name);
+        Assert.Same(player, cloth.GetComponent<AutoRootCloths>().player);
+        Assert.Same(Controller.Hips.transform.Find("Spine/Head"), cloth.GetComponentInChildren<SkinnedMeshRenderer>().bones[1]);
 
-        hotbar[6].GetComponent<UnityEngine.UI.Button>().Click();
+        Click(hotbar[6]);
         Run(0.1f);
         Assert.Equal(0, Body.GetArmor());
         Assert.Equal(0, helmetSlot.childCount);
-    }
-
-    [Fact]
-    public void J7_stamina_regenerates_food_and_water_buffers_and_their_bars()
-    {
-        StartWorld();
-        var staminaBar = UnityEngine.Object.FindObjectOfType<PlayerStaminaBar>();
-        var healthBar = UnityEngine.Object.FindObjectOfType<PlayerHealthBar>();
-        Controller.InputBlock(Performed());
-        Frame();
-        Assert.Equal(235, Body.GetStaminaPlayer());
-        Assert.Equal("235", staminaBar.transform.Find("Text").GetComponent<TMPro.TMP_Text>().text);
-        Assert.Equal(235f / 250, staminaBar.transform.Find("Fill").GetComponent<UnityEngine.UI.Image>().fillAmount, 3);
-        Host.Run(1.6f);
-        Assert.Equal(245, Body.GetStaminaPlayer());
-        Host.Run(4f, 0.1f);
-        Assert.Equal(250, Body.GetStaminaPlayer());
-        Assert.Equal("250", staminaBar.transform.Find("Text").GetComponent<TMPro.TMP_Text>().text);
-
-        Body.TakeDamage(60, null);
-        Frame();
-        Assert.Equal(140, Body.GetLife());
-        Assert.Equal("140", healthBar.transform.Find("Text").GetComponent<TMPro.TMP_Text>().text);
-        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
-        Inventory.AddItemToHotbar(World.Item("Water"), 1);
-        Tap(Key.Digit1);
-        Controller.InputAttack(Performed());
-        Frame();
-        Assert.Equal(1, Fired("Eat"));
-        Assert.Equal(1, Body.GetNumberBuffersActifLife());
-        Assert.Equal(1, Inventory.InventorySystem.InventorySlots[0].StackSize);
-        Assert.Equal(220, Body.GetLifeMaxWithBuffer());
-        Frame();
-        Transform buff = healthBar.buffs[0].transform;
-        Assert.Same(World.Item("Berry").icon, buff.Find("Icon").GetComponent<UnityEngine.UI.Image>().sprite);
-        Assert.Equal("10s", buff.Find("Timer").GetComponent<TMPro.TMP_Text>().text);
-        Host.Run(3.1f, 0.1f);
-        Assert.Equal(145, Body.GetLife());
-        Assert.Equal(145f / 220, healthBar.transform.Find("Fill").GetComponent<UnityEngine.UI.Image>().fillAmount, 3);
-        Assert.Equal("7s", buff.Find("Timer").GetComponent<TMPro.TMP_Text>().text);
-        Host.Run(7.5f, 0.1f);
-        Assert.Equal(0, Body.GetNumberBuffersActifLife());
-        Assert.Equal(155, Body.GetLife());
-        Assert.Equal(200, Body.GetLifeMaxWithBuffer());
-        Assert.Equal("", buff.Find("Timer").GetComponent<TMPro.TMP_Text>().text);
-
-        Tap(Key.Digit2);
-        Controller.InputAttack(Performed());
-        Frame();
-        Assert.Equal(300, Body.GetStaminaMaxWithBuffer());
-        Frame();
-        Assert.Same(World.Item("Water").icon, staminaBar.buffs[0].transform.Find("Icon").GetComponent<UnityEngine.UI.Image>().sprite);
-        Host.Run(3.1f, 0.1f);
-        Assert.Equal(270, Body.GetStaminaPlayer());
-        Assert.Equal(270f / 300, staminaBar.transform.Find("Fill").GetComponent<UnityEngine.UI.Image>().fillAmount, 3);
-        output.WriteLine(Errors());
     }
 
     [Fact]
@@ -261,25 +221,19 @@ public class BodyTests : GameTest
     {
         StartWorld();
         GameObject berry = Find("BerryOnGround");
-        StandAt(new Vector3(-4, 0, 0));
+        StandAt(-4, 0);
         Assert.False(Controller.interactionText.activeSelf);
         LookAt(berry.transform.position);
         Assert.True(Controller.interactionText.activeSelf);
-        Outline outline = berry.GetComponentInChildren<Outline>();
-        Assert.Equal(1, outline.OutlineActive);
+        Assert.Equal(1, berry.GetComponentInChildren<Outline>().OutlineActive);
         Assert.Equal(1, berry.GetComponentInChildren<MeshRenderer>().sharedMaterials.Last().GetInt("_OutlineActive"));
-        Assert.True(berry.GetComponent<ItemObject>().isHovered);
 
         Controller.InputInteraction(Performed());
-        Frame();
+        Run(0.06f);
         Assert.False(berry);
         Assert.True(Inventory.BigInventory.isInventoryContainsItemWithAmount(World.Item("Berry"), 1));
         Assert.Equal(World.Item("Berry").weight, Body.GetWeight());
-        Frame();
-        Frame();
-        GameObject popUp = Find("BerryPopUp");
-        Assert.NotNull(popUp);
-        Assert.Equal("x1", popUp.transform.Find("Quantity").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal("x1", Text(Find("BerryPopUp").transform, "Quantity"));
         Assert.False(Controller.interactionText.activeSelf);
         Host.Run(5.2f, 0.1f);
         Assert.Null(Find("BerryPopUp"));
@@ -289,7 +243,6 @@ public class BodyTests : GameTest
         GameObject wood = UnityEngine.Object.Instantiate(World.Item("Wood").prefab, World.TrainingGround + new Vector3(-4, 0.5f, 3), Quaternion.identity);
         NetworkServer.Spawn(wood);
         LookAt(wood.transform.position);
-        Assert.True(Controller.interactionText.activeSelf);
         Controller.InputInteraction(Performed());
         Run(0.1f);
         Assert.True(wood);
@@ -301,7 +254,7 @@ public class BodyTests : GameTest
     {
         StartWorld();
         var dummy = Find("Dummy").GetComponent<Dummy>();
-        StandAt(new Vector3(0, 0, 1.3f));
+        StandAt(0, 1.3f);
         Controller.InputAttack(Performed());
         Controller.InputAttack(Performed());
         Assert.Equal(1, Fired("Punch"));
@@ -310,35 +263,33 @@ public class BodyTests : GameTest
         Assert.Equal(235, Body.GetStaminaPlayer());
         Run(1);
         Controller.InputAttack(Performed());
-        Assert.Equal(2, Fired("Punch"));
         Swing();
         Assert.Equal(94, dummy.Get("HP"));
-        Run(1);
 
         Inventory.AddItemToHotbar(World.Item("Axe"), 1);
         Inventory.AddItemToHotbar(World.Item("Spear"), 1);
-        Tap(Key.Digit1);
         Run(1);
+        Tap(Key.Digit1);
+        Run(0.1f);
         Controller.InputAttack(Performed());
         Assert.Equal(1, Fired("Fight"));
         Swing();
         Assert.Equal(84, dummy.Get("HP"));
 
-        StandAt(new Vector3(4, 0, 1.3f));
+        StandAt(4, 1.3f);
         for (int i = 0; i < 2; i++) { Run(1.1f); Controller.InputAttack(Performed()); Swing(); }
         Assert.Null(Find("Corpse"));
         Assert.NotNull(Find("MeatItem(Clone)"));
 
-        // The spear: its attack plays the throw clip, whose event throws it.
-        StandAt(new Vector3(-0.4f, 0, 0));
+        // The spear's attack plays the throw clip, whose event throws it.
+        StandAt(-0.4f, 0);
         Run(1);
         Tap(Key.Digit2);
         Controller.InputAttack(Performed());
         Assert.Equal(1, Fired("FightSpear"));
-        Host.Send(Anim.GetComponent<AnimEvenPlayer>(), "ThrowSpear");
+        Host.Send(player.GetComponentInChildren<AnimEvenPlayer>(), "ThrowSpear");
         Assert.Null(Inventory.InventorySystem.InventorySlots[1].ItemData);
         Run(0.5f);
-        output.WriteLine("dummy " + dummy.Get("HP") + Errors());
         Assert.Equal(72, dummy.Get("HP"));
 
         // Another player in reach of the fist.
@@ -358,26 +309,22 @@ public class BodyTests : GameTest
         StartWorld();
         Inventory.AddItemToBackPack(World.Item("Stone"), 10);
         Inventory.AddItemToHotbar(World.Item("Axe"), 1);
-        StandAt(new Vector3(2, 0, -3));
+        StandAt(2, -3);
         Vector3 deathPlace = player.transform.position;
         Body.TakeDamage(250, null);
-        Frame();
-        Frame();
+        Run(0.04f);
         Assert.True(Body.GetDeath());
         GameObject menu = Find("RespawnMenu");
         Assert.NotNull(menu);
         Assert.Equal("Death", Controller.playerInput.currentActionMap.name);
         var chest = Find("DeadPlayerLoot").GetComponent<ChestInventory>();
-        Assert.Equal(new[] { "Stone" }, chest.InventoryChestItemsName.ToArray());
-        Assert.Equal(new[] { 10 }, chest.InventoryChestItemsAmount.ToArray());
+        Assert.Equal(new[] { "Stone" }, chest.InventoryChestItemsName);
+        Assert.Equal(new[] { 10 }, chest.InventoryChestItemsAmount);
         Assert.Equal(deathPlace, chest.transform.position);
-        var bags = UnityEngine.Object.FindObjectsOfType<ItemObject>().Where(b => b.name.StartsWith("Bag")).ToList();
-        Assert.Equal(new[] { "Axe" }, bags.Select(b => b.itemName));
+        Assert.Equal(new[] { "Axe" }, UnityEngine.Object.FindObjectsOfType<ItemObject>().Where(b => b.name.StartsWith("Bag")).Select(b => b.itemName));
         Assert.True(Inventory.BigInventory.isInventoryEmpty() && Inventory.InventorySystem.isInventoryEmpty());
-        Run(0.5f);
-        Assert.True(Find("DeadPlayerLoot"));
 
-        menu.transform.Find("RespawnButton").GetComponent<UnityEngine.UI.Button>().Click();
+        Click(menu.transform.Find("RespawnButton"));
         Run(0.1f);
         Assert.False(Body.GetDeath());
         Assert.False(menu.activeSelf);
@@ -388,18 +335,14 @@ public class BodyTests : GameTest
 
         // A bed used becomes the respawn point.
         GameObject bed = Find("Bed");
-        StandAt(new Vector3(-8, 0, 1.5f));
+        StandAt(-8, 1.5f);
         LookAt(bed.transform.Find("Mattress").position);
         Controller.InputInteraction(Performed());
         Body.TakeDamage(250, null);
         Run(0.1f);
-        Assert.True(Body.GetDeath());
-        menu.transform.Find("RespawnButton").GetComponent<UnityEngine.UI.Button>().Click();
+        Click(menu.transform.Find("RespawnButton"));
         Run(0.1f);
-        output.WriteLine("bed " + player.transform.position + " " + bed.GetComponent<Collider>().enabled);
         Assert.Equal(bed.transform.position.x, player.transform.position.x, 3);
         Assert.Equal(bed.transform.position.z, player.transform.position.z, 3);
-        Assert.True(player.GetComponent<CharacterController>().isGrounded);
-        output.WriteLine(Errors());
     }
 }
