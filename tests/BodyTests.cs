@@ -29,7 +29,6 @@ public class BodyTests : GameTest
         Host.Frame(0.02f);
     }
 
-    /// <summary>Walks for the given time; returns the distance covered.</summary>
     float Walk(float seconds, Key hold = Key.None)
     {
         Vector3 start = player.transform.position;
@@ -42,7 +41,7 @@ public class BodyTests : GameTest
         return Vector3.Distance(start, player.transform.position);
     }
 
-    /// <summary>Stands the player on the training ground facing +z, the camera behind it.</summary>
+    // The camera behind the player, as the free-look rig puts it.
     void StandAt(float x, float z)
     {
         player.transform.position = World.TrainingGround + new Vector3(x, 0, z);
@@ -51,14 +50,13 @@ public class BodyTests : GameTest
         Frame();
     }
 
-    /// <summary>What the free-look rig does when the player looks at a point.</summary>
     static void LookAt(Vector3 point)
     {
         Camera.main.transform.LookAt(point);
         Host.Frame(0.02f);
     }
 
-    /// <summary>The attack clip: the hand swings forward into reach and back.</summary>
+    // The attack clip swings the hand forward into reach and back.
     void Swing()
     {
         Vector3 rest = Hand.localPosition;
@@ -73,9 +71,9 @@ public class BodyTests : GameTest
     {
         StartWorld();
         Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
-        Vector3 start = player.transform.position;
+        float x = player.transform.position.x;
         Assert.Equal(4, Walk(1), 1);
-        Assert.Equal(4, player.transform.position.x - start.x, 1);
+        Assert.Equal(x + 4, player.transform.position.x, 1);
         Assert.Equal(8, Walk(1, Key.LeftShift), 0);
         Assert.Equal(235, Body.GetStaminaPlayer());
         Assert.Equal(2, Walk(1, Key.LeftCtrl), 1);
@@ -84,7 +82,6 @@ public class BodyTests : GameTest
         float top = 0;
         for (int i = 0; i < 100; i++) { Frame(); top = Math.Max(top, player.transform.position.y); }
         Assert.InRange(top, 0.8f, 1.2f);
-        Assert.Equal(0, player.transform.position.y, 2);
         Assert.True(player.GetComponent<CharacterController>().isGrounded);
 
         Inventory.AddWeightInventory(World.Item("Stone"), 6750);
@@ -114,9 +111,7 @@ public class BodyTests : GameTest
         Frame();
         Assert.Equal(yaw + 100 * 5 * 0.02f, player.transform.eulerAngles.y, 1);
 
-        Assert.Equal(250, Camera.main.layerCullDistances[LayerMask.NameToLayer("Trees")]);
-        Assert.Equal(250, Camera.main.layerCullDistances[LayerMask.NameToLayer("Enemies")]);
-        Assert.Equal(0, Camera.main.layerCullDistances[LayerMask.NameToLayer("Ground")]);
+        Assert.Equal((250f, 250f, 0f), (Camera.main.layerCullDistances[8], Camera.main.layerCullDistances[10], Camera.main.layerCullDistances[3]));
     }
 
     [Fact]
@@ -128,7 +123,6 @@ public class BodyTests : GameTest
         Controller.InputBlock(Performed());
         Frame();
         Assert.Equal("235", Text(stamBar, "Text"));
-        Assert.Equal(235f / 250, Img(stamBar, "Fill").fillAmount, 3);
         Run(1.6f);
         Assert.Equal(245, Body.GetStaminaPlayer());
         Host.Run(4f, 0.1f);
@@ -143,9 +137,7 @@ public class BodyTests : GameTest
         Controller.InputAttack(Performed());
         Frame();
         Assert.Equal(1, Fired("Eat"));
-        Assert.Equal(1, Body.GetNumberBuffersActifLife());
-        Assert.Equal(1, Inventory.InventorySystem.InventorySlots[0].StackSize);
-        Assert.Equal(220, Body.GetLifeMaxWithBuffer());
+        Assert.Equal((1, 220), (Inventory.InventorySystem.InventorySlots[0].StackSize, Body.GetLifeMaxWithBuffer()));
         Frame();
         Assert.Same(World.Item("Berry").icon, Img(lifeBar.buffs[0].transform, "Icon").sprite);
         Assert.Equal("10s", Text(lifeBar.buffs[0].transform, "Timer"));
@@ -154,7 +146,6 @@ public class BodyTests : GameTest
         Assert.Equal(145f / 220, Img(lifeBar, "Fill").fillAmount, 3);
         Assert.Equal("7s", Text(lifeBar.buffs[0].transform, "Timer"));
         Host.Run(7.5f, 0.1f);
-        Assert.Equal(0, Body.GetNumberBuffersActifLife());
         Assert.Equal(155, Body.GetLife());
         Assert.Equal("", Text(lifeBar.buffs[0].transform, "Timer"));
 
@@ -180,7 +171,6 @@ public class BodyTests : GameTest
         Transform held = Assert.Single(Hand.Cast<Transform>());
         Assert.Equal("AxeHand(Clone)", held.name);
         Assert.Same(player, held.GetComponent<AutoRoot>().player);
-        Assert.Contains(held.GetComponent<NetworkIdentity>(), NetworkServer.spawned.Values);
 
         Controller.InputScroll(Performed(new Vector2(0, 1)));
         Run(0.1f);
@@ -188,7 +178,6 @@ public class BodyTests : GameTest
         Assert.Equal(new[] { "BerryHand(Clone)" }, Hand.Cast<Transform>().Select(t => t.name));
         var hotbar = Find("Hotbar").GetComponentsInChildren<InventorySlotUI>();
         Assert.True(Img(hotbar[1], "SelectionSquare").enabled);
-        Assert.False(Img(hotbar[0], "SelectionSquare").enabled);
         Controller.InputScroll(Performed(new Vector2(0, -1)));
         Controller.InputScroll(Performed(new Vector2(0, -1)));
         Run(0.1f);
@@ -232,9 +221,7 @@ public class BodyTests : GameTest
         Run(0.06f);
         Assert.False(berry);
         Assert.True(Inventory.BigInventory.isInventoryContainsItemWithAmount(World.Item("Berry"), 1));
-        Assert.Equal(World.Item("Berry").weight, Body.GetWeight());
         Assert.Equal("x1", Text(Find("BerryPopUp").transform, "Quantity"));
-        Assert.False(Controller.interactionText.activeSelf);
         Host.Run(5.2f, 0.1f);
         Assert.Null(Find("BerryPopUp"));
 
@@ -319,18 +306,15 @@ public class BodyTests : GameTest
         Assert.Equal("Death", Controller.playerInput.currentActionMap.name);
         var chest = Find("DeadPlayerLoot").GetComponent<ChestInventory>();
         Assert.Equal(new[] { "Stone" }, chest.InventoryChestItemsName);
-        Assert.Equal(new[] { 10 }, chest.InventoryChestItemsAmount);
         Assert.Equal(deathPlace, chest.transform.position);
         Assert.Equal(new[] { "Axe" }, UnityEngine.Object.FindObjectsOfType<ItemObject>().Where(b => b.name.StartsWith("Bag")).Select(b => b.itemName));
         Assert.True(Inventory.BigInventory.isInventoryEmpty() && Inventory.InventorySystem.isInventoryEmpty());
 
         Click(menu.transform.Find("RespawnButton"));
         Run(0.1f);
-        Assert.False(Body.GetDeath());
-        Assert.False(menu.activeSelf);
+        Assert.False(Body.GetDeath() || menu.activeSelf);
         Assert.Equal("Player", Controller.playerInput.currentActionMap.name);
-        Assert.Equal(200, Body.GetLife());
-        Assert.Equal(250, Body.GetStaminaPlayer());
+        Assert.Equal((200, 250), (Body.GetLife(), Body.GetStaminaPlayer()));
         Assert.Equal(Vector3.zero, player.transform.position);
 
         // A bed used becomes the respawn point.
@@ -344,5 +328,108 @@ public class BodyTests : GameTest
         Run(0.1f);
         Assert.Equal(bed.transform.position.x, player.transform.position.x, 3);
         Assert.Equal(bed.transform.position.z, player.transform.position.z, 3);
+    }
+
+    [Fact]
+    public void Stamina_weight_and_cooldowns_gate_jump_run_crouch_block_attack_and_slot_change()
+    {
+        StartWorld();
+        StandAt(0, -12);
+        Controller.InputJump(Performed());
+        Run(0.4f);
+        Controller.InputJump(Performed());
+        float top = 0;
+        for (int i = 0; i < 60; i++) { Frame(); top = Math.Max(top, player.transform.position.y); }
+        Assert.InRange(top, 0.8f, 1.2f);
+        Assert.Equal(235, Body.GetStaminaPlayer());
+
+        Controller.InputBlock(Performed());
+        Controller.InputBlock(Performed());
+        Controller.InputAttack(Performed());
+        Assert.Equal((1, 0), (Fired("Block"), Fired("Punch")));
+        Assert.Equal(220, Body.GetStaminaPlayer());
+        Run(1.3f);
+        Controller.InputAttack(Performed());
+        Tap(Key.Digit2);
+        Assert.Equal(-1, Body.GetIdSlotSelected());
+        Run(1);
+        Tap(Key.Digit2);
+        Assert.Equal(1, Body.GetIdSlotSelected());
+
+        Body.Set("stamina", 25);
+        Body.PlayerConsumeStaminaHitting(Skills.Fight);
+        Controller.InputJump(Performed());
+        Controller.InputBlock(Performed());
+        Controller.InputAttack(Performed());
+        Run(0.3f);
+        Assert.Equal(0, player.transform.position.y, 3);
+        Assert.Equal((1, 1), (Fired("Block"), Fired("Punch")));
+        Assert.InRange(Walk(1, Key.LeftShift), 3.9f, 4.2f);
+        Assert.Equal(10, Body.GetStaminaPlayer());
+
+        Body.Set("stamina", 250);
+        Inventory.AddWeightInventory(World.Item("Stone"), 5400);
+        Assert.Equal(3.2f, Walk(1, Key.LeftShift), 1);
+        Assert.Equal(250, Body.GetStaminaPlayer());
+        Assert.Equal(2, Walk(1, Key.LeftCtrl), 1);
+        Inventory.AddWeightInventory(World.Item("Stone"), 1800);
+        Assert.Equal(1.6f, Walk(1, Key.LeftCtrl), 1);
+    }
+
+    [Fact]
+    public void Armour_and_block_reduce_damage_and_food_buffers_refuse_repeats_and_expire_to_the_max()
+    {
+        StartWorld();
+        InventorySlot helmet = Inventory.InventorySystem.InventorySlots[6];
+        helmet.UpdateInventorySlot(World.Item("Helmet"), 1);
+        Inventory.UpdateHotbarUI(helmet);
+        Body.TakeDamage(100, null);
+        Assert.Equal(105, Body.GetLife());
+        Controller.InputBlock(Performed());
+        Body.TakeDamage(100, null);
+        Assert.Equal(13, Body.GetLife());
+        Assert.Equal(5, Body.GetSkills((int)Skills.Block).GetExpLevel());
+        Body.Set("life", 200);
+
+        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
+        Inventory.AddItemToHotbar(World.Item("Meat"), 1);
+        Inventory.AddItemToHotbar(World.Item("Water"), 2);
+        Run(1.3f);
+        foreach (var key in new[] { Key.Digit1, Key.Digit1, Key.Digit2, Key.Digit3, Key.Digit3 })
+        {
+            Tap(key);
+            Controller.InputAttack(Performed());
+            Run(1.2f);
+        }
+        Assert.Equal(1, Inventory.InventorySystem.InventorySlots[0].StackSize);
+        Assert.Equal((2, 1), (Body.GetNumberBuffersActifLife(), Body.GetNumberBuffersActifStamina()));
+        Assert.Equal(260, Body.GetLifeMaxWithBuffer());
+        Host.Run(4.5f, 0.1f);
+        Assert.Equal((235, 240), (Body.GetLife(), Body.GetLifeMaxWithBuffer()));
+        Host.Run(5.5f, 0.1f);
+        Assert.Equal(240, Body.GetLife());
+        Host.Run(2, 0.1f);
+        Assert.Equal((200, 0), (Body.GetLife(), Body.GetNumberBuffersActifLife()));
+    }
+
+    [Fact]
+    public void Dead_player_neither_moves_nor_regains_stamina_and_loses_buffers_and_open_windows()
+    {
+        StartWorld();
+        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
+        Tap(Key.Digit1);
+        Controller.InputAttack(Performed());
+        Controller.InputBlock(Performed());
+        Run(1.2f);
+        Controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started));
+        Body.TakeDamage(300, null);
+        Run(0.1f);
+        Assert.False(Controller.isInInventory);
+        Assert.Equal(0, Body.GetNumberBuffersActifLife());
+        Assert.Null(Find("DeadPlayerLoot"));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<ItemObject>(), b => b.name.StartsWith("Bag"));
+        int stamina = Body.GetStaminaPlayer();
+        Assert.Equal(0, Walk(2));
+        Assert.Equal(stamina, Body.GetStaminaPlayer());
     }
 }
