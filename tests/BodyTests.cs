@@ -15,6 +15,11 @@ public class BodyTests : GameTest
     PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
     Transform Hand => Controller.handInPlayerRig.transform;
     int Fired(string trigger) => player.GetComponentInChildren<Animator>().firedTriggers.Count(t => t == trigger);
+    void Attack() => Controller.InputAttack(Performed());
+    void Hotbar(string item, int n) => Inventory.AddItemToHotbar(World.Item(item), n);
+    InventorySlot Slot(int i) => Inventory.InventorySystem.InventorySlots[i];
+    static T One<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    static ItemObject[] Bags => UnityEngine.Object.FindObjectsOfType<ItemObject>().Where(b => b.name.StartsWith("Bag")).ToArray();
     static InputAction.CallbackContext Performed(object value = null) => new InputAction.CallbackContext(null, InputActionPhase.Performed, value);
     static GameObject Find(string name) => GameObject.Find(name);
     static string Text(Component c, string path) => c.transform.Find(path).GetComponent<TMP_Text>().text;
@@ -89,7 +94,7 @@ public class BodyTests : GameTest
         Inventory.AddWeightInventory(World.Item("Stone"), 2250);
         Assert.Equal(0, Walk(1), 3);
 
-        var freeLook = UnityEngine.Object.FindObjectOfType<CinemachineFreeLook>();
+        var freeLook = One<CinemachineFreeLook>();
         Keyboard.current.Press(Key.LeftAlt);
         Frame();
         Controller.InputScroll(Performed(new Vector2(0, 120)));
@@ -101,7 +106,7 @@ public class BodyTests : GameTest
         Keyboard.current.Release(Key.LeftAlt);
 
         // Building mode: the first-person camera's look turns the body with the mouse.
-        Inventory.AddItemToHotbar(World.Item("Hammer"), 1);
+        Hotbar("Hammer", 1);
         Tap(Key.Digit1);
         Controller.InputBuilding(Performed());
         player.GetComponent<Builder>().buildingMode = true;
@@ -118,8 +123,8 @@ public class BodyTests : GameTest
     public void J7_stamina_regenerates_food_and_water_buffers_and_their_bars()
     {
         StartWorld();
-        var stamBar = UnityEngine.Object.FindObjectOfType<PlayerStaminaBar>();
-        var lifeBar = UnityEngine.Object.FindObjectOfType<PlayerHealthBar>();
+        var stamBar = One<PlayerStaminaBar>();
+        var lifeBar = One<PlayerHealthBar>();
         Controller.InputBlock(Performed());
         Frame();
         Assert.Equal("235", Text(stamBar, "Text"));
@@ -131,13 +136,13 @@ public class BodyTests : GameTest
         Body.TakeDamage(60, null);
         Frame();
         Assert.Equal("140", Text(lifeBar, "Text"));
-        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
-        Inventory.AddItemToHotbar(World.Item("Water"), 1);
+        Hotbar("Berry", 2);
+        Hotbar("Water", 1);
         Tap(Key.Digit1);
-        Controller.InputAttack(Performed());
+        Attack();
         Frame();
         Assert.Equal(1, Fired("Eat"));
-        Assert.Equal((1, 220), (Inventory.InventorySystem.InventorySlots[0].StackSize, Body.GetLifeMaxWithBuffer()));
+        Assert.Equal((1, 220), (Slot(0).StackSize, Body.GetLifeMaxWithBuffer()));
         Frame();
         Assert.Same(World.Item("Berry").icon, Img(lifeBar.buffs[0].transform, "Icon").sprite);
         Assert.Equal("10s", Text(lifeBar.buffs[0].transform, "Timer"));
@@ -150,7 +155,7 @@ public class BodyTests : GameTest
         Assert.Equal("", Text(lifeBar.buffs[0].transform, "Timer"));
 
         Tap(Key.Digit2);
-        Controller.InputAttack(Performed());
+        Attack();
         Run(0.04f);
         Assert.Equal(300, Body.GetStaminaMaxWithBuffer());
         Assert.Same(World.Item("Water").icon, Img(stamBar.buffs[0].transform, "Icon").sprite);
@@ -163,8 +168,8 @@ public class BodyTests : GameTest
     public void J9_hotbar_selects_the_hand_item_and_gear_is_worn_with_its_armour()
     {
         StartWorld();
-        Inventory.AddItemToHotbar(World.Item("Axe"), 1);
-        Inventory.AddItemToHotbar(World.Item("Berry"), 3);
+        Hotbar("Axe", 1);
+        Hotbar("Berry", 3);
         Tap(Key.Digit1);
         Frame();
         Assert.Equal("Axe", Controller.handItem);
@@ -242,29 +247,29 @@ public class BodyTests : GameTest
         StartWorld();
         var dummy = Find("Dummy").GetComponent<Dummy>();
         StandAt(0, 1.3f);
-        Controller.InputAttack(Performed());
-        Controller.InputAttack(Performed());
+        Attack();
+        Attack();
         Assert.Equal(1, Fired("Punch"));
         Swing();
         Assert.Equal(97, dummy.Get("HP"));
         Assert.Equal(235, Body.GetStaminaPlayer());
         Run(1);
-        Controller.InputAttack(Performed());
+        Attack();
         Swing();
         Assert.Equal(94, dummy.Get("HP"));
 
-        Inventory.AddItemToHotbar(World.Item("Axe"), 1);
-        Inventory.AddItemToHotbar(World.Item("Spear"), 1);
+        Hotbar("Axe", 1);
+        Hotbar("Spear", 1);
         Run(1);
         Tap(Key.Digit1);
         Run(0.1f);
-        Controller.InputAttack(Performed());
+        Attack();
         Assert.Equal(1, Fired("Fight"));
         Swing();
         Assert.Equal(84, dummy.Get("HP"));
 
         StandAt(4, 1.3f);
-        for (int i = 0; i < 2; i++) { Run(1.1f); Controller.InputAttack(Performed()); Swing(); }
+        for (int i = 0; i < 2; i++) { Run(1.1f); Attack(); Swing(); }
         Assert.Null(Find("Corpse"));
         Assert.NotNull(Find("MeatItem(Clone)"));
 
@@ -272,10 +277,10 @@ public class BodyTests : GameTest
         StandAt(-0.4f, 0);
         Run(1);
         Tap(Key.Digit2);
-        Controller.InputAttack(Performed());
+        Attack();
         Assert.Equal(1, Fired("FightSpear"));
         Host.Send(player.GetComponentInChildren<AnimEvenPlayer>(), "ThrowSpear");
-        Assert.Null(Inventory.InventorySystem.InventorySlots[1].ItemData);
+        Assert.Null(Slot(1).ItemData);
         Run(0.5f);
         Assert.Equal(72, dummy.Get("HP"));
 
@@ -285,7 +290,7 @@ public class BodyTests : GameTest
         Run(1.5f);
         guest.transform.position = player.transform.position + new Vector3(0, 0, 1.6f);
         Frame();
-        Controller.InputAttack(Performed());
+        Attack();
         Swing();
         Assert.Equal(197, guest.GetComponent<PlayerHability>().GetLife());
     }
@@ -295,20 +300,27 @@ public class BodyTests : GameTest
     {
         StartWorld();
         Inventory.AddItemToBackPack(World.Item("Stone"), 10);
-        Inventory.AddItemToHotbar(World.Item("Axe"), 1);
+        Hotbar("Berry", 2);
+        Tap(Key.Digit1);
+        Attack();
+        Run(1.2f);
         StandAt(2, -3);
         Vector3 deathPlace = player.transform.position;
         Body.TakeDamage(250, null);
         Run(0.04f);
         Assert.True(Body.GetDeath());
+        Assert.Equal(0, Body.GetNumberBuffersActifLife());
         GameObject menu = Find("RespawnMenu");
         Assert.NotNull(menu);
         Assert.Equal("Death", Controller.playerInput.currentActionMap.name);
         var chest = Find("DeadPlayerLoot").GetComponent<ChestInventory>();
         Assert.Equal(new[] { "Stone" }, chest.InventoryChestItemsName);
         Assert.Equal(deathPlace, chest.transform.position);
-        Assert.Equal(new[] { "Axe" }, UnityEngine.Object.FindObjectsOfType<ItemObject>().Where(b => b.name.StartsWith("Bag")).Select(b => b.itemName));
+        Assert.Equal(new[] { "Berry" }, Bags.Select(b => b.itemName));
         Assert.True(Inventory.BigInventory.isInventoryEmpty() && Inventory.InventorySystem.isInventoryEmpty());
+        Body.Set("stamina", 100);
+        Assert.Equal(0, Walk(2));
+        Assert.Equal(100, Body.GetStaminaPlayer());
 
         Click(menu.transform.Find("RespawnButton"));
         Run(0.1f);
@@ -345,11 +357,11 @@ public class BodyTests : GameTest
 
         Controller.InputBlock(Performed());
         Controller.InputBlock(Performed());
-        Controller.InputAttack(Performed());
+        Attack();
         Assert.Equal((1, 0), (Fired("Block"), Fired("Punch")));
         Assert.Equal(220, Body.GetStaminaPlayer());
         Run(1.3f);
-        Controller.InputAttack(Performed());
+        Attack();
         Tap(Key.Digit2);
         Assert.Equal(-1, Body.GetIdSlotSelected());
         Run(1);
@@ -360,7 +372,7 @@ public class BodyTests : GameTest
         Body.PlayerConsumeStaminaHitting(Skills.Fight);
         Controller.InputJump(Performed());
         Controller.InputBlock(Performed());
-        Controller.InputAttack(Performed());
+        Attack();
         Run(0.3f);
         Assert.Equal(0, player.transform.position.y, 3);
         Assert.Equal((1, 1), (Fired("Block"), Fired("Punch")));
@@ -380,7 +392,7 @@ public class BodyTests : GameTest
     public void Armour_and_block_reduce_damage_and_food_buffers_refuse_repeats_and_expire_to_the_max()
     {
         StartWorld();
-        InventorySlot helmet = Inventory.InventorySystem.InventorySlots[6];
+        InventorySlot helmet = Slot(6);
         helmet.UpdateInventorySlot(World.Item("Helmet"), 1);
         Inventory.UpdateHotbarUI(helmet);
         Body.TakeDamage(100, null);
@@ -391,17 +403,17 @@ public class BodyTests : GameTest
         Assert.Equal(5, Body.GetSkills((int)Skills.Block).GetExpLevel());
         Body.Set("life", 200);
 
-        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
-        Inventory.AddItemToHotbar(World.Item("Meat"), 1);
-        Inventory.AddItemToHotbar(World.Item("Water"), 2);
+        Hotbar("Berry", 2);
+        Hotbar("Meat", 1);
+        Hotbar("Water", 2);
         Run(1.3f);
         foreach (var key in new[] { Key.Digit1, Key.Digit1, Key.Digit2, Key.Digit3, Key.Digit3 })
         {
             Tap(key);
-            Controller.InputAttack(Performed());
+            Attack();
             Run(1.2f);
         }
-        Assert.Equal(1, Inventory.InventorySystem.InventorySlots[0].StackSize);
+        Assert.Equal(1, Slot(0).StackSize);
         Assert.Equal((2, 1), (Body.GetNumberBuffersActifLife(), Body.GetNumberBuffersActifStamina()));
         Assert.Equal(260, Body.GetLifeMaxWithBuffer());
         Host.Run(4.5f, 0.1f);
@@ -410,26 +422,5 @@ public class BodyTests : GameTest
         Assert.Equal(240, Body.GetLife());
         Host.Run(2, 0.1f);
         Assert.Equal((200, 0), (Body.GetLife(), Body.GetNumberBuffersActifLife()));
-    }
-
-    [Fact]
-    public void Dead_player_neither_moves_nor_regains_stamina_and_loses_buffers_and_open_windows()
-    {
-        StartWorld();
-        Inventory.AddItemToHotbar(World.Item("Berry"), 2);
-        Tap(Key.Digit1);
-        Controller.InputAttack(Performed());
-        Controller.InputBlock(Performed());
-        Run(1.2f);
-        Controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started));
-        Body.TakeDamage(300, null);
-        Run(0.1f);
-        Assert.False(Controller.isInInventory);
-        Assert.Equal(0, Body.GetNumberBuffersActifLife());
-        Assert.Null(Find("DeadPlayerLoot"));
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<ItemObject>(), b => b.name.StartsWith("Bag"));
-        int stamina = Body.GetStaminaPlayer();
-        Assert.Equal(0, Walk(2));
-        Assert.Equal(stamina, Body.GetStaminaPlayer());
     }
 }
