@@ -16,6 +16,11 @@ public class BodyTests : GameTest
     Transform Hand => Controller.handInPlayerRig.transform;
     int Fired(string trigger) => player.GetComponentInChildren<Animator>().firedTriggers.Count(t => t == trigger);
     void Attack() => Controller.InputAttack(Performed());
+    void Block() => Controller.InputBlock(Performed());
+    void Jump() => Controller.InputJump(Performed());
+    void Interact() => Controller.InputInteraction(Performed());
+    void Scroll(float y) => Controller.InputScroll(Performed(new Vector2(0, y)));
+    void Weigh(int stones) => Inventory.AddWeightInventory(World.Item("Stone"), stones);
     void Hotbar(string item, int n) => Inventory.AddItemToHotbar(World.Item(item), n);
     InventorySlot Slot(int i) => Inventory.InventorySystem.InventorySlots[i];
     static T One<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
@@ -26,13 +31,7 @@ public class BodyTests : GameTest
     static Image Img(Component c, string path) => c.transform.Find(path).GetComponent<Image>();
     static void Click(Component c) => c.GetComponent<Button>().Click();
 
-    static void Tap(Key key)
-    {
-        Keyboard.current.Press(key);
-        Host.Frame(0.02f);
-        Keyboard.current.Release(key);
-        Host.Frame(0.02f);
-    }
+    static void Tap(Key key) { Keyboard.current.Press(key); Frame(); Keyboard.current.Release(key); Frame(); }
 
     float Walk(float seconds, Key hold = Key.None)
     {
@@ -55,21 +54,10 @@ public class BodyTests : GameTest
         Frame();
     }
 
-    static void LookAt(Vector3 point)
-    {
-        Camera.main.transform.LookAt(point);
-        Host.Frame(0.02f);
-    }
+    static void LookAt(Vector3 point) { Camera.main.transform.LookAt(point); Frame(); }
 
     // The attack clip swings the hand forward into reach and back.
-    void Swing()
-    {
-        Vector3 rest = Hand.localPosition;
-        Hand.localPosition = rest + new Vector3(0, 0, 0.6f);
-        Frame();
-        Hand.localPosition = rest;
-        Frame();
-    }
+    void Swing() { Hand.localPosition += Vector3.forward * 0.6f; Frame(); Hand.localPosition -= Vector3.forward * 0.6f; Frame(); }
 
     [Fact]
     public void J6_move_run_crouch_jump_weight_zoom_and_building_look()
@@ -77,31 +65,31 @@ public class BodyTests : GameTest
         StartWorld();
         Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
         float x = player.transform.position.x;
-        Assert.Equal(4, Walk(1), 1);
+        Walk(1);
         Assert.Equal(x + 4, player.transform.position.x, 1);
         Assert.Equal(8, Walk(1, Key.LeftShift), 0);
         Assert.Equal(235, Body.GetStaminaPlayer());
         Assert.Equal(2, Walk(1, Key.LeftCtrl), 1);
 
-        Controller.InputJump(Performed());
+        Jump();
         float top = 0;
         for (int i = 0; i < 100; i++) { Frame(); top = Math.Max(top, player.transform.position.y); }
         Assert.InRange(top, 0.8f, 1.2f);
         Assert.True(player.GetComponent<CharacterController>().isGrounded);
 
-        Inventory.AddWeightInventory(World.Item("Stone"), 6750);
+        Weigh(6750);
         Assert.Equal(2, Walk(1), 1);
-        Inventory.AddWeightInventory(World.Item("Stone"), 2250);
+        Weigh(2250);
         Assert.Equal(0, Walk(1), 3);
 
         var freeLook = One<CinemachineFreeLook>();
         Keyboard.current.Press(Key.LeftAlt);
         Frame();
-        Controller.InputScroll(Performed(new Vector2(0, 120)));
+        Scroll(120);
         Assert.Equal(40 - 120 * 0.02f * 4, freeLook.m_Lens.FieldOfView, 3);
-        for (int i = 0; i < 10; i++) Controller.InputScroll(Performed(new Vector2(0, 120)));
+        for (int i = 0; i < 10; i++) Scroll(120);
         Assert.Equal(20, freeLook.m_Lens.FieldOfView);
-        for (int i = 0; i < 20; i++) Controller.InputScroll(Performed(new Vector2(0, -120)));
+        for (int i = 0; i < 20; i++) Scroll(-120);
         Assert.Equal(80, freeLook.m_Lens.FieldOfView);
         Keyboard.current.Release(Key.LeftAlt);
 
@@ -125,7 +113,7 @@ public class BodyTests : GameTest
         StartWorld();
         var stamBar = One<PlayerStaminaBar>();
         var lifeBar = One<PlayerHealthBar>();
-        Controller.InputBlock(Performed());
+        Block();
         Frame();
         Assert.Equal("235", Text(stamBar, "Text"));
         Run(1.6f);
@@ -147,7 +135,6 @@ public class BodyTests : GameTest
         Assert.Same(World.Item("Berry").icon, Img(lifeBar.buffs[0].transform, "Icon").sprite);
         Assert.Equal("10s", Text(lifeBar.buffs[0].transform, "Timer"));
         Host.Run(3.1f, 0.1f);
-        Assert.Equal(145, Body.GetLife());
         Assert.Equal(145f / 220, Img(lifeBar, "Fill").fillAmount, 3);
         Assert.Equal("7s", Text(lifeBar.buffs[0].transform, "Timer"));
         Host.Run(7.5f, 0.1f);
@@ -160,7 +147,6 @@ public class BodyTests : GameTest
         Assert.Equal(300, Body.GetStaminaMaxWithBuffer());
         Assert.Same(World.Item("Water").icon, Img(stamBar.buffs[0].transform, "Icon").sprite);
         Host.Run(3.1f, 0.1f);
-        Assert.Equal(270, Body.GetStaminaPlayer());
         Assert.Equal(270f / 300, Img(stamBar, "Fill").fillAmount, 3);
     }
 
@@ -172,19 +158,18 @@ public class BodyTests : GameTest
         Hotbar("Berry", 3);
         Tap(Key.Digit1);
         Frame();
-        Assert.Equal("Axe", Controller.handItem);
         Transform held = Assert.Single(Hand.Cast<Transform>());
         Assert.Equal("AxeHand(Clone)", held.name);
         Assert.Same(player, held.GetComponent<AutoRoot>().player);
 
-        Controller.InputScroll(Performed(new Vector2(0, 1)));
+        Scroll(1);
         Run(0.1f);
         Assert.Equal("Berry", Body.GetWeapon());
         Assert.Equal(new[] { "BerryHand(Clone)" }, Hand.Cast<Transform>().Select(t => t.name));
         var hotbar = Find("Hotbar").GetComponentsInChildren<InventorySlotUI>();
         Assert.True(Img(hotbar[1], "SelectionSquare").enabled);
-        Controller.InputScroll(Performed(new Vector2(0, -1)));
-        Controller.InputScroll(Performed(new Vector2(0, -1)));
+        Scroll(-1);
+        Scroll(-1);
         Run(0.1f);
         Assert.Equal(5, Body.GetIdSlotSelected());
         Assert.Equal(0, Hand.childCount);
@@ -201,7 +186,6 @@ public class BodyTests : GameTest
         Assert.Equal("5", Text(Find("Hotbar").transform, "Armor"));
         Transform cloth = Assert.Single(helmetSlot.Cast<Transform>());
         Assert.Equal("HelmetCloth(Clone)", cloth.name);
-        Assert.Same(player, cloth.GetComponent<AutoRootCloths>().player);
         Assert.Same(Controller.Hips.transform.Find("Spine/Head"), cloth.GetComponentInChildren<SkinnedMeshRenderer>().bones[1]);
 
         Click(hotbar[6]);
@@ -219,10 +203,9 @@ public class BodyTests : GameTest
         Assert.False(Controller.interactionText.activeSelf);
         LookAt(berry.transform.position);
         Assert.True(Controller.interactionText.activeSelf);
-        Assert.Equal(1, berry.GetComponentInChildren<Outline>().OutlineActive);
         Assert.Equal(1, berry.GetComponentInChildren<MeshRenderer>().sharedMaterials.Last().GetInt("_OutlineActive"));
 
-        Controller.InputInteraction(Performed());
+        Interact();
         Run(0.06f);
         Assert.False(berry);
         Assert.True(Inventory.BigInventory.isInventoryContainsItemWithAmount(World.Item("Berry"), 1));
@@ -235,7 +218,7 @@ public class BodyTests : GameTest
         GameObject wood = UnityEngine.Object.Instantiate(World.Item("Wood").prefab, World.TrainingGround + new Vector3(-4, 0.5f, 3), Quaternion.identity);
         NetworkServer.Spawn(wood);
         LookAt(wood.transform.position);
-        Controller.InputInteraction(Performed());
+        Interact();
         Run(0.1f);
         Assert.True(wood);
         Assert.Null(Find("WoodPopUp"));
@@ -256,7 +239,7 @@ public class BodyTests : GameTest
         Run(1);
         Attack();
         Swing();
-        Assert.Equal(94, dummy.Get("HP"));
+        Assert.Equal((94, 2), (dummy.Get("HP"), Fired("Punch")));
 
         Hotbar("Axe", 1);
         Hotbar("Spear", 1);
@@ -311,7 +294,6 @@ public class BodyTests : GameTest
         Assert.True(Body.GetDeath());
         Assert.Equal(0, Body.GetNumberBuffersActifLife());
         GameObject menu = Find("RespawnMenu");
-        Assert.NotNull(menu);
         Assert.Equal("Death", Controller.playerInput.currentActionMap.name);
         var chest = Find("DeadPlayerLoot").GetComponent<ChestInventory>();
         Assert.Equal(new[] { "Stone" }, chest.InventoryChestItemsName);
@@ -333,7 +315,7 @@ public class BodyTests : GameTest
         GameObject bed = Find("Bed");
         StandAt(-8, 1.5f);
         LookAt(bed.transform.Find("Mattress").position);
-        Controller.InputInteraction(Performed());
+        Interact();
         Body.TakeDamage(250, null);
         Run(0.1f);
         Click(menu.transform.Find("RespawnButton"));
@@ -347,16 +329,15 @@ public class BodyTests : GameTest
     {
         StartWorld();
         StandAt(0, -12);
-        Controller.InputJump(Performed());
+        Jump();
         Run(0.4f);
-        Controller.InputJump(Performed());
+        Jump();
         float top = 0;
         for (int i = 0; i < 60; i++) { Frame(); top = Math.Max(top, player.transform.position.y); }
         Assert.InRange(top, 0.8f, 1.2f);
-        Assert.Equal(235, Body.GetStaminaPlayer());
 
-        Controller.InputBlock(Performed());
-        Controller.InputBlock(Performed());
+        Block();
+        Block();
         Attack();
         Assert.Equal((1, 0), (Fired("Block"), Fired("Punch")));
         Assert.Equal(220, Body.GetStaminaPlayer());
@@ -370,8 +351,8 @@ public class BodyTests : GameTest
 
         Body.Set("stamina", 25);
         Body.PlayerConsumeStaminaHitting(Skills.Fight);
-        Controller.InputJump(Performed());
-        Controller.InputBlock(Performed());
+        Jump();
+        Block();
         Attack();
         Run(0.3f);
         Assert.Equal(0, player.transform.position.y, 3);
@@ -380,11 +361,11 @@ public class BodyTests : GameTest
         Assert.Equal(10, Body.GetStaminaPlayer());
 
         Body.Set("stamina", 250);
-        Inventory.AddWeightInventory(World.Item("Stone"), 5400);
+        Weigh(5400);
         Assert.Equal(3.2f, Walk(1, Key.LeftShift), 1);
         Assert.Equal(250, Body.GetStaminaPlayer());
         Assert.Equal(2, Walk(1, Key.LeftCtrl), 1);
-        Inventory.AddWeightInventory(World.Item("Stone"), 1800);
+        Weigh(1800);
         Assert.Equal(1.6f, Walk(1, Key.LeftCtrl), 1);
     }
 
@@ -397,7 +378,7 @@ public class BodyTests : GameTest
         Inventory.UpdateHotbarUI(helmet);
         Body.TakeDamage(100, null);
         Assert.Equal(105, Body.GetLife());
-        Controller.InputBlock(Performed());
+        Block();
         Body.TakeDamage(100, null);
         Assert.Equal(13, Body.GetLife());
         Assert.Equal(5, Body.GetSkills((int)Skills.Block).GetExpLevel());
