@@ -164,7 +164,7 @@ public static partial class World
         var conn = new NetworkConnectionToClient(connectionId);
         GameObject player = UnityEngine.Object.Instantiate(PlayerPrefab, Vector3.right * 2 * connectionId, Quaternion.identity);
         NetworkServer.AddPlayerForConnection(conn, player);
-        player.GetComponent<PlayerController>().username = username;
+        player.GetComponent<PlayerController>().Call("CmdSetupPlayer", username); // as the joining client sends its name
         Host.Frame(0.02f);
         return player;
     }
@@ -230,6 +230,8 @@ public static partial class World
         GameObject bag = WorldItem("", false);
         bag.name = "Bag";
         bag.GetComponent<Rigidbody>().isKinematic = false;
+        // A bag of wood or berries looks for its mesh on its first child, as those items' own prefabs keep it.
+        Obj("Model", bag.transform, layer: InteractableLayer).Add<MeshRenderer>().sharedMaterials = new[] { new Material(), OutlineMaterial() };
         return bag;
     }
     #endregion
@@ -383,7 +385,7 @@ public static partial class World
             .Set("fmodInteractableEvent", Sound("Interactable"));
         player.Add<PlayerHability>().Set("VFXGetHit", Vfx("GetHit"));
         PlayerInventory inventory = player.Add<PlayerInventory>();
-        inventory.Set("inventorySize", 10).Set("bigInventorySize", 24);
+        inventory.Set("inventorySize", 10).Set("bigInventorySize", 20);
         player.Add<Builder>();
         ChoosePlayer skin = player.Add<ChoosePlayer>();
         skin.choosePlayerSkin = ChooseSkinPlayer.DOGGO;
@@ -458,6 +460,8 @@ public static partial class World
         ui.Add<DemoEnd>().Set("demoEndMenu", demoEnd);
 
         Bars(playerUI.transform);
+        GameObject quests = Ui("QuestTracker", playerUI.transform);
+        quests.Add<QuestInitUI>().Set("questPanel", quests).Set("listOfQuests", Ui("Quests", quests.transform));
         GameObject radial = Ui("RadialMenu", playerUI.transform);
         GameObject radialPanel = Ui("Entries", radial.transform);
         radial.Add<RadialMenu>().Set("menu", radialPanel).Set("entries", radialPanel.transform).Set("entryPrefab", RadialEntry());
