@@ -38,16 +38,8 @@ public static partial class World
             item.prefab.Add<Food>();
         }
 
-        foreach (var (gear, armor) in new[] { ("Helmet", 5), ("Chestplate", 10), ("Pants", 7), ("Boots", 3) })
-        {
-            Item item = Item(gear);
-            item.armor = armor;
-            item.helmet = gear == "Helmet";
-            item.chestPlate = gear == "Chestplate";
-            item.Pants = gear == "Pants";
-            item.Boots = gear == "Boots";
-            item.prefab = Cloth(gear);
-        }
+        foreach (string gear in new[] { "Helmet", "Chestplate", "Pants", "Boots" })
+            Item(gear).prefab = Cloth(gear);
 
         berryOnGround = WorldItem("Berry", true);
         meatLoot = WorldItem("Meat", false);

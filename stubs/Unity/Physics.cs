@@ -135,8 +135,10 @@ namespace UnityEngine
             float bottom = center.y - height * 0.5f;
             var flags = CollisionFlags.None;
             isGrounded = false;
-            Vector3 probe = target + Vector3.up * (bottom + Math.Max(stepOffset, -motion.y) + 0.02f);
-            if (Physics.Raycast(new Ray(probe, Vector3.down), out var hit, float.MaxValue, ~0, c => !c.isTrigger && c.transform.root != transform.root))
+            Vector3 probe = target + Vector3.up * (Math.Max(height, stepOffset) + Math.Max(0, -motion.y) + 0.01f - bottom);
+            // Ground is what the feet can stand on: a collider whose top is above the step is a wall, not ground.
+            float reach = target.y + bottom + Math.Max(stepOffset, -motion.y) + 0.01f;
+            if (Physics.Raycast(new Ray(probe, Vector3.down), out var hit, float.MaxValue, ~0, c => !c.isTrigger && c.transform.root != transform.root && c.bounds.max.y <= reach))
             {
                 float feet = target.y + bottom;
                 if (feet <= hit.point.y + 0.001f && feet >= hit.point.y - Math.Max(stepOffset, -motion.y) - 0.01f)
