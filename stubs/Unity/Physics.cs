@@ -76,7 +76,7 @@ namespace UnityEngine
             float r = radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Max(Math.Abs(transform.lossyScale.y), Math.Abs(transform.lossyScale.z)));
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-            if (disc < 0) return false;
+            if (disc < 0 || q < 0) return false;
             float t = -b - (float)Math.Sqrt(disc);
             if (t < 0) t = q <= 0 ? 0 : -b + (float)Math.Sqrt(disc);
             if (t < 0 || t > maxDistance) return false;
