@@ -5,19 +5,19 @@ using static Build;
 
 /// <summary>
 /// The player's body: what is held in the hand and worn, the punch hitbox, the thrown spear, the loot
-/// chest left at death, the respawn button, and a training ground with a dummy, a corpse, a bed and
-/// items lying on the ground.
+/// chest left at death, the respawn button, and a training ground with a dummy, a corpse and a bed.
 /// </summary>
 public static partial class World
 {
     /// <summary>Where the body's objects stand in the world, away from the spawn point.</summary>
     public static readonly Vector3 TrainingGround = new Vector3(-20, 0, 0);
 
-    static GameObject berryOnGround, meatLoot;
+    static GameObject meatLoot;
 
     static partial void BodyAssets()
     {
-        foreach (var (tool, damage) in new[] { ("Axe", 10), ("Pickaxe", 8), ("Knife", 6), ("Spear", 12), ("Hammer", 4) })
+        // The axe, pickaxe and knife are the creatures area's (World.Creatures.cs).
+        foreach (var (tool, damage) in new[] { ("Spear", 12), ("Hammer", 4) })
         {
             Item item = Item(tool);
             item.damage = damage;
@@ -41,7 +41,6 @@ public static partial class World
         foreach (string gear in new[] { "Helmet", "Chestplate", "Pants", "Boots" })
             Item(gear).prefab = Cloth(gear);
 
-        berryOnGround = WorldItem("Berry", true);
         meatLoot = WorldItem("Meat", false);
     }
 
@@ -128,13 +127,11 @@ public static partial class World
         GameObject corpse = Obj("Corpse");
         corpse.transform.position = o + new Vector3(4, 0, 3);
         BoxCollider corpseBox = corpse.Add<BoxCollider>();
-        corpseBox.center = new Vector3(0, 0.4f, 0);
-        corpseBox.size = new Vector3(1.2f, 0.8f, 0.6f);
+        corpseBox.center = new Vector3(0, 0.5f, 0);
+        corpseBox.size = new Vector3(1.2f, 1, 0.6f);
         corpse.Add<Rigidbody>().isKinematic = true;
         meatLoot.transform.position = corpse.transform.position + new Vector3(0, 0.5f, -1);
         corpse.Add<Corpse>().Set("totalHealth", 12).Set("loots", new[] { meatLoot });
-
-        Object.Instantiate(berryOnGround, o + new Vector3(-4, 0.5f, 3), Quaternion.identity).name = "BerryOnGround";
 
         GameObject bed = Obj("Bed");
         bed.transform.position = o + new Vector3(-8, 0, 3);

@@ -159,7 +159,7 @@ public class BodyTests : GameTest
         Tap(Key.Digit1);
         Frame();
         Transform held = Assert.Single(Hand.Cast<Transform>());
-        Assert.Equal("AxeHand(Clone)", held.name);
+        Assert.Equal(World.Item("Axe").prefab.name + "(Clone)", held.name);
         Assert.Same(player, held.GetComponent<AutoRoot>().player);
 
         Scroll(1);
@@ -198,7 +198,8 @@ public class BodyTests : GameTest
     public void J12_pick_up_an_item_looked_at_with_outline_and_loot_pop_up()
     {
         StartWorld();
-        GameObject berry = Find("BerryOnGround");
+        GameObject berry = UnityEngine.Object.Instantiate(World.WorldItem("Berry", true), World.TrainingGround + new Vector3(-4, 0.5f, 3), Quaternion.identity);
+        NetworkServer.Spawn(berry);
         StandAt(-4, 0);
         Assert.False(Controller.interactionText.activeSelf);
         LookAt(berry.transform.position);
@@ -229,7 +230,7 @@ public class BodyTests : GameTest
     {
         StartWorld();
         var dummy = Find("Dummy").GetComponent<Dummy>();
-        StandAt(0, 1.3f);
+        StandAt(0, 1.6f);
         Attack();
         Attack();
         Assert.Equal(1, Fired("Punch"));
@@ -251,7 +252,7 @@ public class BodyTests : GameTest
         Swing();
         Assert.Equal(84, dummy.Get("HP"));
 
-        StandAt(4, 1.3f);
+        StandAt(4, 1.6f);
         for (int i = 0; i < 2; i++) { Run(1.1f); Attack(); Swing(); }
         Assert.Null(Find("Corpse"));
         Assert.NotNull(Find("MeatItem(Clone)"));
