@@ -340,8 +340,7 @@ public class BodyTests : GameTest
         Block();
         Block();
         Attack();
-        Assert.Equal((1, 0), (Fired("Block"), Fired("Punch")));
-        Assert.Equal(220, Body.GetStaminaPlayer());
+        Assert.Equal((1, 0, 220), (Fired("Block"), Fired("Punch"), Body.GetStaminaPlayer()));
         Run(1.3f);
         Attack();
         Tap(Key.Digit2);
@@ -374,15 +373,13 @@ public class BodyTests : GameTest
     public void Armour_and_block_reduce_damage_and_food_buffers_refuse_repeats_and_expire_to_the_max()
     {
         StartWorld();
-        InventorySlot helmet = Slot(6);
-        helmet.UpdateInventorySlot(World.Item("Helmet"), 1);
-        Inventory.UpdateHotbarUI(helmet);
+        Slot(6).UpdateInventorySlot(World.Item("Helmet"), 1);
+        Inventory.UpdateHotbarUI(Slot(6));
         Body.TakeDamage(100, null);
         Assert.Equal(105, Body.GetLife());
         Block();
         Body.TakeDamage(100, null);
-        Assert.Equal(13, Body.GetLife());
-        Assert.Equal(5, Body.GetSkills((int)Skills.Block).GetExpLevel());
+        Assert.Equal((13, 5), (Body.GetLife(), Body.GetSkills((int)Skills.Block).GetExpLevel()));
         Body.Set("life", 200);
 
         Hotbar("Berry", 2);
@@ -395,9 +392,7 @@ public class BodyTests : GameTest
             Attack();
             Run(1.2f);
         }
-        Assert.Equal(1, Slot(0).StackSize);
-        Assert.Equal((2, 1), (Body.GetNumberBuffersActifLife(), Body.GetNumberBuffersActifStamina()));
-        Assert.Equal(260, Body.GetLifeMaxWithBuffer());
+        Assert.Equal((1, 2, 1, 260), (Slot(0).StackSize, Body.GetNumberBuffersActifLife(), Body.GetNumberBuffersActifStamina(), Body.GetLifeMaxWithBuffer()));
         Host.Run(4.5f, 0.1f);
         Assert.Equal((235, 240), (Body.GetLife(), Body.GetLifeMaxWithBuffer()));
         Host.Run(5.5f, 0.1f);
