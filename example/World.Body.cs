@@ -105,13 +105,6 @@ public static partial class World
         return chest;
     }
 
-    static partial void BodyPlayerUI(GameObject ui, GameObject playerUI)
-    {
-        RespawnManager respawn = ui.GetComponent<RespawnManager>();
-        GameObject menu = ui.transform.Find("RespawnMenu").gameObject;
-        Ui("RespawnButton", menu.transform).Add<Button>().onClick.AddListener(respawn.OnRespawn);
-    }
-
     static partial void BodyWorld()
     {
         Vector3 o = TrainingGround;
