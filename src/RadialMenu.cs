@@ -16,6 +16,7 @@ public class RadialMenu : MonoBehaviour
 
     public void Open()
     {
+        menu.SetActive(true);
         foreach (Transform entry in entries)
         {
             Destroy(entry.gameObject);
@@ -30,7 +31,6 @@ public class RadialMenu : MonoBehaviour
             entry.GetComponentsInChildren<Image>()[0].sprite = piece.icon;
             entry.GetComponent<Button>().onClick.AddListener(() => Pick(piece));
         }
-        menu.SetActive(true);
     }
 
     /// <summary>

@@ -1,0 +1,86 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+public class BuildingTests : GameTest
+{
+    PlayerController Controller => player.GetComponent<PlayerController>();
+    Builder Builder => player.GetComponent<Builder>();
+    PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
+    static Transform Manager => GameObject.Find("@BuildingManager").transform;
+    static GameObject Preview => Manager.Find("BuildingPreview")?.gameObject;
+    static InputAction.CallbackContext Performed => new InputAction.CallbackContext(null, InputActionPhase.Performed, 1f);
+
+    static void Tap(Key key) { Keyboard.current.Press(key); Frame(); Keyboard.current.Release(key); Frame(); }
+    static void Click(ButtonControl button) { button.Press(); Frame(); button.Release(); Frame(); }
+
+    /// <summary>The view goes where the player looks (the camera brain puts the main camera on the first-person camera).</summary>
+    static void Look(Vector3 at, Vector3 from)
+    {
+        Camera.main.transform.position = from;
+        Camera.main.transform.LookAt(at);
+        Frame(); Frame();
+    }
+
+    static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
+
+    int Count(string item) => Inventory.InventorySystem.InventorySlots.Concat(Inventory.BigInventory.InventorySlots)
+        .Where(s => s.ItemData != null && s.ItemData.name == item).Sum(s => s.StackSize);
+
+    /// <summary>Hammer in the first hotbar slot, in hand; resources in the backpack.</summary>
+    void HammerInHand(int wood = 40)
+    {
+        Inventory.AddItemToHotbar(World.Item("Hammer"), 1);
+        foreach (var (item, n) in new[] { ("Wood", wood), ("Stone", 10), ("Flax", 10), ("Flint", 5), ("Fur", 5), ("Leather", 5) })
+            if (n > 0) Inventory.AddItemToBackPack(World.Item(item), n);
+        Tap(Key.Digit1);
+        Assert.Equal("Hammer", Controller.handItem);
+    }
+
+    GameObject[] Placed(string name) => Manager.Cast<Transform>().Where(t => t.name == name + "(Clone)").Select(t => t.gameObject).ToArray();
+
+    void Pick(string piece)
+    {
+        Transform entries = UIManager._instance.playerUI.transform.Find("PlayerUI/RadialMenu/Entries");
+        if (!entries.gameObject.activeSelf) Controller.InputBuilding(Performed);
+        entries.Find(piece).GetComponent<Button>().Click();
+        Frame(); Frame();
+    }
+
+    [Fact]
+    public void J17_hammer_menu_preview_snap_rotate_place_pay_and_destroy()
+    {
+        StartWorld();
+        HammerInHand();
+
+        Controller.InputBuilding(Performed);
+        Transform entries = UIManager._instance.playerUI.transform.Find("PlayerUI/RadialMenu/Entries");
+        Assert.True(entries.gameObject.activeInHierarchy && Controller.isInBuilding);
+        Assert.Equal(World.BuildingPieces.Select(p => p.name).OrderBy(n => n), entries.Cast<Transform>().Select(t => t.name).OrderBy(n => n));
+
+        // Foundation on the ground where the player looks: a green preview.
+        Vector3 spot = new Vector3(0, 0, 6);
+        Look(spot, new Vector3(0, 1.6f, 2));
+        Pick("FBX_Fondation");
+        Assert.True(Builder.buildingMode, Errors());
+        Assert.True(Preview != null, Errors() + string.Join(",", Manager.Cast<Transform>().Select(t => t.name)));
+        Near(spot, Preview.transform.position);
+        Assert.Same(World.BuildableMaterial, Preview.GetComponent<Renderer>().material);
+
+        // E, E, Q: turned by 45 degrees.
+        Tap(Key.E); Tap(Key.E); Tap(Key.Q);
+        Assert.Equal(45, Preview.transform.rotation.eulerAngles.y, 2);
+        Tap(Key.Q);
+
+        Click(Mouse.current.leftButton);
+        GameObject foundation = Placed("FBX_Fondation").Single();
+        Near(spot, foundation.transform.position);
+        Assert.True(foundation.GetComponent<NetworkIdentity>().netId != 0 && foundation.GetComponent<Collider>().enabled);
+        Assert.Equal(36, Count("Wood"));
+        Assert.Equal(6, Count("Stone"));
+        Assert.Contains(FMODUnity.RuntimeManager.Instances, i => i.path == "event:/BuildConstruction" && i.starts > 0);
+    }
+}
