@@ -25,13 +25,13 @@ public static partial class World
         PreviewMaterial = new Material { name = "Transparent", color = new Color(1, 1, 1, 0.5f) };
 
         // Floors and foundations: four top edges where a wall stands (A to the wall's B) or a neighbour lies.
-        Piece("FBX_Fondation", buildingComponent.buildingComponentType.floorFoundation, new Vector3(4, 0.5f, 4), false, ("Wood", 4), ("Stone", 4));
-        Piece("FBX_Sol", buildingComponent.buildingComponentType.floor, new Vector3(4, 0.2f, 4), true, ("Wood", 4));
+        Piece("FBX_Fondation", buildingComponent.buildingComponentType.floorFoundation, new Vector3(3, 0.5f, 3), false, ("Wood", 4), ("Stone", 4));
+        Piece("FBX_Sol", buildingComponent.buildingComponentType.floor, new Vector3(3, 0.2f, 3), true, ("Wood", 4));
         // Walls: their bottom joins a floor edge; their top holds the wall, floor and roof above them.
-        Piece("FBX_Mur", buildingComponent.buildingComponentType.wall, new Vector3(4, 3, 0.2f), true, ("Wood", 3));
-        Piece("FBX_Mur_Fenetre", buildingComponent.buildingComponentType.wallWindow, new Vector3(4, 3, 0.2f), true, ("Wood", 3));
-        Piece("FBX_Mur_Porte", buildingComponent.buildingComponentType.wallDoor, new Vector3(4, 3, 0.2f), true, ("Wood", 3));
-        Piece("FBX_Toit_Village_paille (2)", buildingComponent.buildingComponentType.tiltedRoof, new Vector3(4, 1, 4), true, ("Wood", 2), ("Flax", 4));
+        Piece("FBX_Mur", buildingComponent.buildingComponentType.wall, new Vector3(3, 3, 0.2f), true, ("Wood", 3));
+        Piece("FBX_Mur_Fenetre", buildingComponent.buildingComponentType.wallWindow, new Vector3(3, 3, 0.2f), true, ("Wood", 3));
+        Piece("FBX_Mur_Porte", buildingComponent.buildingComponentType.wallDoor, new Vector3(3, 3, 0.2f), true, ("Wood", 3));
+        Piece("FBX_Toit_Village_paille (2)", buildingComponent.buildingComponentType.tiltedRoof, new Vector3(3, 1, 3), true, ("Wood", 2), ("Flax", 4));
         // Furniture: the model on the interactable layer is the first child.
         Piece("FBX_Coffre", buildingComponent.buildingComponentType.itemComponent, new Vector3(1, 0.8f, 0.6f), false, ("Wood", 5));
         Piece("FBX_Etabli", buildingComponent.buildingComponentType.craftingTable, new Vector3(1.5f, 1, 0.8f), false, ("Wood", 6), ("Stone", 2));

@@ -22,7 +22,7 @@ public class BuildingTests : GameTest
     {
         Camera.main.transform.position = from;
         Camera.main.transform.LookAt(at);
-        Frame(); Frame();
+        Frame(); Frame(); Frame();
     }
 
     static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
@@ -40,11 +40,13 @@ public class BuildingTests : GameTest
         Assert.Equal("Hammer", Controller.handItem);
     }
 
-    GameObject[] Placed(string name) => Manager.Cast<Transform>().Where(t => t.name == name + "(Clone)").Select(t => t.gameObject).ToArray();
+    GameObject[] Placed(string name) => Manager.Cast<Transform>().Where(t => t.name == name + "(Clone)" && t.GetComponent<NetworkIdentity>().netId != 0).Select(t => t.gameObject).ToArray();
 
     void Pick(string piece)
     {
         Transform entries = UIManager._instance.playerUI.transform.Find("PlayerUI/RadialMenu/Entries");
+        // The build key closes the building (when a piece is in hand) and opens the menu again.
+        if (!entries.gameObject.activeSelf && Controller.isInBuilding) Controller.InputBuilding(Performed);
         if (!entries.gameObject.activeSelf) Controller.InputBuilding(Performed);
         entries.Find(piece).GetComponent<Button>().Click();
         Frame(); Frame();
@@ -82,5 +84,56 @@ public class BuildingTests : GameTest
         Assert.Equal(36, Count("Wood"));
         Assert.Equal(6, Count("Stone"));
         Assert.Contains(FMODUnity.RuntimeManager.Instances, i => i.path == "event:/BuildConstruction" && i.starts > 0);
+
+        // Snapping: a foundation beside it, a window wall on its far edge, a roof on that wall, a door wall
+        // on its near edge and a door into it.
+        Pick("FBX_Fondation");
+        Look(new Vector3(1.4f, 0.25f, 6), new Vector3(1, 1.6f, 3));
+        Near(new Vector3(3, 0, 6), Preview.transform.position);
+        Click(Mouse.current.leftButton);
+        Pick("FBX_Mur_Fenetre");
+        Look(new Vector3(0.1f, 0.25f, 7.4f), new Vector3(0, 1.6f, 4));
+        Near(new Vector3(0, 1.75f, 7.5f), Preview.transform.position);
+        Click(Mouse.current.leftButton);
+        Pick("FBX_Toit_Village_paille (2)");
+        Look(new Vector3(0, 3.1f, 7.4f), new Vector3(0, 1.6f, 4));
+        Near(new Vector3(0, 4.25f, 7.5f), Preview.transform.position);
+        Click(Mouse.current.leftButton);
+        Pick("FBX_Mur_Porte");
+        Look(new Vector3(-1.4f, 0.25f, 6.1f), new Vector3(1, 1.6f, 6));
+        Near(new Vector3(-1.5f, 1.75f, 6), Preview.transform.position);
+        Assert.Equal(90, Preview.transform.rotation.eulerAngles.y, 1);
+        Click(Mouse.current.leftButton);
+        Pick("FBX_Porte");
+        Look(new Vector3(-1.4f, 1.35f, 6), new Vector3(1, 1.6f, 6));
+        Near(new Vector3(-1.5f, 1.35f, 6.5f), Preview.transform.position);
+        Click(Mouse.current.leftButton);
+        Assert.Equal(new[] { 2, 1, 1, 1, 1 }, new[] { "FBX_Fondation", "FBX_Mur_Fenetre", "FBX_Toit_Village_paille (2)", "FBX_Mur_Porte", "FBX_Porte" }.Select(n => Placed(n).Length));
+        Assert.Equal(40 - 4 * 2 - 3 * 2 - 2 - 2, Count("Wood"));
+        Assert.Equal(6, Count("Flax"));
+        Assert.All(Manager.Cast<Transform>().Skip(1).Where(t => t.name != "BuildingPreview"), t => Assert.Same(player, t.GetComponent<buildingComponent>().bComponent));
+
+        // A middle click destroys the piece looked at, with its effect and sound.
+        Look(new Vector3(3, 0.25f, 6), new Vector3(3, 1.6f, 4));
+        Click(Mouse.current.middleButton);
+        Assert.Single(Placed("FBX_Fondation"));
+        Assert.NotNull(GameObject.Find("VFXBuildingDestruction(Clone)"));
+        Assert.Contains(FMODUnity.RuntimeManager.Instances, i => i.path == "event:/BuildDestruction" && i.starts > 0);
+
+        // The build key again puts the menu away and ends building mode.
+        Controller.InputBuilding(Performed);
+        Frame();
+        Assert.False(Builder.buildingMode || Controller.isInBuilding);
+        Assert.Null(Preview);
+
+        // BuildingTest's own mode: P, numpad 2 (a floor), left click places it, middle click removes it.
+        Look(new Vector3(6, 0, 6), new Vector3(6, 1.6f, 3));
+        Tap(Key.P); Tap(Key.Numpad2);
+        Click(Mouse.current.leftButton);
+        GameObject floor = Placed("FBX_Sol").Single();
+        Assert.Equal(World.BuildingLayer, floor.layer);
+        Click(Mouse.current.middleButton);
+        Assert.Empty(Placed("FBX_Sol"));
+        Assert.Equal("", Errors());
     }
 }
