@@ -136,4 +136,59 @@ public class BuildingTests : GameTest
         Assert.Empty(Placed("FBX_Sol"));
         Assert.Equal("", Errors());
     }
+
+    GameObject Build(string piece, Vector3 at, float yaw = 0)
+    {
+        Builder.CreateBuilding(at, piece, Quaternion.Euler(0, yaw, 0));
+        Frame();
+        return Placed(piece).Last();
+    }
+
+    void Interact(Vector3 at, Vector3 from)
+    {
+        Look(at, from);
+        Controller.InputInteraction(Performed);
+        Frame();
+    }
+
+    [Fact]
+    public void J18_door_window_crafting_table_and_bed()
+    {
+        StartWorld();
+        GameObject door = Build("FBX_Porte", new Vector3(0, 1.1f, 5));
+        GameObject window = Build("FBX_Fenetre", new Vector3(3, 1.5f, 5));
+        GameObject table = Build("FBX_Etabli", new Vector3(-3, 0.5f, 5));
+        GameObject bed = Build("FBX_Lit", new Vector3(6, 0.25f, 5));
+
+        // The player stands behind the door (-z): it swings to +z, then closes back to its first rotation.
+        Interact(new Vector3(0.5f, 1.1f, 5), new Vector3(0.5f, 1.6f, 3));
+        Run(1.2f);
+        Assert.Equal(270, door.transform.rotation.eulerAngles.y, 1);
+        Assert.True(door.transform.TransformPoint(Vector3.right).z > 5.9f);
+        Interact(new Vector3(0, 1.1f, 5.5f), new Vector3(0.5f, 1.6f, 3));
+        Run(1.2f);
+        Assert.Equal(0, door.transform.rotation.eulerAngles.y, 1);
+
+        // The window folds up and opens, then closes.
+        Interact(new Vector3(3, 1.5f, 5), new Vector3(3, 1.6f, 3));
+        Run(1.2f);
+        Assert.Equal(0.1f, window.transform.localScale.y, 2);
+        Interact(new Vector3(3, 1.5f, 5), new Vector3(3, 1.6f, 3));
+        Run(1.2f);
+        Assert.Equal(1, window.transform.localScale.y, 2);
+
+        // The crafting table opens the inventory with its craft tab, at a table.
+        Interact(new Vector3(-3, 0.5f, 5), new Vector3(-3, 1.6f, 3));
+        Assert.True(Controller.isInInventory && InventoryManager.Instance.isInCraftingTable);
+        Assert.True(UIManager._instance.playerUI.transform.Find("UI_Inventory/CraftTab").gameObject.activeInHierarchy);
+        Controller.CloseInventory();
+        Assert.False(InventoryManager.Instance.isInCraftingTable);
+
+        // The bed becomes the respawn point.
+        Interact(new Vector3(6, 0.25f, 5), new Vector3(6, 1.6f, 3));
+        Transform respawn = NetworkManager.singleton.transform.GetChild(0);
+        Near(bed.transform.position, respawn.position);
+        Assert.Same(respawn, player.GetComponent<PlayerHability>().Get("m_pointRespawn"));
+        Assert.Equal("", Errors());
+    }
 }
