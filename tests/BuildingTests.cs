@@ -191,4 +191,34 @@ public class BuildingTests : GameTest
         Assert.Same(respawn, player.GetComponent<PlayerHability>().Get("m_pointRespawn"));
         Assert.Equal("", Errors());
     }
+
+    [Fact]
+    public void J19_stopping_the_host_saves_the_pieces_and_the_world_rebuilds_them()
+    {
+        StartWorld();
+        var built = new[] { Build("FBX_Fondation", new Vector3(0, 0, 6)), Build("FBX_Mur_Porte", new Vector3(0, 1.75f, 7.5f)),
+            Build("FBX_Porte", new Vector3(-0.5f, 1.35f, 7.5f)), Build("FBX_Lit", new Vector3(1, 0.5f, 6), 90) }
+            .Select(p => (p.GetComponent<buildingComponent>().buildingComponentName, p.transform.position, p.transform.rotation)).ToArray();
+        string world = SteamLobby.instance.hostAddress2;
+
+        NetworkManager.singleton.StopHost();
+        string[] lines = System.IO.File.ReadAllText(System.IO.Path.Combine(dataFolder, world, "WorldData_Building.txt")).Split('\n');
+        Assert.Equal(new[] { "", "FBX_Fondation", "4", "0", "0", "6" }, lines.Take(6));
+
+        // A new game: the save is chosen in the main menu, Play hosts that world.
+        World.Register();
+        World.Boot();
+        MainMenuManager.instance.saveNameLobby = world;
+        player = World.Play();
+        Assert.Equal(world, SteamLobby.instance.hostAddress2);
+        var rebuilt = Manager.Cast<Transform>().Skip(1).Select(t => (t.GetComponent<buildingComponent>().buildingComponentName, t.position, t.rotation)).ToArray();
+        Assert.Equal(built.Length, rebuilt.Length);
+        for (int i = 0; i < built.Length; i++)
+        {
+            Assert.Equal(built[i].buildingComponentName, rebuilt[i].buildingComponentName);
+            Near(built[i].position, rebuilt[i].position);
+            Assert.True(Quaternion.Angle(built[i].rotation, rebuilt[i].rotation) < 0.1f);
+        }
+        Assert.Equal("", Errors());
+    }
 }
