@@ -41,7 +41,7 @@ public static partial class World
         Piece("FBX_Fenetre", buildingComponent.buildingComponentType.window, new Vector3(1.2f, 1, 0.1f), true, ("Wood", 1), ("Flint", 1));
 
         Plants.Add(Plant("SeedBerry", "Berry", 3, 5));
-        Plants.Add(Plant("SeedFlax", "Flax", 2, 8));
+        Plants.Add(Plant("SeedFlax", "Flax", 2, 4));
 
         // The tool in hand, unless another area already gave it its model.
         Item("Hammer").prefab ??= HandTool("Hammer");

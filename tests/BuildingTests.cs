@@ -221,4 +221,31 @@ public class BuildingTests : GameTest
         }
         Assert.Equal("", Errors());
     }
+
+    [Fact]
+    public void J20_plant_a_seed_watch_it_grow_and_harvest_it()
+    {
+        StartWorld();
+        Look(new Vector3(2, 0, 5), new Vector3(2, 1.6f, 3));
+        Tap(Key.B); Tap(Key.Numpad2);
+        Click(Mouse.current.leftButton);
+        GameObject plant = Manager.Cast<Transform>().Single(t => t.name == "SeedFlaxPlant(Clone)" && t.GetComponent<NetworkIdentity>().netId != 0).gameObject;
+        Near(new Vector3(2, 0, 5), plant.transform.position);
+        Tap(Key.B);
+        string Phase() => string.Join("", plant.transform.Cast<Transform>().Select(t => t.gameObject.activeSelf ? "1" : "0"));
+        Assert.Equal("100", Phase());
+
+        Run(4);
+        Assert.Equal("010", Phase());
+        Assert.False(plant.GetComponent<ItemObject>().enabled);
+        Run(4);
+        Assert.Equal("001", Phase());
+        Assert.True(plant.GetComponent<ItemObject>().enabled && plant.GetComponent<CapsuleCollider>().enabled);
+
+        Interact(new Vector3(2, 0.5f, 5), new Vector3(2, 1.6f, 3));
+        Frame();
+        Assert.Equal(2, Count("Flax"));
+        Assert.False(plant);
+        Assert.Equal("", Errors());
+    }
 }
