@@ -248,4 +248,77 @@ public class BuildingTests : GameTest
         Assert.False(plant);
         Assert.Equal("", Errors());
     }
+
+    bool Green => Preview.GetComponent<Renderer>().material == World.BuildableMaterial;
+
+    [Fact]
+    public void Placing_needs_free_room_a_piece_to_join_and_the_resources()
+    {
+        StartWorld();
+        HammerInHand(wood: 8);
+        Pick("FBX_Fondation");
+        Look(new Vector3(0, 0, 6), new Vector3(0, 1.6f, 2));
+        Click(Mouse.current.leftButton);
+        Assert.Equal(4, Count("Wood"));
+
+        // Overlapping the placed foundation: red, and a click places and spends nothing.
+        Look(new Vector3(0, 0, 7.8f), new Vector3(0, 3, 10));
+        Assert.False(Green);
+        Click(Mouse.current.leftButton);
+        Assert.Single(Placed("FBX_Fondation"));
+        Assert.Equal(4, Count("Wood"));
+        Look(new Vector3(0, 0, 9.5f), new Vector3(0, 3, 12));
+        Assert.True(Green);
+
+        // A wall needs a piece to stand on: red on the ground, green on the foundation's edge.
+        Pick("FBX_Mur");
+        Look(new Vector3(3, 0, 3), new Vector3(3, 1.6f, 0));
+        Assert.False(Green);
+        Click(Mouse.current.leftButton);
+        Assert.Empty(Placed("FBX_Mur"));
+        Look(new Vector3(0.1f, 0.25f, 7.4f), new Vector3(0, 1.6f, 4));
+        Assert.True(Green);
+
+        // Two wood left for a wall of three: red, nothing placed.
+        Inventory.RemoveItem(World.Item("Wood"), 2);
+        Frame();
+        Assert.False(Green);
+        Click(Mouse.current.leftButton);
+        Assert.Empty(Placed("FBX_Mur"));
+        Assert.Equal(2, Count("Wood"));
+    }
+
+    [Fact]
+    public void Destroying_a_chest_drops_its_contents_and_a_bed_resets_the_respawn_point()
+    {
+        StartWorld();
+        GameObject chest = Build("FBX_Coffre", new Vector3(0, 0.4f, 5));
+        Build("FBX_Lit", new Vector3(3, 0.25f, 5));
+        ChestInventory box = chest.GetComponent<ChestInventory>();
+        foreach (var (item, n, slot) in new[] { ("Stone", 7, 0), ("Flint", 3, 4) })
+        {
+            box.CmdAddItemNameInChestInventory(item);
+            box.CmdAddItemAmountInChestInventory(n);
+            box.CmdAddSlotIDInChestInventory(slot);
+        }
+        Interact(new Vector3(0, 0.4f, 5), new Vector3(0, 1.6f, 3));
+        Controller.CloseInventory();
+        Interact(new Vector3(3, 0.25f, 5), new Vector3(3, 1.6f, 3));
+        Transform respawn = NetworkManager.singleton.transform.GetChild(0);
+        Near(new Vector3(3, 0.25f, 5), respawn.position);
+
+        HammerInHand();
+        Pick("FBX_Fondation");
+        Look(new Vector3(0, 0.4f, 5), new Vector3(0, 1.6f, 3));
+        Click(Mouse.current.middleButton);
+        Assert.False(chest);
+        var bags = Object.FindObjectsOfType<ItemObject>().Where(i => i.name == "Bag(Clone)").Select(i => i.itemName + " x" + i.quantity).OrderBy(b => b);
+        Assert.Equal(new[] { "Flint x3", "Stone x7" }, bags);
+
+        Look(new Vector3(3, 0.25f, 5), new Vector3(3, 1.6f, 3));
+        Click(Mouse.current.middleButton);
+        Assert.Empty(Placed("FBX_Lit"));
+        Near(new Vector3(49.04f, 1.0249715f, -344.56824f), respawn.position);
+        Assert.Equal("", Errors());
+    }
 }
