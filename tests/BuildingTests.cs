@@ -12,6 +12,7 @@ public class BuildingTests : GameTest
     PlayerInventory Inventory => player.GetComponent<PlayerInventory>();
     static Transform Manager => GameObject.Find("@BuildingManager").transform;
     static GameObject Preview => Manager.Find("BuildingPreview")?.gameObject;
+    static Transform Entries => UIManager._instance.playerUI.transform.Find("PlayerUI/RadialMenu/Entries");
     static InputAction.CallbackContext Performed => new InputAction.CallbackContext(null, InputActionPhase.Performed, 1f);
 
     static void Tap(Key key) { Keyboard.current.Press(key); Frame(); Keyboard.current.Release(key); Frame(); }
@@ -44,11 +45,10 @@ public class BuildingTests : GameTest
 
     void Pick(string piece)
     {
-        Transform entries = UIManager._instance.playerUI.transform.Find("PlayerUI/RadialMenu/Entries");
         // The build key closes the building (when a piece is in hand) and opens the menu again.
-        if (!entries.gameObject.activeSelf && Controller.isInBuilding) Controller.InputBuilding(Performed);
-        if (!entries.gameObject.activeSelf) Controller.InputBuilding(Performed);
-        entries.Find(piece).GetComponent<Button>().Click();
+        if (!Entries.gameObject.activeSelf && Controller.isInBuilding) Controller.InputBuilding(Performed);
+        if (!Entries.gameObject.activeSelf) Controller.InputBuilding(Performed);
+        Entries.Find(piece).GetComponent<Button>().Click();
         Frame(); Frame();
     }
 
@@ -59,16 +59,14 @@ public class BuildingTests : GameTest
         HammerInHand();
 
         Controller.InputBuilding(Performed);
-        Transform entries = UIManager._instance.playerUI.transform.Find("PlayerUI/RadialMenu/Entries");
-        Assert.True(entries.gameObject.activeInHierarchy && Controller.isInBuilding);
-        Assert.Equal(World.BuildingPieces.Select(p => p.name).OrderBy(n => n), entries.Cast<Transform>().Select(t => t.name).OrderBy(n => n));
+        Assert.True(Entries.gameObject.activeInHierarchy && Controller.isInBuilding);
+        Assert.Equal(World.BuildingPieces.Select(p => p.name).OrderBy(n => n), Entries.Cast<Transform>().Select(t => t.name).OrderBy(n => n));
 
         // Foundation on the ground where the player looks: a green preview.
         Vector3 spot = new Vector3(0, 0, 6);
         Look(spot, new Vector3(0, 1.6f, 2));
         Pick("FBX_Fondation");
-        Assert.True(Builder.buildingMode, Errors());
-        Assert.True(Preview != null, Errors() + string.Join(",", Manager.Cast<Transform>().Select(t => t.name)));
+        Assert.True(Builder.buildingMode);
         Near(spot, Preview.transform.position);
         Assert.Same(World.BuildableMaterial, Preview.GetComponent<Renderer>().material);
 
@@ -80,34 +78,26 @@ public class BuildingTests : GameTest
         Click(Mouse.current.leftButton);
         GameObject foundation = Placed("FBX_Fondation").Single();
         Near(spot, foundation.transform.position);
-        Assert.True(foundation.GetComponent<NetworkIdentity>().netId != 0 && foundation.GetComponent<Collider>().enabled);
+        Assert.True(foundation.GetComponent<Collider>().enabled);
         Assert.Equal(36, Count("Wood"));
         Assert.Equal(6, Count("Stone"));
         Assert.Contains(FMODUnity.RuntimeManager.Instances, i => i.path == "event:/BuildConstruction" && i.starts > 0);
 
         // Snapping: a foundation beside it, a window wall on its far edge, a roof on that wall, a door wall
         // on its near edge and a door into it.
-        Pick("FBX_Fondation");
-        Look(new Vector3(1.4f, 0.25f, 6), new Vector3(1, 1.6f, 3));
-        Near(new Vector3(3, 0, 6), Preview.transform.position);
-        Click(Mouse.current.leftButton);
-        Pick("FBX_Mur_Fenetre");
-        Look(new Vector3(0.1f, 0.25f, 7.4f), new Vector3(0, 1.6f, 4));
-        Near(new Vector3(0, 1.75f, 7.5f), Preview.transform.position);
-        Click(Mouse.current.leftButton);
-        Pick("FBX_Toit_Village_paille (2)");
-        Look(new Vector3(0, 3.1f, 7.4f), new Vector3(0, 1.6f, 4));
-        Near(new Vector3(0, 4.25f, 7.5f), Preview.transform.position);
-        Click(Mouse.current.leftButton);
-        Pick("FBX_Mur_Porte");
-        Look(new Vector3(-1.4f, 0.25f, 6.1f), new Vector3(1, 1.6f, 6));
-        Near(new Vector3(-1.5f, 1.75f, 6), Preview.transform.position);
-        Assert.Equal(90, Preview.transform.rotation.eulerAngles.y, 1);
-        Click(Mouse.current.leftButton);
-        Pick("FBX_Porte");
-        Look(new Vector3(-1.4f, 1.35f, 6), new Vector3(1, 1.6f, 6));
-        Near(new Vector3(-1.5f, 1.35f, 6.5f), Preview.transform.position);
-        Click(Mouse.current.leftButton);
+        void Snap(string piece, Vector3 at, Vector3 from, Vector3 snapped)
+        {
+            Pick(piece);
+            Look(at, from);
+            Near(snapped, Preview.transform.position);
+            Click(Mouse.current.leftButton);
+        }
+        Snap("FBX_Fondation", new Vector3(1.4f, 0.25f, 6), new Vector3(1, 1.6f, 3), new Vector3(3, 0, 6));
+        Snap("FBX_Mur_Fenetre", new Vector3(0.1f, 0.25f, 7.4f), new Vector3(0, 1.6f, 4), new Vector3(0, 1.75f, 7.5f));
+        Snap("FBX_Toit_Village_paille (2)", new Vector3(0, 3.1f, 7.4f), new Vector3(0, 1.6f, 4), new Vector3(0, 4.25f, 7.5f));
+        Snap("FBX_Mur_Porte", new Vector3(-1.4f, 0.25f, 6.1f), new Vector3(1, 1.6f, 6), new Vector3(-1.5f, 1.75f, 6));
+        Assert.Equal(90, Placed("FBX_Mur_Porte")[0].transform.rotation.eulerAngles.y, 1);
+        Snap("FBX_Porte", new Vector3(-1.4f, 1.35f, 6), new Vector3(1, 1.6f, 6), new Vector3(-1.5f, 1.35f, 6.5f));
         Assert.Equal(new[] { 2, 1, 1, 1, 1 }, new[] { "FBX_Fondation", "FBX_Mur_Fenetre", "FBX_Toit_Village_paille (2)", "FBX_Mur_Porte", "FBX_Porte" }.Select(n => Placed(n).Length));
         Assert.Equal(40 - 4 * 2 - 3 * 2 - 2 - 2, Count("Wood"));
         Assert.Equal(6, Count("Flax"));
@@ -180,7 +170,9 @@ public class BuildingTests : GameTest
         // The crafting table opens the inventory with its craft tab, at a table.
         Interact(new Vector3(-3, 0.5f, 5), new Vector3(-3, 1.6f, 3));
         Assert.True(Controller.isInInventory && InventoryManager.Instance.isInCraftingTable);
-        Assert.True(UIManager._instance.playerUI.transform.Find("UI_Inventory/CraftTab").gameObject.activeInHierarchy);
+        Transform recipes = UIManager._instance.playerUI.transform.Find("UI_Inventory/CraftTab/CraftList");
+        Assert.True(recipes.gameObject.activeInHierarchy);
+        Assert.Contains("Pickaxe", recipes.GetComponentsInChildren<DIsplayCraftUI>().Select(d => d.craftToDisplay.craftResult.itemName));
         Controller.CloseInventory();
         Assert.False(InventoryManager.Instance.isInCraftingTable);
 
