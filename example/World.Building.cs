@@ -42,9 +42,6 @@ public static partial class World
 
         Plants.Add(Plant("SeedBerry", "Berry", 3, 5));
         Plants.Add(Plant("SeedFlax", "Flax", 2, 4));
-
-        // The tool in hand, unless another area already gave it its model.
-        Item("Hammer").prefab ??= HandTool("Hammer");
     }
 
     /// <summary>A building piece: its item (receipt, whether it needs a piece to join) and its prefab, named alike.</summary>
@@ -168,15 +165,6 @@ public static partial class World
         return plant;
     }
 
-    static GameObject HandTool(string name)
-    {
-        GameObject tool = Prefab(name + "InHand");
-        tool.Add<NetworkIdentity>();
-        tool.Add<MeshRenderer>();
-        tool.Add<AutoRoot>();
-        return tool;
-    }
-
     static partial void BuildingPlayer(GameObject player)
     {
         LayerMask buildable = (1 << GroundLayer) | (1 << BuildingLayer);
@@ -190,10 +178,6 @@ public static partial class World
             .Set("buildableLayer", buildable).Set("distanceBuildable", 8f);
         player.Add<SeedPlanter>().Set("basePrefab", Plants[0]).Set("prefabList", new List<GameObject>(Plants)).Set("transparentMaterial", PreviewMaterial)
             .Set("buildableLayer", (LayerMask)(1 << GroundLayer)).Set("distanceBuildable", 8f);
-
-        // The build-mode look turns the player's body.
-        camerafpsScript look = player.transform.Find("FpsCamera").GetComponent<camerafpsScript>();
-        if (look.playerBody == null) look.playerBody = player.transform;
     }
 
     static partial void BuildingWorld()
