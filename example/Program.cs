@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 /// <summary>
 /// The start: does Unity's part. Boots into the main menu, presses Play, lets the world load and the host
@@ -18,8 +19,19 @@ public static class Program
         GameObject player = World.Play();
         Console.WriteLine("World loaded: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         World.Print(player);
-        Console.WriteLine("Players: " + GameObject.FindGameObjectsWithTag("Player").Length + " UI: " + UnityEngine.Object.FindObjectsOfType<UIManager>().Length);
-        Host.Run(2f);
+
+        // The player says hello, gives itself wood through the chat and walks forward for a second.
+        Chat chat = UnityEngine.Object.FindObjectOfType<Chat>();
+        var input = (UnityEngine.UI.InputField)chat.Get("chatInput");
+        input.text = "hello";
+        chat.OnSubmit();
+        input.text = "/give Host Wood 5";
+        chat.OnSubmit();
+        Vector3 start = player.transform.position;
+        player.GetComponent<PlayerController>().InputMove(new InputAction.CallbackContext(null, InputActionPhase.Performed, new Vector2(0, 1)));
+        Host.Run(1f);
+        player.GetComponent<PlayerController>().InputMove(new InputAction.CallbackContext(null, InputActionPhase.Performed, Vector2.zero));
+        Console.WriteLine($"Walked {Vector3.Distance(start, player.transform.position):F1} m");
         World.Print(player);
         foreach (var e in Host.Errors.GroupBy(e => e.GetType().Name + ": " + e.Message + string.Join(" | ", (e.StackTrace ?? "").Split('\n').Take(4))))
             Console.WriteLine($"Script error x{e.Count()}: {e.Key}");

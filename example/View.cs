@@ -13,6 +13,8 @@ public static partial class World
         Console.WriteLine($"Player {player.GetComponent<PlayerController>().username}: life {hability.GetLife()}, stamina {hability.GetStaminaPlayer()}");
         Console.WriteLine("Hotbar: " + string.Join(", ", inventory.InventorySystem.InventorySlots.Select(s => s.ItemData == null ? "-" : s.ItemData.itemName + " x" + s.StackSize)));
         foreach (TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.isActiveAndEnabled && t.text != ""))
-            Console.WriteLine($"  {text.name}: {text.text}");
+            Console.WriteLine($"  {text.transform.parent?.name}/{text.name}: {text.text}");
+        foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text != ""))
+            Console.WriteLine($"  {text.name}: {text.text.Replace("\n", " | ")}");
     }
 }
