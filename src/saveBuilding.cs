@@ -54,13 +54,27 @@ public class saveBuilding : NetworkBehaviour
                 case "FBX_Toit_Village_paille (2)(Clone)":
                     assetID[i] = "3"; // ID du building
                     break; // Ajouter plus de building si besoin en respectant les ID (ces id serviront au system de chargement)
-                case "FBX_Fondation(Clone)": assetID[i] = "4"; break;
-                case "FBX_Mur(Clone)": assetID[i] = "5"; break;
-                case "FBX_Porte(Clone)": assetID[i] = "6"; break;
-                case "FBX_Fenetre(Clone)": assetID[i] = "7"; break;
-                case "FBX_Coffre(Clone)": assetID[i] = "8"; break;
-                case "FBX_Etabli(Clone)": assetID[i] = "9"; break;
-                case "FBX_Lit(Clone)": assetID[i] = "10"; break;
+                case "FBX_Fondation(Clone)":
+                    assetID[i] = "4"; // ID du building
+                    break;
+                case "FBX_Mur(Clone)":
+                    assetID[i] = "5"; // ID du building
+                    break;
+                case "FBX_Porte(Clone)":
+                    assetID[i] = "6"; // ID du building
+                    break;
+                case "FBX_Fenetre(Clone)":
+                    assetID[i] = "7"; // ID du building
+                    break;
+                case "FBX_Coffre(Clone)":
+                    assetID[i] = "8"; // ID du building
+                    break;
+                case "FBX_Etabli(Clone)":
+                    assetID[i] = "9"; // ID du building
+                    break;
+                case "FBX_Lit(Clone)":
+                    assetID[i] = "10"; // ID du building
+                    break;
             }
 
             numberOfBuilding[i] = transform.GetChild(i).GetComponent<buildingComponent>().buildingComponentName; // Numéro du building
