@@ -658,7 +658,7 @@ public class PlayerController : NetworkBehaviour
 
             currentZoom = map.GetComponent<Minimap>().map.transform.localScale.x;
     
-            if (currentZoom < minZoom)
+            if (currentZoom < maxZoom)
             {
                 map.GetComponent<Minimap>().ChangeZoom(currentZoom + 1);
             }
@@ -675,7 +675,7 @@ public class PlayerController : NetworkBehaviour
 
             currentZoom = map.GetComponent<Minimap>().map.transform.localScale.x;
 
-            if (currentZoom > maxZoom)
+            if (currentZoom > minZoom)
             {
                 map.GetComponent<Minimap>().ChangeZoom(currentZoom - 1);
             }
