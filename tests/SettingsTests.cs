@@ -75,6 +75,115 @@ public class SettingsTests : GameTest
         Assert.Equal(0.4f, Sound("UI/Button").volume, 5);
     }
 
+    [Fact]
+    public void J31_the_cycle_drives_moon_sky_ambiences_and_demons()
+    {
+        World.Register();
+        World.Boot();
+        EventRecord menu = Sound("Ambiance/Menu");
+        Assert.Equal(0.25f, menu.volume);
+        GameObject.Find("MainMenuCanvas").GetComponent<MenuManagement>().PlayGame();
+        World.RunUntil(() => SoundManager.Instance.transitionLoading, 5);
+        Frame();
+        Frame();
+        Assert.Equal(0.21f, menu.volume, 3);
+        player = World.Play();
+        Assert.True(menu.volume < 0.21f);
+
+        DayNightCycle cycle = Object.FindObjectOfType<DayNightCycle>();
+        float before = cycle.timeOfDay;
+        Host.Run(6, 0.1f);
+        Assert.Equal(before + 6f / 600, cycle.timeOfDay, 3);
+
+        Light moon = GameObject.Find("Moon").GetComponent<Light>();
+        cycle.timeOfDay = 0.25f;
+        Frame();
+        Assert.Equal(0.05f, moon.intensity, 2);
+        Assert.Equal(new Color(1f, 0.9f, 0.7f), moon.color);
+        Assert.Equal(new Color(0.4f, 0.7f, 1f), RenderSettings.skybox.GetColor("_SkyTint"));
+        Assert.Equal(new Color(0.9f, 0.8f, 0.6f), RenderSettings.skybox.GetColor("_GroundColor"));
+
+        // Dusk: the day ambience fades out, then the night one fades in to the music volume.
+        GameObject day = GameObject.Find("AmbianceDay");
+        EventRecord daySound = Sound("Ambiance/Day"), nightSound = Sound("Ambiance/Night");
+        Assert.Equal(0.25f, daySound.volume);
+        Assert.False(nightSound.playing);
+        cycle.timeOfDay = 0.501f;
+        Run(0.1f);
+        Assert.InRange(daySound.volume, 0.1f, 0.2f);
+        Assert.True(SoundManager.Instance.inTransition == false && day.activeSelf);
+        World.RunUntil(() => !day.activeSelf, 1);
+        Assert.False(daySound.playing);
+        Assert.True(nightSound.playing);
+        World.RunUntil(() => !SoundManager.Instance.inTransition, 1);
+        Assert.Equal(0.25f, nightSound.volume);
+        Assert.Equal(0.55f, moon.intensity, 2);
+        Assert.Equal(new Color(0.6f, 0.7f, 1f), moon.color);
+        Assert.Equal(new Color(0.05f, 0.05f, 0.2f), RenderSettings.skybox.GetColor("_SkyTint"));
+
+        // Demons take their night detection values, and their day ones back at dawn.
+        CreatureX demon = Object.FindObjectOfType<CreatureX>();
+        Assert.Equal((12f, 1f), ((float)demon.Get("detectionRadius"), (float)demon.Get("alertTimer")));
+        cycle.timeOfDay = 0.99f;
+        World.RunUntil(() => cycle.timeOfDay < 0.5f, 10, 0.1f);
+        Frame();
+        Assert.Equal((4f, 2f), ((float)demon.Get("detectionRadius"), (float)demon.Get("alertTimer")));
+        World.RunUntil(() => day.activeSelf && !SoundManager.Instance.inTransition, 1);
+        Assert.False(nightSound.playing);
+    }
+
+    [Fact]
+    public void J32_minimap_shows_the_player_npcs_and_other_players_and_zooms()
+    {
+        StartWorld();
+        Minimap minimap = Object.FindObjectOfType<Minimap>();
+        Transform map = minimap.map.transform, icons = map.Find("Icons");
+        GameObject icon = (GameObject)minimap.Get("playerIcon");
+        Assert.StartsWith("DogIcon", icon.name);
+
+        // The map moves under the player's icon: world (x, z) is ((x - 50), (z + 50)) * 1024 / 200 on the map.
+        player.transform.position = new Vector3(10, 0, 20);
+        player.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Frame();
+        Assert.Equal(new Vector2(40, -70) * 5.12f, map.GetComponent<RectTransform>().anchoredPosition);
+        Assert.Equal(270, icon.transform.localRotation.eulerAngles.z, 2);
+
+        NPC[] npcs = GameObject.Find("Terrain_Village").GetComponentsInChildren<NPC>();
+        Assert.Equal(npcs.Length, icons.Cast<Transform>().Count(t => t.name.StartsWith("NpcIcon")));
+        Transform villagerIcon = icons.Cast<Transform>().First(t => t.name.StartsWith("NpcIcon") && (Vector2)t.localPosition == new Vector2(10, 60) * 5.12f);
+
+        // A second player: its icon follows it, and an arrow points to it while it is out of range.
+        GameObject other = World.Join(1, "Other");
+        Run(0.1f);
+        Transform otherIcon = icons.Cast<Transform>().Single(t => t.name.StartsWith("DogIcon"));
+        MinimapArrow arrow = minimap.GetComponentsInChildren<MinimapArrow>().Single(a => a.Target != null);
+        Assert.Same(otherIcon.gameObject, arrow.Target);
+        other.transform.position = new Vector3(12, 0, 20);
+        Frame();
+        Assert.False(arrow.GetComponentInChildren<Image>().enabled);
+        other.transform.position = new Vector3(40, 0, 20);
+        Frame();
+        Assert.Equal(new Vector2(-10, 70) * 5.12f, (Vector2)otherIcon.localPosition);
+        Assert.True(arrow.GetComponentInChildren<Image>().enabled);
+        Assert.Equal(270, arrow.transform.localRotation.eulerAngles.z, 2);
+        NetworkServer.connections[1].Disconnect();
+        Run(0.1f);
+        Assert.Null(arrow.Target);
+        Assert.True(otherIcon == null);
+
+        // Zoom one step at a time between 1 and 4; icons keep their size and NPC icons scale their place.
+        PlayerController controller = player.GetComponent<PlayerController>();
+        for (int i = 0; i < 4; i++) controller.InputZoomInMap(Performed());
+        Assert.Equal(4, map.localScale.x);
+        Assert.Equal(1, icons.lossyScale.x, 4);
+        Assert.Equal(new Vector2(10, 60) * 5.12f * 4, (Vector2)villagerIcon.localPosition);
+        controller.InputZoomOutMap(Performed());
+        Assert.Equal(3, map.localScale.x);
+        for (int i = 0; i < 4; i++) controller.InputZoomOutMap(Performed());
+        Assert.Equal(1, map.localScale.x);
+        Assert.Equal(1, icons.localScale.x);
+    }
+
     class ToleranceComparer : System.Collections.Generic.IEqualityComparer<(int, float)>
     {
         public bool Equals((int, float) a, (int, float) b) => a.Item1 == b.Item1 && Mathf.Abs(a.Item2 - b.Item2) < 1e-4f;
