@@ -143,10 +143,10 @@ public static partial class World
         spawner.GetComponent<Spawner>().spawnTriggerRadius = 40;
 
         GameObject demon = Obj("Demon", spawner.transform, layer: 10);
-        demon.transform.localPosition = Vector3.zero;
+        demon.transform.localPosition = new Vector3(0, 0.5f, 0);
         demon.Add<NetworkIdentity>();
         demon.Add<NavMeshAgent>();
-        demon.Add<CapsuleCollider>().center = new Vector3(0, 1, 0);
+        demon.Add<CapsuleCollider>().center = new Vector3(0, 0.5f, 0);
         GameObject model = Obj("Model", demon.transform, layer: 10);
         Animator animator = model.Add<Animator>();
         model.Add<AnimEventsIA>();

@@ -76,6 +76,115 @@ public class SettingsTests : GameTest
     }
 
     [Fact]
+    public void J8_actions_raise_skills_with_popups_stats_and_special_abilities()
+    {
+        StartWorld();
+        PlayerHability hability = player.GetComponent<PlayerHability>();
+        PlayerController controller = player.GetComponent<PlayerController>();
+        SkillsPlayer run = hability.GetSkills(0);
+
+        // Running gives 5 experience a second; the first level needs 20, the next 24.
+        Keyboard.current.Press(Key.LeftShift);
+        controller.InputMove(Performed(new Vector2(0, 1)));
+        World.RunUntil(() => run.GetLevel() == 1, 6);
+        Keyboard.current.Release(Key.LeftShift);
+        controller.InputMove(Performed());
+        Assert.Equal((0, 24), (run.GetExpLevel(), run.GetMaxExpLevel()));
+        Frame();
+        Transform popUp = UI("PlayerUI/SkillPanel/RunPopUp");
+        Assert.Equal("Lvl 1", popUp.Find("Level").GetComponent<TMP_Text>().text);
+        Run(1.5f);
+        Assert.True(popUp != null);
+        Run(0.6f);
+        Assert.True(popUp == null);
+
+        Run(0.5f);
+        controller.InputJump(Performed());
+        Run(0.3f);
+        Assert.Equal(5, hability.GetSkills(1).GetExpLevel());
+
+        // A demon hits the player while it blocks.
+        CreatureX demon = Object.FindObjectOfType<CreatureX>();
+        player.transform.position = Vector3.Scale(demon.transform.position, new Vector3(1, 0, 1)) + new Vector3(0, 0, 2);
+        Frame();
+        demon.transform.position = player.transform.position + new Vector3(0, 0.5f, -2);
+        demon.transform.rotation = Quaternion.identity;
+        controller.InputBlock(Performed());
+        Host.Send(demon.GetComponentInChildren<AnimEventsIA>(), "AIAttack");
+        Assert.Equal(5, hability.GetSkills(4).GetExpLevel());
+        Assert.Equal(180, hability.GetLife());
+
+        // The stats tab opens with the backpack: every skill with its level and progress, the special one without a bar.
+        controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started, default));
+        Frame();
+        Transform skills = UI("UI_Inventory/Controller/Stats/StatPanel/ListOfSkills");
+        Assert.Equal(new[] { "Run", "Jump", "Mine", "Chop", "Block", "Punch", "Fight", "Track" }, skills.Cast<Transform>().Select(t => t.Find("Name").GetComponent<TMP_Text>().text));
+        Assert.Equal("1", skills.Find("RunSkill/Level").GetComponent<TMP_Text>().text);
+        Assert.Equal(0.25f, skills.Find("BlockSkill/ProgressBar/Fill").GetComponent<Image>().fillAmount);
+        Assert.False(skills.Find("TrackSkill/ProgressBar").gameObject.activeSelf);
+        hability.GetSkills(1).SetExp(5);
+        Frame();
+        Assert.Equal(0.5f, skills.Find("JumpSkill/ProgressBar/Fill").GetComponent<Image>().fillAmount);
+
+        // The special ability (Track for this skin): outlines lit for 30 s, then 10 s of cooldown.
+        GameObject wood = Object.Instantiate(World.Item("Wood").prefab, new Vector3(0, 1.6f, 0), Quaternion.identity);
+        NetworkServer.Spawn(wood);
+        Material Outline(Component c) => c.GetComponentInChildren<Renderer>().sharedMaterials.Last();
+        controller.InputSpecialSkill(Performed());
+        Host.Run(5.1f, 0.1f);
+        Image icon = UI("PlayerUI/SpecialAbility/Icon").GetComponent<Image>();
+        TMP_Text seconds = UI("PlayerUI/SpecialAbility/Cooldown").GetComponent<TMP_Text>();
+        Assert.Equal(("25s", 0.4f), (seconds.text, icon.color.a));
+        Assert.Equal(1, Outline(wood.transform).GetInt("_SkillActive"));
+        Assert.Equal(1, Outline(demon).GetInt("_SkillActive"));
+        Host.Run(25, 0.1f);
+        Assert.Equal(("", 0.4f), (seconds.text, icon.color.a));
+        Assert.Equal(0, Outline(wood.transform).GetInt("_SkillActive"));
+        controller.InputSpecialSkill(Performed());
+        Assert.False(hability.isSpecialSkillActive());
+        Host.Run(10.5f, 0.1f);
+        Assert.Equal(1, icon.color.a);
+
+        // Other skins: Stealth is not targeted by the demon, AttackSpeed doubles the attack animation's speed.
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.RABBIT;
+        GameObject rabbit = World.Join(1, "Rabbit");
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.FELINE;
+        GameObject feline = World.Join(2, "Feline");
+        player.transform.position = Vector3.zero;
+        rabbit.GetComponent<PlayerController>().InputSpecialSkill(Performed());
+        demon.Set("targetNetId", 0u).Set("isTargeting", false);
+        rabbit.transform.position = demon.transform.position + new Vector3(0, 0, 2);
+        Frame();
+        Assert.True((bool)demon.Get("playerInRange"));
+        Assert.Equal(0u, (uint)demon.Get("targetNetId"));
+        feline.GetComponent<PlayerController>().InputSpecialSkill(Performed());
+        var slice = ScriptableObject.CreateInstance<SliceEnd>();
+        foreach (GameObject p in new[] { player, feline })
+        {
+            Animator animator = p.GetComponentsInChildren<Animator>().Last();
+            slice.OnStateEnter(animator, default, 1);
+            Assert.Equal(p == feline ? 2 : 1, animator.speed);
+            slice.OnStateExit(animator, default, 1);
+            Assert.Equal(1, animator.speed);
+        }
+
+        // Harvest, on a world whose player has that skin: picked-up resources get the bonus.
+        NetworkManager.singleton.StopHost();
+        Application.persistentDataPath = System.IO.Path.Combine(dataFolder, "harvest");
+        World.Register();
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.MONKEY;
+        World.Boot();
+        player = World.Play();
+        NetworkServer.Spawn(Object.Instantiate(World.Item("Wood").prefab, new Vector3(0, 1.6f, 0), Quaternion.identity));
+        Frame();
+        player.GetComponent<PlayerController>().InputSpecialSkill(Performed());
+        player.GetComponent<PlayerController>().InputInteraction(Performed());
+        Frame();
+        Assert.Equal("x6", UI("PlayerUI/LootPanel/WoodPopUp/Quantity").GetComponent<TMP_Text>().text);
+        Assert.True(player.GetComponent<PlayerInventory>().isInventoryContainsItemWithAmount(World.Item("Wood"), 6));
+    }
+
+    [Fact]
     public void J31_the_cycle_drives_moon_sky_ambiences_and_demons()
     {
         World.Register();

@@ -39,6 +39,8 @@ namespace UnityEngine
             Vector3 half = new Vector3(Math.Abs(s.x * scale.x), Math.Abs(s.y * scale.y), Math.Abs(s.z * scale.z)) * 0.5f;
             Quaternion inv = Quaternion.Inverse(transform.rotation);
             Vector3 o = inv * (ray.origin - transform.TransformPoint(c)), d = inv * ray.direction;
+            // As Unity's: a ray that starts inside the collider does not detect it.
+            if (Math.Abs(o.x) < half.x && Math.Abs(o.y) < half.y && Math.Abs(o.z) < half.z) return false;
             float tmin = 0, tmax = maxDistance; int axis = -1; float sign = 0;
             for (int i = 0; i < 3; i++)
             {
@@ -74,7 +76,7 @@ namespace UnityEngine
             float r = radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Max(Math.Abs(transform.lossyScale.y), Math.Abs(transform.lossyScale.z)));
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-            if (disc < 0) return false;
+            if (disc < 0 || q < 0) return false;
             float t = -b - (float)Math.Sqrt(disc);
             if (t < 0) t = q <= 0 ? 0 : -b + (float)Math.Sqrt(disc);
             if (t < 0 || t > maxDistance) return false;
