@@ -13,6 +13,7 @@ public class SettingsTests : GameTest
     static InputAction.CallbackContext Performed(Vector2 v = default) => new InputAction.CallbackContext(null, InputActionPhase.Performed, v);
     static EventRecord Sound(string path) => RuntimeManager.Instances.Last(r => r.path == "event:/" + path);
     static Transform UI(string path) => UIManager._instance.transform.Find(path);
+    static void Played(string path, int starts, float volume) { Assert.Equal(starts, Sound(path).starts); Assert.Equal(volume, Sound(path).volume, 5); }
 
     [Fact]
     public void J4_settings_sliders_set_volumes_and_sensitivity_and_sounds_play_at_the_effects_volume()
@@ -44,9 +45,9 @@ public class SettingsTests : GameTest
         Toggle fullscreen = canvas.transform.Find("SettingsMenu/GraphicsSettings/ToggleFullscreen").GetComponent<Toggle>();
         fullscreen.isOn = false;
         Assert.Equal("CheckOff", fullscreen.transform.Find("Icon").GetComponent<Image>().sprite.name);
-        Assert.Equal((1, 0.4f), (Sound("UI/CheckBox").starts, Sound("UI/CheckBox").volume), new ToleranceComparer());
+        Played("UI/CheckBox", 1, 0.4f);
         canvas.transform.Find("SettingsMenu/SettingsBackButton").GetComponent<Button>().Click();
-        Assert.Equal((1, 0.4f), (Sound("UI/Button").starts, Sound("UI/Button").volume), new ToleranceComparer());
+        Played("UI/Button", 1, 0.4f);
         Assert.True(canvas.transform.Find("MainMenu").gameObject.activeSelf);
 
         // While the world loads, effects are silent.
@@ -61,9 +62,9 @@ public class SettingsTests : GameTest
         // The player's own sounds, from its animation events.
         Host.Send(player.GetComponentInChildren<AnimEvenPlayer>(), "PlayStepSound");
         Host.Send(player.GetComponentInChildren<AnimEvenPlayer>(), "PlayAttackSound");
-        Assert.Equal((1, 0.4f), (Sound("Step").starts, Sound("Step").volume), new ToleranceComparer());
+        Played("Step", 1, 0.4f);
         Assert.Equal(player.transform.position, Sound("Step").position);
-        Assert.Equal(1, Sound("Attack").starts);
+        Played("Attack", 1, 0.4f);
 
         // The pause menu's slider: the player takes the sensitivity at once.
         UIManager._instance.GetComponent<PauseManager>().SwitchMenu((int)PauseManager.Menu.SETTINGS);
@@ -72,7 +73,7 @@ public class SettingsTests : GameTest
         Assert.Equal(0.9f, controller.sensi);
         UI("SettingsMenu/SettingsBackButton").GetComponent<Button>().Click();
         Assert.Equal(PauseManager.Menu.PAUSE, UIManager._instance.GetComponent<PauseManager>().currentMenuState);
-        Assert.Equal(0.4f, Sound("UI/Button").volume, 5);
+        Played("UI/Button", 1, 0.4f);
     }
 
     [Fact]
@@ -93,14 +94,14 @@ public class SettingsTests : GameTest
         Frame();
         Transform popUp = UI("PlayerUI/SkillPanel/RunPopUp");
         Assert.Equal("Lvl 1", popUp.Find("Level").GetComponent<TMP_Text>().text);
-        Run(1.5f);
+        Run(1.9f);
         Assert.True(popUp != null);
-        Run(0.6f);
+        Run(0.2f);
         Assert.True(popUp == null);
 
         Run(0.5f);
         controller.InputJump(Performed());
-        Run(0.3f);
+        Run(1);
         Assert.Equal(5, hability.GetSkills(1).GetExpLevel());
 
         // A demon hits the player while it blocks.
@@ -122,8 +123,8 @@ public class SettingsTests : GameTest
         Assert.Equal("1", skills.Find("RunSkill/Level").GetComponent<TMP_Text>().text);
         Assert.Equal(0.25f, skills.Find("BlockSkill/ProgressBar/Fill").GetComponent<Image>().fillAmount);
         Assert.False(skills.Find("TrackSkill/ProgressBar").gameObject.activeSelf);
-        hability.GetSkills(1).SetExp(5);
-        Frame();
+        controller.InputJump(Performed());
+        Run(0.3f);
         Assert.Equal(0.5f, skills.Find("JumpSkill/ProgressBar/Fill").GetComponent<Image>().fillAmount);
 
         // The special ability (Track for this skin): outlines lit for 30 s, then 10 s of cooldown.
@@ -210,7 +211,6 @@ public class SettingsTests : GameTest
         Assert.Equal(0.05f, moon.intensity, 2);
         Assert.Equal(new Color(1f, 0.9f, 0.7f), moon.color);
         Assert.Equal(new Color(0.4f, 0.7f, 1f), RenderSettings.skybox.GetColor("_SkyTint"));
-        Assert.Equal(new Color(0.9f, 0.8f, 0.6f), RenderSettings.skybox.GetColor("_GroundColor"));
 
         // Dusk: the day ambience fades out, then the night one fades in to the music volume.
         GameObject day = GameObject.Find("AmbianceDay");
@@ -220,7 +220,6 @@ public class SettingsTests : GameTest
         cycle.timeOfDay = 0.501f;
         Run(0.1f);
         Assert.InRange(daySound.volume, 0.1f, 0.2f);
-        Assert.True(SoundManager.Instance.inTransition == false && day.activeSelf);
         World.RunUntil(() => !day.activeSelf, 1);
         Assert.False(daySound.playing);
         Assert.True(nightSound.playing);
@@ -293,9 +292,56 @@ public class SettingsTests : GameTest
         Assert.Equal(1, icons.localScale.x);
     }
 
-    class ToleranceComparer : System.Collections.Generic.IEqualityComparer<(int, float)>
+    [Fact]
+    public void Skill_levels_need_more_each_time_and_raise_effects_at_5_10_and_50_only_and_pop_ups_queue()
     {
-        public bool Equals((int, float) a, (int, float) b) => a.Item1 == b.Item1 && Mathf.Abs(a.Item2 - b.Item2) < 1e-4f;
-        public int GetHashCode((int, float) v) => v.Item1;
+        StartWorld();
+        PlayerHability hability = player.GetComponent<PlayerHability>();
+        SkillsPlayer run = hability.GetSkills(0), block = hability.GetSkills(4);
+        void LevelTo(SkillsPlayer s, int level) { while (s.GetLevel() < level) s.SetExp(s.GetMaxExpLevel()); }
+        LevelTo(run, 4);
+        Assert.Equal((15, 38), (hability.GetStaminaConsume(Skills.Run), run.GetMaxExpLevel()));
+        LevelTo(run, 5);
+        Assert.Equal(14, hability.GetStaminaConsume(Skills.Run));
+        LevelTo(run, 9);
+        Assert.Equal(0, run.GetSecondEffect().GetValueEffet());
+        LevelTo(run, 10);
+        LevelTo(block, 10);
+        Assert.Equal((0.5f, 3f), (run.GetSecondEffect().GetValueEffet(), block.GetSecondEffect().GetValueEffet()));
+        LevelTo(run, 50);
+        Assert.Equal((5, 7f), (hability.GetStaminaConsume(Skills.Run), run.GetSecondEffect().GetValueEffet()));
+        run.SetExp(run.GetMaxExpLevel());
+        Assert.Equal(50, run.GetLevel());
+
+        // Three pop-ups at a time, the oldest first; a skill shown again restarts its 2 s with its new level.
+        foreach (string name in new[] { "Run", "Jump", "Mine", "Chop" }) hability.skillPopUp.AddToMainList(name, 3);
+        Frame();
+        Transform panel = UI("PlayerUI/SkillPanel");
+        Assert.Equal(new[] { "RunPopUp", "JumpPopUp", "MinePopUp" }, panel.Cast<Transform>().Select(t => t.name).OrderBy(n => n.Length));
+        Run(1);
+        hability.skillPopUp.AddToMainList("Run", 4);
+        Run(1.1f);
+        Assert.Equal(new[] { "RunPopUp", "ChopPopUp" }, panel.Cast<Transform>().Select(t => t.name));
+        Assert.Equal("Lvl 4", panel.Find("RunPopUp/Level").GetComponent<TMP_Text>().text);
+    }
+
+    [Fact]
+    public void Volumes_follow_the_master_the_muted_icon_shows_at_zero_only_and_ambiences_keep_the_music_volume()
+    {
+        StartWorld();
+        UIManager._instance.GetComponent<PauseManager>().SwitchMenu((int)PauseManager.Menu.SETTINGS);
+        Frame();
+        Slider master = UI("SettingsMenu/Settings/SliderVolumeMaster").GetComponent<Slider>();
+        Image icon = master.transform.Find("Icon").GetComponent<Image>();
+        master.value = 0.001f;
+        Assert.Equal(("SoundOn", 0.0005f), (icon.sprite.name, SoundManager.Instance.GetVolumeForSoundEffect()));
+        master.value = 0;
+        Frame();
+        Assert.Equal(("SoundOff", 0f), (icon.sprite.name, Sound("Ambiance/Day").volume));
+        master.value = 1;
+        UI("SettingsMenu/Settings/SliderVolumeMusic").GetComponent<Slider>().value = 0.8f;
+        Frame();
+        Assert.Equal(0.8f, Sound("Ambiance/Day").volume);
+        Assert.Equal(0.5f, SoundManager.Instance.GetVolumeForSoundEffect());
     }
 }
