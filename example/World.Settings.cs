@@ -2,14 +2,13 @@ using FMODUnity;
 using Mirror;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using static Build;
 
 /// <summary>
 /// Settings and sound, skills, day and night, minimap: the settings panels' icons and sounds, the menu and
-/// day/night ambiences, the day/night modules, a demon, the stats panel and the minimap.
+/// day/night ambiences, the day/night modules, the stats panel, the minimap and a villager for it.
 /// </summary>
 public static partial class World
 {
@@ -124,40 +123,11 @@ public static partial class World
         Ambiance(night, "Ambiance/Night", EmitterGameEvent.ObjectEnable);
         ambiance.Add<SoundCycleDayNight>().Set("Day", day).Set("Night", night).Set("Cycle", cycle.GetComponent<DayNightCycle>());
 
-        Demon();
-
         GameObject villager = Obj("Villager", GameObject.Find("Terrain_Village").transform);
         villager.transform.position = new Vector3(60, 0, 10);
         villager.Add<NetworkIdentity>();
         villager.Add<CapsuleCollider>();
         villager.Add<NPC>().npcName = "Villager";
-    }
-
-    /// <summary>A demon sleeping in its own spawner far from the village: it spawns nothing more.</summary>
-    static void Demon()
-    {
-        GameObject spawner = Obj("DemonSpawner");
-        spawner.transform.position = new Vector3(200, 0, 200);
-        spawner.Add<NetworkIdentity>();
-        spawner.Add<Spawner>().Set("nbMaxMobs", 0).spawnRadius = 10;
-        spawner.GetComponent<Spawner>().spawnTriggerRadius = 40;
-
-        GameObject demon = Obj("Demon", spawner.transform, layer: 10);
-        demon.transform.localPosition = new Vector3(0, 0.5f, 0);
-        demon.Add<NetworkIdentity>();
-        demon.Add<NavMeshAgent>();
-        demon.Add<CapsuleCollider>().center = new Vector3(0, 0.5f, 0);
-        GameObject model = Obj("Model", demon.transform, layer: 10);
-        Animator animator = model.Add<Animator>();
-        model.Add<AnimEventsIA>();
-        Obj("Mesh", model.transform, layer: 10).Add<SkinnedMeshRenderer>().sharedMaterials = new[] { new Material(), OutlineMaterial() };
-        Obj("HealthBar", demon.transform);
-        demon.Add<NetworkAnimator>().animator = animator;
-        demon.Add<CreatureX>().Set("totalHealth", 100).Set("speed", 2f).Set("alertSpeed", 4f).Set("pathRadius", 5f).Set("repositionRadius", 3f)
-            .Set("detectionRadius", 4f).Set("visionDistance", 8f).Set("visionAngle", 90f).Set("alertTimer", 2f).Set("unAlertTimer", 3f)
-            .Set("aggroCheckTimer", 2f).Set("damage", 20).Set("IAName", "Demon").Set("attackRange", 3f).Set("attackSpeed", 1f)
-            .Set("nightDetectionRadius", 12f).Set("nightAlertTimer", 1f)
-            .Set("fmodLaughEvent", Sound("Demon/Laugh")).Set("fmodHurtEvent", Sound("Demon/Hurt"));
     }
 
     /// <summary>

@@ -100,16 +100,36 @@ public class SettingsTests : GameTest
         Run(1);
         Assert.Equal(5, hability.GetSkills(1).GetExpLevel());
 
-        // A demon hits the player while it blocks.
-        CreatureX demon = Object.FindObjectOfType<CreatureX>();
-        player.transform.position = Vector3.Scale(demon.transform.position, new Vector3(1, 0, 1)) + new Vector3(0, 0, 2);
+        // A wolf bites the player while it blocks.
+        player.transform.position = World.WolfSpawnerPosition + new Vector3(0, -0.2f, -22);
+        World.RunUntil(() => Object.FindObjectOfType<Wolf>() != null, 2);
+        Wolf wolf = Object.FindObjectOfType<Wolf>();
         Frame();
-        demon.transform.position = player.transform.position + new Vector3(0, 0.5f, -2);
-        demon.transform.rotation = Quaternion.identity;
+        wolf.transform.position = player.transform.position + new Vector3(0, 0.2f, -2);
+        wolf.transform.rotation = Quaternion.identity;
+        wolf.Set("targetNetId", player.GetComponent<NetworkIdentity>().netId);
         controller.InputBlock(Performed());
-        Host.Send(demon.GetComponentInChildren<AnimEventsIA>(), "AIAttack");
+        Host.Send(wolf.GetComponentInChildren<AnimEventsIA>(), "AIAttack");
         Assert.Equal(5, hability.GetSkills(4).GetExpLevel());
-        Assert.Equal(180, hability.GetLife());
+        Assert.Equal(188, hability.GetLife());
+
+        // Special abilities by skin: this one's Track lights outlines, a Stealth player is not targeted.
+        GameObject wood = Object.Instantiate(World.Item("Wood").prefab, new Vector3(0, 1.6f, 0), Quaternion.identity);
+        NetworkServer.Spawn(wood);
+        Material Outline(Component c) => c.GetComponentInChildren<Renderer>().sharedMaterials.Last();
+        controller.InputSpecialSkill(Performed());
+        Frame();
+        Assert.Equal(1, Outline(wolf).GetInt("_SkillActive"));
+        Assert.Equal(1, Outline(wood.transform).GetInt("_SkillActive"));
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.RABBIT;
+        GameObject rabbit = World.Join(1, "Rabbit");
+        player.transform.position = Vector3.zero;
+        rabbit.GetComponent<PlayerController>().InputSpecialSkill(Performed());
+        wolf.Set("targetNetId", 0u).Set("isTargeting", false);
+        rabbit.transform.position = wolf.transform.position + new Vector3(0, -0.2f, 2);
+        Frame();
+        Assert.True((bool)wolf.Get("playerInRange"));
+        Assert.Equal(0u, (uint)wolf.Get("targetNetId"));
 
         // The stats tab opens with the backpack: every skill with its level and progress, the special one without a bar.
         controller.Inventory(new InputAction.CallbackContext(null, InputActionPhase.Started, default));
@@ -119,41 +139,29 @@ public class SettingsTests : GameTest
         Assert.Equal("1", skills.Find("RunSkill/Level").GetComponent<TMP_Text>().text);
         Assert.Equal(0.25f, skills.Find("BlockSkill/ProgressBar/Fill").GetComponent<Image>().fillAmount);
         Assert.False(skills.Find("TrackSkill/ProgressBar").gameObject.activeSelf);
+        Run(0.5f);
         controller.InputJump(Performed());
         Run(0.3f);
         Assert.Equal(0.5f, skills.Find("JumpSkill/ProgressBar/Fill").GetComponent<Image>().fillAmount);
 
-        // The special ability (Track for this skin): outlines lit for 30 s, then 10 s of cooldown.
-        GameObject wood = Object.Instantiate(World.Item("Wood").prefab, new Vector3(0, 1.6f, 0), Quaternion.identity);
-        NetworkServer.Spawn(wood);
-        Material Outline(Component c) => c.GetComponentInChildren<Renderer>().sharedMaterials.Last();
-        controller.InputSpecialSkill(Performed());
-        Host.Run(5.1f, 0.1f);
+        // The ability runs 30 s, its icon dimmed with the seconds left, then cools down 10 s.
         Image icon = UI<Image>("PlayerUI/SpecialAbility/Icon");
         TMP_Text seconds = UI<TMP_Text>("PlayerUI/SpecialAbility/Cooldown");
-        Assert.Equal(("25s", 0.4f), (seconds.text, icon.color.a));
-        Assert.Equal(1, Outline(wood.transform).GetInt("_SkillActive"));
-        Assert.Equal(1, Outline(demon).GetInt("_SkillActive"));
-        Host.Run(25, 0.1f);
+        World.RunUntil(() => seconds.text == "25s", 6, 0.1f);
+        Assert.Equal(0.4f, icon.color.a);
+        World.RunUntil(() => !hability.isSpecialSkillActive(), 26, 0.1f);
         Assert.Equal(("", 0.4f), (seconds.text, icon.color.a));
         Assert.Equal(0, Outline(wood.transform).GetInt("_SkillActive"));
         controller.InputSpecialSkill(Performed());
         Assert.False(hability.isSpecialSkillActive());
-        Host.Run(10.5f, 0.1f);
+        Host.Run(9.8f, 0.1f);
+        Assert.Equal(0.4f, icon.color.a);
+        Run(0.3f);
         Assert.Equal(1, icon.color.a);
 
-        // Other skins: Stealth is not targeted by the demon, AttackSpeed doubles the attack animation's speed.
-        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.RABBIT;
-        GameObject rabbit = World.Join(1, "Rabbit");
+        // AttackSpeed doubles the attack animation's speed.
         World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.FELINE;
         GameObject feline = World.Join(2, "Feline");
-        player.transform.position = Vector3.zero;
-        rabbit.GetComponent<PlayerController>().InputSpecialSkill(Performed());
-        demon.Set("targetNetId", 0u).Set("isTargeting", false);
-        rabbit.transform.position = demon.transform.position + new Vector3(0, 0, 2);
-        Frame();
-        Assert.True((bool)demon.Get("playerInRange"));
-        Assert.Equal(0u, (uint)demon.Get("targetNetId"));
         feline.GetComponent<PlayerController>().InputSpecialSkill(Performed());
         var slice = ScriptableObject.CreateInstance<SliceEnd>();
         foreach (GameObject p in new[] { player, feline })
@@ -225,12 +233,15 @@ public class SettingsTests : GameTest
         Assert.Equal(new Color(0.05f, 0.05f, 0.2f), RenderSettings.skybox.GetColor("_SkyTint"));
 
         // Demons take their night detection values, and their day ones back at dawn.
+        player.transform.position = World.DemonSpawnerPosition + new Vector3(0, -0.2f, -22);
+        World.RunUntil(() => Object.FindObjectOfType<CreatureX>() != null, 2);
         CreatureX demon = Object.FindObjectOfType<CreatureX>();
-        Assert.Equal((12f, 1f), ((float)demon.Get("detectionRadius"), (float)demon.Get("alertTimer")));
+        Frame();
+        Assert.Equal((12f, 0.5f), ((float)demon.Get("detectionRadius"), (float)demon.Get("alertTimer")));
         cycle.timeOfDay = 0.99f;
         World.RunUntil(() => cycle.timeOfDay < 0.5f, 10, 0.1f);
         Frame();
-        Assert.Equal((4f, 2f), ((float)demon.Get("detectionRadius"), (float)demon.Get("alertTimer")));
+        Assert.Equal((6f, 1f), ((float)demon.Get("detectionRadius"), (float)demon.Get("alertTimer")));
         World.RunUntil(() => day.activeSelf && !SoundManager.Instance.inTransition, 1);
         Assert.False(nightSound.playing);
     }
