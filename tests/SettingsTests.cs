@@ -100,7 +100,14 @@ public class SettingsTests : GameTest
         Run(1);
         Assert.Equal(5, hability.GetSkills(1).GetExpLevel());
 
-        // A wolf bites the player while it blocks.
+        // A punch on the training dummy, and a wolf's bite while blocking.
+        player.transform.SetPositionAndRotation(World.TrainingGround + new Vector3(0, 0, 1.6f), Quaternion.identity);
+        Frame();
+        controller.InputAttack(Performed());
+        controller.handInPlayerRig.transform.localPosition += Vector3.forward * 0.6f;
+        Frame();
+        Assert.Equal(5, hability.GetSkills(5).GetExpLevel());
+        controller.handInPlayerRig.transform.localPosition -= Vector3.forward * 0.6f;
         player.transform.position = World.WolfSpawnerPosition + new Vector3(0, -0.2f, -22);
         World.RunUntil(() => Object.FindObjectOfType<Wolf>() != null, 2);
         Wolf wolf = Object.FindObjectOfType<Wolf>();
