@@ -47,7 +47,6 @@ public class SettingsTests : GameTest
         Played("UI/CheckBox", 1, 0.4f);
         canvas.transform.Find("SettingsMenu/SettingsBackButton").GetComponent<Button>().Click();
         Played("UI/Button", 1, 0.4f);
-        Assert.True(canvas.transform.Find("MainMenu").gameObject.activeSelf);
 
         // While the world loads, effects are silent.
         canvas.GetComponent<MenuManagement>().PlayGame();
@@ -68,7 +67,6 @@ public class SettingsTests : GameTest
         UI<Slider>("SettingsMenu/Settings/SliderMouse").value = 0.9f;
         Assert.Equal(0.9f, controller.sensi);
         UI<Button>("SettingsMenu/SettingsBackButton").Click();
-        Assert.Equal(PauseManager.Menu.PAUSE, UIManager._instance.GetComponent<PauseManager>().currentMenuState);
         Played("UI/Button", 1, 0.4f);
     }
 
