@@ -659,7 +659,7 @@ public class PlayerController : NetworkBehaviour
 
             currentZoom = map.GetComponent<Minimap>().map.transform.localScale.x;
     
-            if (currentZoom < minZoom)
+            if (currentZoom < maxZoom)
             {
                 map.GetComponent<Minimap>().ChangeZoom(currentZoom + 1);
             }
@@ -676,7 +676,7 @@ public class PlayerController : NetworkBehaviour
 
             currentZoom = map.GetComponent<Minimap>().map.transform.localScale.x;
 
-            if (currentZoom > maxZoom)
+            if (currentZoom > minZoom)
             {
                 map.GetComponent<Minimap>().ChangeZoom(currentZoom - 1);
             }
