@@ -31,7 +31,6 @@ public static partial class World
         Transform settings = canvas.transform.Find("SettingsMenu");
         Button("GraphicsTab", settings, () => menu.SwitchSetting((int)MenuManagement.Setting.GRAPHICS));
         Button("ControlsTab", settings, () => menu.SwitchSetting((int)MenuManagement.Setting.CONTROLS));
-        Button("BackButton", settings, () => menu.SwitchMenu((int)MenuManagement.Menu.MAIN));
         Button("BackButton", canvas.transform.Find("CreditMenu"), () => menu.SwitchMenu((int)MenuManagement.Menu.MAIN));
 
         // The play panel: a save slot per world, then Start.
@@ -63,7 +62,6 @@ public static partial class World
         Transform settings = ui.transform.Find("SettingsMenu");
         Button("GraphicsTab", settings, () => pause.SwitchSetting((int)PauseManager.Setting.GRAPHICS));
         Button("ControlsTab", settings, () => pause.SwitchSetting((int)PauseManager.Setting.CONTROLS));
-        Button("BackButton", settings, () => pause.SwitchMenu((int)PauseManager.Menu.PAUSE));
 
         Transform respawn = ui.transform.Find("RespawnMenu");
         RespawnManager respawnManager = ui.GetComponent<RespawnManager>();

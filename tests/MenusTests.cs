@@ -33,7 +33,7 @@ public class MenusTests : GameTest
         Click(settings, "ControlsTab");
         Assert.True(settings.Find("ControlsSettings").gameObject.activeSelf);
         Assert.False(settings.Find("GraphicsSettings").gameObject.activeSelf);
-        Click(settings, "BackButton");
+        Click(settings, "SettingsBackButton");
         Assert.True(main.gameObject.activeSelf);
         Assert.False(settings.gameObject.activeSelf);
 

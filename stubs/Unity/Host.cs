@@ -83,7 +83,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and forgets every registration: a fresh engine.</summary>
         public static void Reset()
         {
-            foreach (var go in s_objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
+            // An object that a script creates while being destroyed (a singleton asked for in OnDestroy) goes too.
+            for (int pass = 0; pass < 5 && s_objects.Any(g => !g.m_destroyed); pass++)
+                foreach (var go in s_objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             s_objects.Clear(); s_assets.Clear(); s_awoken.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroys.Clear(); Errors.Clear();
             s_scriptables.Clear(); // assets of the last engine are gone, as in a new session of Unity
