@@ -431,21 +431,21 @@ public class NPC : NetworkBehaviour
                     playerItemCount = playerInv.BigInventory.GetAmoutOfItemInInventory(item.item) + playerInv.inventorySystem.GetAmoutOfItemInInventory(item.item);
                     npcItemCount = item.count;
                     GameObject tradeObj = offer.button.transform.Find("PlayerOffer").Find("PlayerTradeList").Find(item.item.name + "Trade").gameObject;
-                    tradeObj.GetComponentsInChildren<TextMeshProUGUI>()[1].text = playerItemCount.ToString() + " / " + npcItemCount.ToString();
+                    tradeObj.GetComponentsInChildren<TextMeshProUGUI>(true)[1].text = playerItemCount.ToString() + " / " + npcItemCount.ToString();
                     if (!playerInv.isInventoryContainsItemWithAmount(item.item, item.count))
                     {
                         
-                        offer.button.GetComponentInChildren<Button>().interactable = false;
-                        tradeObj.GetComponentsInChildren<TextMeshProUGUI>()[1].color = Color.red;
+                        offer.button.GetComponentInChildren<Button>(true).interactable = false;
+                        tradeObj.GetComponentsInChildren<TextMeshProUGUI>(true)[1].color = Color.red;
                         break;
                     }
                     if (!playerInv.inventorySystem.isHotBarHasFreeSlot() && !playerInv.bigInventory.isInventoryHasFreeSlot())
                     {
-                        offer.button.GetComponentInChildren<Button>().interactable = false;
+                        offer.button.GetComponentInChildren<Button>(true).interactable = false;
                         break;
                     }
-                    offer.button.GetComponentInChildren<Button>().interactable = true;
-                    tradeObj.GetComponentsInChildren<TextMeshProUGUI>()[1].color = Color.white;
+                    offer.button.GetComponentInChildren<Button>(true).interactable = true;
+                    tradeObj.GetComponentsInChildren<TextMeshProUGUI>(true)[1].color = Color.white;
                 }
             }
 

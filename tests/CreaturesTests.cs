@@ -173,7 +173,7 @@ public class CreaturesTests : GameTest
     }
 
     [Fact]
-    public void J24_goat_and_fox_flee_and_demons_sharpen_their_senses_at_night()
+    public void Goat_and_fox_flee_and_demons_sharpen_their_senses_at_night()
     {
         StartWorld();
         Random.InitState(5);

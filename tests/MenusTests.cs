@@ -118,7 +118,7 @@ public class MenusTests : GameTest
     }
 
     [Fact]
-    public void J5_exit_from_the_pause_menu_stops_the_session_and_quits()
+    public void Exit_from_the_pause_menu_stops_the_session_and_quits()
     {
         StartWorld();
         player.GetComponent<PlayerController>().Pause(Started);

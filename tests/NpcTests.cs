@@ -131,6 +131,11 @@ public class NpcTests : GameTest
         TradeButton(leather).Click();
         Assert.Equal((3, 0), (Backpack("Leather"), Backpack("Pearl")));
 
+        Shop.transform.Find("SellBt").GetComponent<Button>().Click();
+        Frame();
+        Assert.False(Shop.transform.Find("Scroll View/ViewportBuy").gameObject.activeSelf);
+        Assert.True(Shop.transform.Find("Scroll View/ViewportSell").gameObject.activeSelf);
+        Assert.Equal("0 / 10", Count(wood, "Wood").text);
         Hold("Pause");
         Frame();
         Assert.Null(Shop);
