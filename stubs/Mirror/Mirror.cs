@@ -127,7 +127,6 @@ namespace Mirror
             foreach (var b in identity.Behaviours.ToList()) Safe(b.OnStartServer);
             if (NetworkClient.active) NetworkClient.StartCallbacks(identity);
         }
-        public static void Spawn(GameObject obj, GameObject ownerPlayer) => Spawn(obj, ownerPlayer.GetComponent<NetworkIdentity>()?.connectionToClient);
 
         public static bool AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
         {

@@ -320,7 +320,6 @@ namespace UnityEngine
     {
         static System.Random s_random = new System.Random();
         public static void InitState(int seed) { s_random = new System.Random(seed); }
-        public static float value => (float)s_random.NextDouble();
         public static float Range(float min, float max) => min + (float)s_random.NextDouble() * (max - min);
         public static int Range(int min, int max) => max <= min ? min : s_random.Next(min, max);
         public static Vector2 insideUnitCircle

@@ -124,7 +124,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; set; }
         public Rect rect => texture == null ? default : new Rect(0, 0, texture.width, texture.height);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
     public class Mesh : Object
     {

@@ -100,11 +100,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = Host.FindMethod(GetType(), methodName, 0);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) => Host.StopCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => Host.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Host.StopAllCoroutines(this);

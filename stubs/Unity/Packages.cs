@@ -93,7 +93,6 @@ namespace UnityEngine.AI
         public float remainingDistance => m_destination.HasValue ? Vector3.Distance(Flat(transform.position), Flat(m_destination.Value)) : 0;
         public bool SetDestination(Vector3 target) { m_destination = target; return true; }
         public void ResetPath() { m_destination = null; velocity = Vector3.zero; }
-        public bool Warp(Vector3 position) { transform.position = position; return true; }
         static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
 
         internal void Step(float dt)

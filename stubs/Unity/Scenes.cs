@@ -63,7 +63,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode = LoadSceneMode.Single) => Queue(() => Load(Find(index), mode));
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single) => Queue(() => Load(Find(name), mode));
         public static AsyncOperation UnloadSceneAsync(int index) => Queue(() => Unload(s_registered.FirstOrDefault(i => i.index == index && s_loaded.Contains(i.handle))));
-        public static AsyncOperation UnloadSceneAsync(string name) => Queue(() => Unload(s_registered.FirstOrDefault(i => i.name == name && s_loaded.Contains(i.handle))));
 
         static AsyncOperation Queue(Action work)
         {
