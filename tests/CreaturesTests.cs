@@ -315,4 +315,35 @@ public class CreaturesTests : GameTest
         Swing(wolf.gameObject);
         Assert.Equal(0, wolf.CurrentHealth);
     }
+
+    [Fact]
+    public void Monster_wanders_chases_the_player_in_front_and_returns_to_its_spawner()
+    {
+        StartWorld();
+        Random.InitState(24);
+        GameObject spawner = new GameObject("MonsterSpawner");
+        spawner.transform.position = new Vector3(0, 0, 200);
+        Spawner area = spawner.AddComponent<Spawner>();
+        area.spawnRadius = 5;
+        area.spawnTriggerRadius = 10;
+        Transform target = new GameObject("Player").transform;
+        target.position = new Vector3(0, 0, 240);
+        GameObject monster = new GameObject("Monster");
+        monster.transform.SetParent(spawner.transform, false);
+        monster.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 3;
+        monster.AddComponent<Monster>();
+
+        Run(4);
+        Assert.InRange(Vector3.Distance(monster.transform.position, spawner.transform.position), 0.1f, 5);
+
+        target.position = monster.transform.position + monster.transform.forward * 3;
+        Frame();
+        target.position += monster.transform.forward * 20;
+        float FromSpawner() => Vector3.Distance(monster.transform.position, spawner.transform.position);
+        World.RunUntil(() => FromSpawner() > 10, 10);
+        Assert.True(Vector3.Distance(monster.transform.position, target.position) < 20);
+        World.RunUntil(() => FromSpawner() < 5, 10);
+        Run(1);
+        Assert.True(FromSpawner() < 5);
+    }
 }
