@@ -70,7 +70,9 @@ public static partial class World
     {
         PlayerController controller = player.GetComponent<PlayerController>();
 
-        // The hand's trigger is the fist: an empty hand punches with it.
+        // The hand's trigger is the fist: an empty hand punches with it. Its kinematic body, as the tools in hand
+        // have, lets it touch creatures that have none.
+        controller.handInPlayerRig.Add<Rigidbody>().isKinematic = true;
         controller.handInPlayerRig.Add<Punch>();
 
         GameObject hips = Obj("Hips", player.transform);

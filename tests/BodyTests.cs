@@ -276,7 +276,18 @@ public class BodyTests : GameTest
         Frame();
         Attack();
         Swing();
-        Assert.Equal(197, guest.GetComponent<PlayerHability>().GetLife());
+        // On the host the guest keeps its capsule beside its controller (only its own machine drops it): the fist touches both.
+        Assert.Equal(194, guest.GetComponent<PlayerHability>().GetLife());
+
+        // A goat, which has no body of its own, in reach of the fist.
+        guest.transform.position += Vector3.right * 10;
+        Run(1.5f);
+        var goat = UnityEngine.Object.Instantiate(World.GoatPrefab, player.transform.position + new Vector3(0, 0, 1.6f), Quaternion.identity, Find("MeadowSpawner").transform).GetComponent<Goat>();
+        NetworkServer.Spawn(goat.gameObject);
+        Frame();
+        Attack();
+        Swing();
+        Assert.Equal(22, goat.CurrentHealth);
     }
 
     [Fact]
@@ -311,6 +322,23 @@ public class BodyTests : GameTest
         Assert.Equal("Player", Controller.playerInput.currentActionMap.name);
         Assert.Equal((200, 250), (Body.GetLife(), Body.GetStaminaPlayer()));
         Assert.Equal(Vector3.zero, player.transform.position);
+
+        // Taking the stone back empties the loot chest: it goes and the windows close, with no script error.
+        StandAt(2, -4.5f);
+        LookAt(chest.transform.Find("Lid").position + Vector3.up * 0.5f);
+        Interact();
+        InventorySlotUI stone = One<InventoryController>().chestInventory.SlotDictionary.Keys.First();
+        Keyboard.current.Press(Key.LeftCtrl);
+        Mouse.current.Move(stone.transform.position);
+        Mouse.current.leftButton.Press();
+        Frame();
+        Mouse.current.leftButton.Release();
+        Click(stone);
+        Keyboard.current.Release(Key.LeftCtrl);
+        Run(0.1f);
+        Assert.False(chest || Controller.isInChest);
+        Assert.Equal(10, Inventory.BigInventory.InventorySlots.Sum(s => s.ItemData == null ? 0 : s.StackSize));
+        Assert.Equal("", Errors());
 
         // A bed used becomes the respawn point.
         GameObject bed = Find("Bed");

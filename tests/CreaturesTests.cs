@@ -170,6 +170,15 @@ public class CreaturesTests : GameTest
         for (int i = 0; wolf.IAState != IA.State.DEAD && i < 4; i++) Swing(wolf.gameObject);
         Assert.Contains("Death", animator.firedTriggers);
         World.RunUntil(() => wolf.GetComponent<ResourceCorpse>().enabled, 2);
+
+        // A demon, whose eyes are at the foot of its capsule, sees the player, attacks and takes life.
+        CreatureX demon = Mob<CreatureX>(SpawnerNear("DemonSpawner", 22));
+        player.transform.position = demon.transform.position + new Vector3(0, -0.2f, -4);
+        Animator claws = demon.GetComponentInChildren<Animator>();
+        World.RunUntil(() => claws.firedTriggers.Contains("Fight"), 5);
+        int life = player.GetComponent<PlayerHability>().GetLife();
+        Host.Send(claws.GetComponent<AnimEventsIA>(), "AIAttack");
+        Assert.Equal(life - 15, player.GetComponent<PlayerHability>().GetLife());
     }
 
     [Fact]

@@ -57,7 +57,7 @@ namespace UnityEngine
             SceneManager.Process();
             Physics.Step();
             AI.NavMeshAgent.StepAll(deltaTime);
-            foreach (var mb in Running()) if (!s_pendingStart.Contains(mb)) Send(mb, "Update");
+            foreach (var b in Running()) if (Runs(b)) Send(b, "Update");
             foreach (var inv in s_invokes.ToArray())
             {
                 if (inv.due > Time.time + 1e-5f || !s_invokes.Contains(inv)) continue;
@@ -68,7 +68,7 @@ namespace UnityEngine
             }
             foreach (var co in s_coroutines.ToArray()) if (!co.m_done) Step(co);
             s_coroutines.RemoveAll(c => c.m_done);
-            foreach (var mb in Running()) if (!s_pendingStart.Contains(mb)) Send(mb, "LateUpdate");
+            foreach (var b in Running()) if (Runs(b)) Send(b, "LateUpdate");
             foreach (var d in s_destroys.ToArray())
                 if (d.due <= Time.time + 1e-5f) { s_destroys.Remove(d); DestroyNow(d.obj); }
             InputSystem.InputState.EndFrame();
@@ -94,7 +94,10 @@ namespace UnityEngine
             Time.time = 0; Time.frameCount = 0; Time.timeScale = 1;
         }
 
-        static IEnumerable<MonoBehaviour> Running() => LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components.OfType<MonoBehaviour>()).Where(m => m.enabled && !m.m_destroyed).ToList();
+        /// <summary>The scripts and engine components (a VideoPlayer) that get Update this frame.</summary>
+        static IEnumerable<Behaviour> Running() => LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components.OfType<Behaviour>()).Where(m => m.enabled && !m.m_destroyed).ToList();
+        /// <summary>A component switched off or destroyed earlier in the frame is skipped, as one not started yet.</summary>
+        static bool Runs(Behaviour b) => b.isActiveAndEnabled && !b.m_destroyed && !(b is MonoBehaviour mb && s_pendingStart.Contains(mb));
 
         internal static IEnumerable<GameObject> LiveObjects() => s_objects.Where(g => !g.m_destroyed && !g.IsAsset).ToList();
         internal static IEnumerable<T> Live<T>(bool includeInactive) where T : Object

@@ -39,8 +39,8 @@ namespace UnityEngine
             Vector3 half = new Vector3(Math.Abs(s.x * scale.x), Math.Abs(s.y * scale.y), Math.Abs(s.z * scale.z)) * 0.5f;
             Quaternion inv = Quaternion.Inverse(transform.rotation);
             Vector3 o = inv * (ray.origin - transform.TransformPoint(c)), d = inv * ray.direction;
-            // As in Unity, a ray that starts inside a collider does not hit it.
-            if (Math.Abs(o.x) < half.x - 1e-4f && Math.Abs(o.y) < half.y - 1e-4f && Math.Abs(o.z) < half.z - 1e-4f) return false;
+            // As in Unity, a ray that starts inside a collider, or on its surface, does not hit it.
+            if (Math.Abs(o.x) <= half.x + 1e-4f && Math.Abs(o.y) <= half.y + 1e-4f && Math.Abs(o.z) <= half.z + 1e-4f) return false;
             float tmin = 0, tmax = maxDistance; int axis = -1; float sign = 0;
             for (int i = 0; i < 3; i++)
             {
@@ -76,9 +76,8 @@ namespace UnityEngine
             float r = radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Max(Math.Abs(transform.lossyScale.y), Math.Abs(transform.lossyScale.z)));
             Vector3 oc = ray.origin - c;
             float b = Vector3.Dot(oc, ray.direction), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-            if (disc < 0 || q < 0) return false;
+            if (disc < 0 || q <= 1e-6f) return false; // inside or on the surface: no hit, as in Unity
             float t = -b - (float)Math.Sqrt(disc);
-            if (t < 0) t = q <= 0 ? 0 : -b + (float)Math.Sqrt(disc);
             if (t < 0 || t > maxDistance) return false;
             Vector3 p = ray.GetPoint(t);
             hit = new RaycastHit { point = p, distance = t, normal = (p - c).normalized, collider = this };
