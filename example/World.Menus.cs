@@ -33,21 +33,22 @@ public static partial class World
         Button("ControlsTab", settings, () => menu.SwitchSetting((int)MenuManagement.Setting.CONTROLS));
         Button("BackButton", canvas.transform.Find("CreditMenu"), () => menu.SwitchMenu((int)MenuManagement.Menu.MAIN));
 
-        // The play panel: a save slot per world, then Start.
+        // The play panel: the list that the menu fills with a save slot per world, then Start.
         Transform play = canvas.transform.Find("PlayMenu");
-        Transform saves = Ui("Saves", play).transform;
-        for (int i = 1; i <= 3; i++)
-        {
-            GameObject slot = Ui("Save" + i, saves);
-            SavePrefabScript save = slot.Add<SavePrefabScript>();
-            save.textName = "World" + i;
-            Button button = slot.Add<Button>();
-            save.Set("button", button).Set("child1", Ui("Name", slot.transform).Add<TextMeshProUGUI>());
-            button.onClick.AddListener(save.onClickButton);
-            save.setName();
-        }
+        canvas.GetComponent<MainMenuManager>().Set("savePrefab", SaveSlot()).Set("saveList", Ui("Saves", play).transform);
         Button("StartButton", play, menu.PlayGame);
         Button("BackButton", play, () => menu.SwitchMenu((int)MenuManagement.Menu.MAIN));
+    }
+
+    /// <summary>The save slot prefab: its button selects the save, its text shows the save's name.</summary>
+    static SavePrefabScript SaveSlot()
+    {
+        GameObject slot = Prefab("SaveSlot", ui: true);
+        SavePrefabScript save = slot.Add<SavePrefabScript>();
+        Button button = slot.Add<Button>();
+        save.Set("button", button).Set("child1", Ui("Name", slot.transform).Add<TextMeshProUGUI>());
+        button.onClick.AddListener(save.onClickButton);
+        return save;
     }
 
     static partial void MenusPlayerUI(GameObject ui, GameObject playerUI)

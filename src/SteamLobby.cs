@@ -15,8 +15,13 @@ public class SteamLobby : MonoBehaviour
 
     private NetworkManager networkManager;
 
+    /// <summary>
+    /// The menu scene's copy of the manager destroys itself when one is kept from an earlier session: the
+    /// kept one stays the one used.
+    /// </summary>
     void Awake()
     {
+        if (instance) return;
         instance = this;
         networkManager = GetComponent<NetworkManager>();
     }

@@ -20,6 +20,24 @@ public abstract class GameTest : IDisposable
 
     protected GameObject StartWorld() => player = World.StartHostedWorld();
 
+    /// <summary>Play, then the slot of a saved world, in the main menu.</summary>
+    protected static void SelectSave(string world)
+    {
+        Transform canvas = GameObject.Find("MainMenuCanvas").transform;
+        canvas.Find("MainMenu/PlayButton").GetComponent<UnityEngine.UI.Button>().Click();
+        Slot(world).GetComponent<UnityEngine.UI.Button>().Click();
+    }
+
+    /// <summary>The play panel's slot of a saved world, if it lists one.</summary>
+    protected static SavePrefabScript Slot(string world) =>
+        GameObject.Find("MainMenuCanvas").transform.Find("PlayMenu/Saves").GetComponentsInChildren<SavePrefabScript>(true).FirstOrDefault(s => s.textName == world);
+
+    /// <summary>Worlds saved before the game starts, so that the menu lists them.</summary>
+    protected void Saved(params string[] worlds)
+    {
+        foreach (string world in worlds) Directory.CreateDirectory(Path.Combine(dataFolder, world));
+    }
+
     protected static void Run(float seconds) => Host.Run(seconds);
     protected static void Frame() => Host.Frame(0.02f);
 

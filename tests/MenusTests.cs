@@ -11,12 +11,6 @@ public class MenusTests : GameTest
 {
     static GameObject Find(string path) => GameObject.Find(path);
     static void Click(Transform parent, string name) => parent.Find(name).GetComponent<Button>().Click();
-    static void SelectSave(string save)
-    {
-        Transform canvas = Find("MainMenuCanvas").transform;
-        Click(canvas.Find("MainMenu"), "PlayButton");
-        Click(canvas.Find("PlayMenu/Saves"), save);
-    }
     static InputAction.CallbackContext Started => new InputAction.CallbackContext(null, InputActionPhase.Started);
 
     [Fact]
@@ -85,6 +79,14 @@ public class MenusTests : GameTest
         Assert.False(NetworkServer.active);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.NotNull(Find("MainMenuCanvas"));
+
+        // Without Enter the intro plays its 30 s, then ends by itself and the game begins.
+        LoadingManager.Instance.LoadSceneWithFade(SceneIndexes.InGame, SceneIndexes.MainMenu);
+        World.RunUntil(() => screen.videoPlayer.isPlaying, 10);
+        Host.Run(29.8f, 0.1f);
+        Assert.True(screen.videoPlayer.isPlaying);
+        World.RunUntil(() => !LoadingManager.Instance.IsLoading, 1);
+        Assert.False(screen.introImage.enabled);
     }
 
     [Fact]
@@ -115,6 +117,14 @@ public class MenusTests : GameTest
         Assert.False(NetworkServer.active);
         World.RunUntil(() => !LoadingManager.Instance.IsLoading, 10);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+
+        // Play again: the network manager kept from the first session hosts once more, with the player and its UI.
+        player = World.Play();
+        Assert.True(NetworkServer.active);
+        Assert.Same(NetworkManager.singleton, MainMenuManager.instance.networkManagerSteam);
+        Assert.Same(player, UIManager._instance.player);
+        Assert.Equal("Host", player.GetComponent<PlayerController>().username);
+        Assert.Equal(1, SteamLobby.instance.nbPlayer);
     }
 
     [Fact]
@@ -130,9 +140,10 @@ public class MenusTests : GameTest
     [Fact]
     public void J16_stopping_saves_the_player_and_a_new_session_in_that_world_restores_it()
     {
+        Saved("World2");
         World.Register();
         World.Boot();
-        SelectSave("Save2");
+        SelectSave("World2");
         player = World.Play();
         Assert.Equal("World2", SteamLobby.instance.hostAddress2);
         PlayerHability hability = player.GetComponent<PlayerHability>();
@@ -149,7 +160,7 @@ public class MenusTests : GameTest
 
         World.Register();
         World.Boot();
-        SelectSave("Save2");
+        SelectSave("World2");
         player = World.Play();
         Assert.Equal(life, player.GetComponent<PlayerHability>().GetLife());
         Assert.Equal(new Vector3(3, 0, 4), player.transform.position);

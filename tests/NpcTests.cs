@@ -208,11 +208,10 @@ public class NpcTests : GameTest
     // A session in the world of the third save slot.
     void Session()
     {
+        Saved("World3");
         World.Register();
         World.Boot();
-        Transform menu = GameObject.Find("MainMenuCanvas").transform;
-        menu.Find("MainMenu/PlayButton").GetComponent<Button>().Click();
-        menu.Find("PlayMenu/Saves/Save3").GetComponent<Button>().Click();
+        SelectSave("World3");
         player = World.Play();
         Host.Errors.Clear();
     }

@@ -8,23 +8,35 @@ public class SessionTests : GameTest
     [Fact]
     public void J3_play_hosts_the_selected_world_and_spawns_the_player_with_its_ui()
     {
+        // With no world saved the panel lists no slot, and Play hosts a new world.
         World.Register();
         World.Boot();
-        Transform canvas = GameObject.Find("MainMenuCanvas").transform;
-        canvas.Find("MainMenu/PlayButton").GetComponent<Button>().Click();
-        canvas.Find("PlayMenu/Saves/Save1").GetComponent<Button>().Click();
-        canvas.Find("PlayMenu/Saves/Save3").GetComponent<Button>().Click();
-        Assert.False(canvas.Find("PlayMenu/Saves/Save1").GetComponent<SavePrefabScript>().isSelected);
-        Assert.True(canvas.Find("PlayMenu/Saves/Save3").GetComponent<SavePrefabScript>().isSelected);
-
+        Assert.Equal(0, GameObject.Find("MainMenuCanvas").transform.Find("PlayMenu/Saves").childCount);
         player = World.Play();
 
         Assert.True(NetworkServer.active);
-        Assert.Equal("World3", SteamLobby.instance.hostAddress2);
+        string world = SteamLobby.instance.hostAddress2;
+        Assert.StartsWith("Host_", world);
         Assert.Equal("Host", player.GetComponent<PlayerController>().username);
         Assert.Equal("Host", player.GetComponent<PlayerController>().playerNameText.text);
         Assert.Same(player, UIManager._instance.player);
         Assert.Equal(1, SteamLobby.instance.nbPlayer);
+        player.GetComponent<PlayerHability>().TakeDamage(30, player);
+        int life = player.GetComponent<PlayerHability>().GetLife();
+        NetworkManager.singleton.StopHost();
+
+        // The next time, that world is listed beside the others; selecting it hosts it with the player's saved state.
+        Saved("World1");
+        World.Register();
+        World.Boot();
+        SelectSave("World1");
+        SelectSave(world);
+        Assert.False(Slot("World1").isSelected);
+        Assert.True(Slot(world).isSelected);
+        Assert.Equal(world, Slot(world).GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        player = World.Play();
+        Assert.Equal(world, SteamLobby.instance.hostAddress2);
+        Assert.Equal(life, player.GetComponent<PlayerHability>().GetLife());
     }
 
     [Fact]
