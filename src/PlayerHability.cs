@@ -150,7 +150,8 @@ public class PlayerHability : NetworkBehaviour, IDamageable
         if (GameObject.Find("@NetworkManager 1"))
         {
             Debug.Log("loadbuilding1");
-            selfload();
+            // The save files are the local machine's: they hold its own player only.
+            if (isLocalPlayer) selfload();
             if (m_isDead)
             {
                 if (m_pointRespawn == null)
@@ -160,7 +161,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
                 Respawn();
             }
 
-            GameObject.Find("@BuildingManager").GetComponent<saveBuilding>().LoadBuilding();
+            if (isLocalPlayer) GameObject.Find("@BuildingManager").GetComponent<saveBuilding>().LoadBuilding();
 
             MainMenuManager.instance.networkManagerSteam.GetComponent<SteamLobby>().nbPlayer++;
 
@@ -168,8 +169,11 @@ public class PlayerHability : NetworkBehaviour, IDamageable
     }
     public override void OnStopClient()
     {
-        selfSave();
-        QuestManager.Save();
+        if (isLocalPlayer)
+        {
+            selfSave();
+            QuestManager.Save();
+        }
 
         MainMenuManager.instance.networkManagerSteam.GetComponent<SteamLobby>().nbPlayer--;
 
@@ -186,7 +190,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
             SetPointRespawnPlayer(FindObjectOfType<NetworkManager>().transform.GetChild(0));
         }
 
-        QuestManager.Load();
+        if (isLocalPlayer) QuestManager.Load();
         
     }
 

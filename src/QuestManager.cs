@@ -234,5 +234,6 @@ public class QuestManager : MonoBehaviour
                 objectiveIndex++;
             }
         }
+        FindObjectOfType<QuestInitUI>().UpdateQuests();
     }
 }

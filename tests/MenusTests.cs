@@ -166,5 +166,12 @@ public class MenusTests : GameTest
         Assert.Equal(new Vector3(3, 0, 4), player.transform.position);
         Assert.Equal(ChooseSkinPlayer.MONKEY, player.GetComponent<ChoosePlayer>().choosePlayerSkin);
         Assert.Contains(player.GetComponent<PlayerInventory>().bigInventory.InventorySlots, s => s.ItemData == World.Item("Stone") && s.StackSize == 7);
+
+        // A guest joining keeps its own fresh state, and the host's save still holds the host's.
+        GameObject guest = World.Join(1, "Guest");
+        Assert.Equal(200, guest.GetComponent<PlayerHability>().GetLife());
+        Assert.True(guest.GetComponent<PlayerInventory>().bigInventory.isInventoryEmpty());
+        NetworkManager.singleton.StopHost();
+        Assert.StartsWith(life + "\n", File.ReadAllText(Path.Combine(dataFolder, "World2", "playerData.txt")));
     }
 }

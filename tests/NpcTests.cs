@@ -256,6 +256,12 @@ public class NpcTests : GameTest
         Assert.True(QuestManager.IsQuestComplete("Hunt_Quest"));
         Assert.Equal(2, World.Quest("Mushroom_Quest").objectives[0].tasks[0].currentValue);
         Assert.Equal(new[] { "MushroomsQuest" }, Quests);
+        Assert.Equal("2 / 3", Task0("Mushrooms", "ProgressBar/Count"));
+
+        // A guest joining does not load the quests again over the host's progress.
+        QuestManager.AdvanceQuest(World.Quest("Mushroom_Quest"));
+        World.Join(1, "Guest");
+        Assert.Equal(1, QuestManager.GetCurrentObjective("Mushroom_Quest"));
     }
 
     static NPCBrain.Event E(T type, int count = 0) =>
