@@ -277,11 +277,13 @@ public class Spawner : NetworkBehaviour
         {
             players = GameObject.FindGameObjectsWithTag("Player");
             nbExistingPlayer = GameObject.FindGameObjectsWithTag("Player").Length;
+            qsd = false; // The mob list for the new count is picked on the next frame
         }
         else if (nbExistingPlayer > (GameObject.FindGameObjectsWithTag("Player")).Length)
         {
             players = GameObject.FindGameObjectsWithTag("Player");
             nbExistingPlayer = GameObject.FindGameObjectsWithTag("Player").Length;
+            qsd = false;
         }
         
         if (players != null)

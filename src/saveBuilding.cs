@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Mirror;
 using System.IO;
+using System.Linq;
 
 public class saveBuilding : NetworkBehaviour
 {
@@ -75,6 +76,8 @@ public class saveBuilding : NetworkBehaviour
                 case "FBX_Lit(Clone)":
                     assetID[i] = "10"; // ID du building
                     break;
+                default:
+                    continue; // Pas une pièce posée (aperçu du marteau, plante) : non sauvegardée
             }
 
             numberOfBuilding[i] = transform.GetChild(i).GetComponent<buildingComponent>().buildingComponentName; // Numéro du building
@@ -93,7 +96,7 @@ public class saveBuilding : NetworkBehaviour
             rotationBuildingchildX[i] + saveSeparator + rotationBuildingchildY[i] + saveSeparator + rotationBuildingchildZ[i] + saveSeparator + rotationBuildingchildW[i];
         }
 
-        string saveString = string.Join(saveSeparator, saveLines); // Conversion en string ou plutôt assemblage
+        string saveString = string.Join(saveSeparator, saveLines.Where((line, index) => index == 0 || line != null)); // Conversion en string ou plutôt assemblage
 
         Directory.CreateDirectory(Application.persistentDataPath + "/" + networkAddress); // Création du dossier s'il n'existe pas
         File.WriteAllText(Application.persistentDataPath + "/" + networkAddress + "/" + "WorldData_Building" + ".txt", saveString); // Sauvegarde des données dans un fichier texte

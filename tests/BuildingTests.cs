@@ -192,6 +192,15 @@ public class BuildingTests : GameTest
             Build("FBX_Porte", new Vector3(-0.5f, 1.35f, 7.5f)), Build("FBX_Lit", new Vector3(1, 0.5f, 6), 90) }
             .Select(p => (p.GetComponent<buildingComponent>().buildingComponentName, p.transform.position, p.transform.rotation)).ToArray();
         string world = SteamLobby.instance.hostAddress2;
+        // A seed planted and the hammer's preview up, both under the manager too, are not placed pieces.
+        Look(new Vector3(4, 0, 3), new Vector3(4, 1.6f, 1));
+        Tap(Key.B); Tap(Key.Numpad2);
+        Click(Mouse.current.leftButton);
+        Tap(Key.B);
+        HammerInHand();
+        Pick("FBX_Mur");
+        Assert.NotNull(Preview);
+        Assert.NotNull(Manager.Find("SeedFlaxPlant(Clone)"));
 
         NetworkManager.singleton.StopHost();
         string[] lines = System.IO.File.ReadAllText(System.IO.Path.Combine(dataFolder, world, "WorldData_Building.txt")).Split('\n');
@@ -211,6 +220,8 @@ public class BuildingTests : GameTest
             Near(built[i].position, rebuilt[i].position);
             Assert.True(Quaternion.Angle(built[i].rotation, rebuilt[i].rotation) < 0.1f);
         }
+        World.Join(1, "Guest");
+        Assert.Equal(built.Length, Manager.childCount - 1);
         Assert.Equal("", Errors());
     }
 

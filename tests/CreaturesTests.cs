@@ -229,6 +229,11 @@ public class CreaturesTests : GameTest
         Assert.Equal(0, spawner.nbMobsSpawn);
         Assert.Empty(spawner.syncSpawnedMobs);
         Assert.Empty(spawner.GetComponentsInChildren<Wolf>());
+
+        // A second player: the list for two players, goats and wolves in the meadow.
+        World.Join(1, "Guest");
+        Frame();
+        Assert.Equal(new[] { "Goat", "Wolf" }, GameObject.Find("MeadowSpawner").GetComponent<Spawner>().spawnableMobs.Select(m => m.id));
     }
 
     GameObject StartWorldAs(ChooseSkinPlayer skin)
