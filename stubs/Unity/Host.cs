@@ -94,8 +94,8 @@ namespace UnityEngine
             Time.time = 0; Time.frameCount = 0; Time.timeScale = 1;
         }
 
-        /// <summary>The scripts and engine components (a VideoPlayer) that get Update this frame.</summary>
-        static IEnumerable<Behaviour> Running() => LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.m_components.OfType<Behaviour>()).Where(m => m.enabled && !m.m_destroyed).ToList();
+        /// <summary>The scripts and engine components (a VideoPlayer) that may get Update this frame.</summary>
+        static IEnumerable<Behaviour> Running() => LiveObjects().SelectMany(g => g.m_components.OfType<Behaviour>()).ToList();
         /// <summary>A component switched off or destroyed earlier in the frame is skipped, as one not started yet.</summary>
         static bool Runs(Behaviour b) => b.isActiveAndEnabled && !b.m_destroyed && !(b is MonoBehaviour mb && s_pendingStart.Contains(mb));
 
