@@ -328,13 +328,7 @@ public class BodyTests : GameTest
         LookAt(chest.transform.Find("Lid").position + Vector3.up * 0.5f);
         Interact();
         InventorySlotUI stone = One<InventoryController>().chestInventory.SlotDictionary.Keys.First();
-        Keyboard.current.Press(Key.LeftCtrl);
-        Mouse.current.Move(stone.transform.position);
-        Mouse.current.leftButton.Press();
-        Frame();
-        Mouse.current.leftButton.Release();
-        Click(stone);
-        Keyboard.current.Release(Key.LeftCtrl);
+        Click(stone, Key.LeftCtrl);
         Run(0.1f);
         Assert.False(chest || Controller.isInChest);
         Assert.Equal(10, Inventory.BigInventory.InventorySlots.Sum(s => s.ItemData == null ? 0 : s.StackSize));

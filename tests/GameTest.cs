@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Mirror;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 /// <summary>
 /// A test of a job starts from the world the example builds: a fresh engine, the main menu, Play, the
@@ -24,8 +26,8 @@ public abstract class GameTest : IDisposable
     protected static void SelectSave(string world)
     {
         Transform canvas = GameObject.Find("MainMenuCanvas").transform;
-        canvas.Find("MainMenu/PlayButton").GetComponent<UnityEngine.UI.Button>().Click();
-        Slot(world).GetComponent<UnityEngine.UI.Button>().Click();
+        canvas.Find("MainMenu/PlayButton").GetComponent<Button>().Click();
+        Slot(world).GetComponent<Button>().Click();
     }
 
     /// <summary>The play panel's slot of a saved world, if it lists one.</summary>
@@ -36,6 +38,18 @@ public abstract class GameTest : IDisposable
     protected void Saved(params string[] worlds)
     {
         foreach (string world in worlds) Directory.CreateDirectory(Path.Combine(dataFolder, world));
+    }
+
+    /// <summary>A left click on a slot (a modifier key held if given): the mouse goes there, presses, releases.</summary>
+    protected static void Click(InventorySlotUI slot, Key modifier = Key.None)
+    {
+        if (modifier != Key.None) Keyboard.current.Press(modifier);
+        Mouse.current.Move(slot.transform.position);
+        Mouse.current.leftButton.Press();
+        Frame();
+        Mouse.current.leftButton.Release();
+        slot.GetComponent<Button>().Click();
+        if (modifier != Key.None) Keyboard.current.Release(modifier);
     }
 
     protected static void Run(float seconds) => Host.Run(seconds);

@@ -29,18 +29,6 @@ public class InventoryTests : GameTest
     static List<InventorySlotUI> Slots(DynamicInventory window) => window.SlotDictionary.Keys.ToList();
     static InventorySlotUI Gear(int i) => Object.FindObjectOfType<StaticInventoryDisplay>().SlotDictionary.Keys.ElementAt(6 + i);
 
-    /// <summary>A left click on a slot (a modifier key held if given): the mouse goes there, presses, releases.</summary>
-    static void Click(InventorySlotUI slot, Key modifier = Key.None)
-    {
-        if (modifier != Key.None) Keyboard.current.Press(modifier);
-        Mouse.current.Move(slot.transform.position);
-        Mouse.current.leftButton.Press();
-        Frame();
-        Mouse.current.leftButton.Release();
-        slot.GetComponent<Button>().Click();
-        if (modifier != Key.None) Keyboard.current.Release(modifier);
-    }
-
     /// <summary>Script errors raised in the inventory's scripts.</summary>
     static IEnumerable<string> InventoryErrors() => Host.Errors.Select(e => e.ToString()).Where(e => Regex.IsMatch(e, @" at (Inventory|PlayerInventory|Dynamic|Static|MouseItem|Chest|Craft|DIsplayCraft|SoundButtonCraft|ItemObject)\w*\."));
 
