@@ -334,6 +334,16 @@ public class BodyTests : GameTest
         Assert.Equal(10, Inventory.BigInventory.InventorySlots.Sum(s => s.ItemData == null ? 0 : s.StackSize));
         Assert.Equal("", Errors());
 
+        // The bag of the one berry left still lies where the player died, and is taken back.
+        Run(3);
+        ItemObject berries = Bags.Single();
+        Assert.Equal(deathPlace.y, berries.transform.position.y, 2);
+        LookAt(berries.transform.position);
+        Interact();
+        Run(0.1f);
+        Assert.False(berries);
+        Assert.Equal(1, Inventory.BigInventory.InventorySlots.Where(s => s.ItemData?.itemName == "Berry").Sum(s => s.StackSize));
+
         // A bed used becomes the respawn point.
         GameObject bed = Find("Bed");
         StandAt(-8, 1.5f);

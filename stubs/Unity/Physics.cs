@@ -202,7 +202,9 @@ namespace UnityEngine
                 Vector3 move = rb.velocity * dt;
                 if (move.sqrMagnitude < 1e-12f) continue;
                 var t = rb.transform;
-                if (Raycast(new Ray(t.position, move), out var hit, move.magnitude, DefaultRaycastLayers, c => !c.isTrigger && c.transform.root != t.root))
+                // The ray starts a little behind the body, so a surface it rests on is still found.
+                Vector3 back = move.normalized * 0.01f;
+                if (Raycast(new Ray(t.position - back, move), out var hit, move.magnitude + 0.01f, DefaultRaycastLayers, c => !c.isTrigger && c.transform.root != t.root))
                 {
                     t.position = hit.point;
                     rb.velocity = Vector3.zero;
