@@ -325,14 +325,10 @@ public class Boss : IA
                 
                 calculateDistance = Vector3.Distance(transform.position, NetworkServer.spawned[arenaLimit.bossSpawner.netIdPlayersInArena[i]].transform.position);
 
-                if (distance > calculateDistance)
+                if (distance > calculateDistance && !NetworkServer.spawned[arenaLimit.bossSpawner.netIdPlayersInArena[i]].GetComponent<PlayerHability>().GetStealthBonus())
                 {
                     distance = calculateDistance;
-                    if (!NetworkServer.spawned[arenaLimit.bossSpawner.netIdPlayersInArena[i]].GetComponent<PlayerHability>().GetStealthBonus())
-                    {
-                        targetNetId = (arenaLimit.bossSpawner.netIdPlayersInArena[i]);
-                    }
-                    
+                    targetNetId = (arenaLimit.bossSpawner.netIdPlayersInArena[i]);
                 }
             }
         }
@@ -387,7 +383,10 @@ public class Boss : IA
                 break;
         }
 
-        CmdClearHitPlayers(attack);
+        if (isServer)
+        {
+            CmdClearHitPlayers(attack);
+        }
     }
 
     public void FinishedAttack()

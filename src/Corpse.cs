@@ -22,9 +22,8 @@ public class Corpse : MonoBehaviour, IDamageable
 
             foreach (GameObject loot in loots)
             {
-                // Spawns at the prefab's own position, not the corpse's; empty loots drops
-                // nothing.
-                Instantiate(loot);
+                // Spawns at the corpse's position; empty loots drops nothing.
+                Instantiate(loot, transform.position, loot.transform.rotation);
             }
             Destroy(gameObject);
         }

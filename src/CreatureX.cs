@@ -17,6 +17,7 @@ public class CreatureX : IA
     [SerializeField] [SyncVar] float movementTimer; //Timer de déplacement
     [SerializeField] [SyncVar] private float aggroChangeTimer; //Timer de recherche d'aggro
     [SerializeField] [SyncVar] private bool isAttacking; //Vrai si en train d'attaquer
+    private Coroutine attackCoroutine; //Coroutine d'attaque en cours
     readonly SyncList<uint> hitPlayers = new SyncList<uint>(); //Liste des players touchés
     [SerializeField] [SyncVar] private bool isRepositioning; //Vrai si en train de se repositionner
 
@@ -32,9 +33,9 @@ public class CreatureX : IA
     [SyncVar] private bool hasNightValues = false; // Indicateur pour savoir si on utilise les valeurs de nuit
 
     [SerializeField] private EventReference fmodLaughEvent = default;//bruit de rire quand le boss pnj attaque
-    private static FMOD.Studio.EventInstance fmodLaughInstance;
+    private FMOD.Studio.EventInstance fmodLaughInstance;
     [SerializeField] private EventReference fmodHurtEvent = default;//son quand le pnj touche le joueur
-    private static FMOD.Studio.EventInstance fmodHurtInstance;
+    private FMOD.Studio.EventInstance fmodHurtInstance;
 
     //VARIABLES -----------------------------------------------
 
@@ -157,7 +158,7 @@ public class CreatureX : IA
         case State.DEAD:
             if (isAttacking) //Si le mob attaquait quand il meurt
             {
-                StopCoroutine(CoroutineAttack()); //On stop son attaque
+                if (attackCoroutine != null) StopCoroutine(attackCoroutine); //On stop son attaque
                 isAttacking = false; //On le met en non attaque
             }
             break;
@@ -220,7 +221,7 @@ public class CreatureX : IA
                             {
                                 agent.ResetPath(); //On arrede le mob pour empecher la rotation parasite
                                 agent.velocity = Vector3.zero;
-                                StartCoroutine(CoroutineAttack()); //On attaque
+                                attackCoroutine = StartCoroutine(CoroutineAttack()); //On attaque
                             }
                             else
                             {

@@ -35,7 +35,7 @@ public abstract class IA : NetworkBehaviour, IDamageable
     [SerializeField] protected Behaviour IABehaviour = Behaviour.AGGRESIVE;
     [SerializeField] protected GameObject corpse;
 
-    protected GameObject[] players; // List des joueurs (reset quand 0 players détectés)
+    protected GameObject[] players = new GameObject[0]; // List des joueurs (reset quand 0 players détectés)
     [SerializeField][SyncVar] protected uint targetNetId; // Id du joueur à suivre (de base le premier joueur connecté)
     protected NavMeshAgent agent; // NavMeshAgent
     [SerializeField] [SyncVar] protected float tempTimer = 0f; // Timer d'alerte
@@ -54,7 +54,7 @@ public abstract class IA : NetworkBehaviour, IDamageable
     protected int triggerCircleRadius;
 
     [SerializeField]private EventReference fmodStepEvent;
-    private static FMOD.Studio.EventInstance fmodStepInstance;
+    private FMOD.Studio.EventInstance fmodStepInstance;
     [SerializeField] private GameObject VFXHit;
 
 
@@ -268,7 +268,6 @@ public abstract class IA : NetworkBehaviour, IDamageable
         for (int i = 0; i < players.Length; i++) {
             if (Vector3.Distance(transform.position, players[i].transform.position) < aggroSearchRadius && !players[i].GetComponent<PlayerHability>().GetDeath()) {
                 _tempTargetList.Add(players[i]);
-                break;
             }
         }
 
@@ -279,12 +278,9 @@ public abstract class IA : NetworkBehaviour, IDamageable
 
             for (int i = 0; i < _tempTargetList.Count; i++) {
                 float candidateDistance = Vector3.Distance(transform.position, _tempTargetList[i].transform.position);
-                if (_distTempTarget > candidateDistance) {
+                if (_distTempTarget > candidateDistance && !_tempTargetList[i].GetComponent<PlayerHability>().GetStealthBonus()) {
                     _distTempTarget = candidateDistance;
-                    if(!_tempTargetList[i].GetComponent<PlayerHability>().GetStealthBonus()) {
-                        targetNetId = _tempTargetList[i].GetComponent<NetworkIdentity>().netId;
-                    }
-                    
+                    targetNetId = _tempTargetList[i].GetComponent<NetworkIdentity>().netId;
                 }
             }
 

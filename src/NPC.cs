@@ -39,7 +39,7 @@ public class NPC : NetworkBehaviour
     GameObject openDialogue = default;
 
     [SerializeField] EventReference fmodDialogueEvent;
-    static FMOD.Studio.EventInstance fmodDialogueInstance;
+    FMOD.Studio.EventInstance fmodDialogueInstance;
 
     [SerializeField] private Animator m_anim;
 
@@ -169,6 +169,7 @@ public class NPC : NetworkBehaviour
                         StartCoroutine(ReadEvent(flowId, currentLoop.eventId));
                         yield break;
                     }
+                    loops.Remove(currentLoop);
                 }
                 else
                 {
@@ -249,7 +250,7 @@ public class NPC : NetworkBehaviour
             case NPCBrain.EventType.DestroyNPC:
                 Destroy(gameObject);
                 EndInteraction();
-                break;
+                yield break;
 
             default:
                 break;

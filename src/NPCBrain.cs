@@ -206,8 +206,8 @@ public class NPCBrain : ScriptableObject {
   private void OnValidate() {
     foreach (EventsFlow eventsFlow in this.eventsFlows) {
       foreach (Event ev in eventsFlow.events) {
-        if (ev.savedTypeString != string.Empty && ev.savedTypeString != ev.eventType.ToString() && ev.savedTypeInt == (int)ev.eventType)
-          ev.eventType = (EventType)Enum.Parse(typeof(EventType), ev.savedTypeString);
+        if (ev.savedTypeString != string.Empty && ev.savedTypeString != ev.eventType.ToString() && ev.savedTypeInt == (int)ev.eventType && Enum.TryParse(ev.savedTypeString, out EventType savedType))
+          ev.eventType = savedType;
         ev.savedTypeInt = (int)ev.eventType;
         ev.savedTypeString = ev.eventType.ToString();
 

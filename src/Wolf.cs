@@ -16,10 +16,11 @@ public class Wolf : IA
     [SyncVar] private float aggroChangeTimer;
 
     [SyncVar] private bool isAttacking;
+    private Coroutine attackCoroutine;
     [SerializeField] private EventReference fmodAttackEvent;
-    private static FMOD.Studio.EventInstance fmodAttackInstance;
+    private FMOD.Studio.EventInstance fmodAttackInstance;
     [SerializeField] private EventReference fmodHurtEvent;
-    private static FMOD.Studio.EventInstance fmodHurtInstance;
+    private FMOD.Studio.EventInstance fmodHurtInstance;
     
     //Liste des personnages touchés par une attaque
     readonly SyncList<uint> hitPlayers = new SyncList<uint>();
@@ -65,7 +66,7 @@ public class Wolf : IA
             case IA.State.DEAD:
                 if (isAttacking)
                 {
-                    StopCoroutine(CoroutineAttack());
+                    if (attackCoroutine != null) StopCoroutine(attackCoroutine);
                     isAttacking = false;
                 }
                 break;
@@ -117,7 +118,7 @@ public class Wolf : IA
                             agent.velocity = Vector3.zero;
                             if (!isAttacking)
                             {
-                                StartCoroutine(CoroutineAttack());
+                                attackCoroutine = StartCoroutine(CoroutineAttack());
                             }
                         }
                         else
@@ -172,7 +173,7 @@ public class Wolf : IA
     public void AIAttack()
     {
         // Si la cible est toujours visible, dans l'angle du regard et toujours à portée on a touche.
-        if (Vector3.Angle(NetworkClient.spawned[targetNetId].transform.position - transform.position, transform.forward) < (visionAngle / 2) && IsVisionClear(attackRange,NetworkClient.spawned[targetNetId].gameObject))
+        if (NetworkClient.spawned.ContainsKey(targetNetId) && Vector3.Angle(NetworkClient.spawned[targetNetId].transform.position - transform.position, transform.forward) < (visionAngle / 2) && IsVisionClear(attackRange,NetworkClient.spawned[targetNetId].gameObject))
         {
             NetworkServer.spawned[targetNetId].GetComponent<IDamageable>().TakeDamage(damage,gameObject);
         }
