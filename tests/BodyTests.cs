@@ -255,7 +255,7 @@ public class BodyTests : GameTest
         StandAt(4, 1.6f);
         for (int i = 0; i < 2; i++) { Run(1.1f); Attack(); Swing(); }
         Assert.Null(Find("Corpse"));
-        Assert.NotNull(Find("MeatItem(Clone)"));
+        Assert.Equal(World.TrainingGround + new Vector3(4, 0, 3), Find("MeatItem(Clone)").transform.position);
 
         // The spear's attack plays the throw clip, whose event throws it.
         StandAt(-0.4f, 0);

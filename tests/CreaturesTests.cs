@@ -179,6 +179,11 @@ public class CreaturesTests : GameTest
         int life = player.GetComponent<PlayerHability>().GetLife();
         Host.Send(claws.GetComponent<AnimEventsIA>(), "AIAttack");
         Assert.Equal(life - 15, player.GetComponent<PlayerHability>().GetLife());
+
+        // Another player nearer to it takes its aggro at the next check.
+        GameObject guest = World.Join(1, "Guest");
+        guest.transform.position = demon.transform.position + demon.transform.forward * 2;
+        World.RunUntil(() => (uint)demon.Get("targetNetId") == guest.GetComponent<NetworkIdentity>().netId, 3);
     }
 
     [Fact]

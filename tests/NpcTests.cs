@@ -54,10 +54,13 @@ public class NpcTests : GameTest
     public void J27_npc_dialogue_runs_every_event_type_of_its_brain()
     {
         Start();
+        int Voice() => FMODUnity.RuntimeManager.Instances.Where(i => i.path == "event:/Dialogue").Sum(i => i.starts);
+        int voice = Voice();
         TalkToNpc();
         Assert.Equal("UI", Map);
         Run(0.8f);
         Assert.Equal("Hello Host!", Said);
+        Assert.Equal(voice + 1, Voice());
         Assert.True(Dialogue.transform.Find("Background/Continue").gameObject.activeSelf);
         Hold("Next");
         World.RunUntil(() => Said == "What do you want?", 3);
@@ -94,6 +97,10 @@ public class NpcTests : GameTest
         e.eventType = T.Shop;
         World.NpcBrain.Call("OnValidate");
         Assert.True(e.isShop && !e.isTalk && e.savedTypeString == "Shop");
+        // A type renamed in place keeps its events: the old name, gone from the enum, gives way to the new one.
+        e.savedTypeString = "Trade";
+        World.NpcBrain.Call("OnValidate");
+        Assert.True(e.isShop && e.savedTypeString == "Shop");
     }
 
     static GameObject Shop => GameObject.Find("Shop(Clone)");
@@ -150,7 +157,8 @@ public class NpcTests : GameTest
     {
         Random.InitState(26);
         Start();
-        World.Join(1, "Guest");
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().choosePlayerSkin = ChooseSkinPlayer.RABBIT;
+        GameObject guest = World.Join(1, "Guest");
         Host.Errors.Clear();
         BossSpawner spawner = Object.FindObjectOfType<BossSpawner>();
         spawner.SpawnBoss();
@@ -193,6 +201,14 @@ public class NpcTests : GameTest
         Assert.Equal(0, spawner.nbPlayerInArena);
         Vector3 home = spawner.spawnPoint.transform.position;
         World.RunUntil(() => new Vector2(home.x, home.z) == new Vector2(boss.transform.position.x, boss.transform.position.z), 10, 0.1f);
+
+        // A guest in the arena is chased; once stealthy, the boss turns to the visible host farther away.
+        uint Target() => (uint)boss.Get("targetNetId");
+        guest.transform.position = home + new Vector3(0, 0, -5);
+        World.RunUntil(() => Target() == guest.GetComponent<NetworkIdentity>().netId, 3);
+        guest.GetComponent<PlayerController>().InputSpecialSkill(new InputAction.CallbackContext(null, InputActionPhase.Performed, 1f));
+        player.transform.position = home + new Vector3(0, 0, -12);
+        World.RunUntil(() => Target() == player.GetComponent<NetworkIdentity>().netId, 3);
 
         // Its death counts the kill, removes the bar and shows the end of the demo.
         QuestManager.GiveQuest(World.Quest("Hunt_Quest"));
@@ -310,6 +326,12 @@ public class NpcTests : GameTest
         Choose("Gifts");
         EndOfTalk();
         Warned("access events flow 9 but it does not exist");
+
+        // Nested loops: the outer one runs the whole inner one each time.
+        World.NpcBrain.eventsFlows[1].events = new() { E(T.DefineLoop, 2), E(T.DefineLoop, 3), E(T.GiveItem), E(T.ExecuteLoop), E(T.ExecuteLoop) };
+        Choose("Gifts");
+        EndOfTalk();
+        Assert.Equal(12, Hotbar("Berry"));
     }
 
     [Fact]
