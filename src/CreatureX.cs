@@ -436,4 +436,14 @@ public class CreatureX : IA
         fmodHurtInstance.setVolume(SoundManager.Instance.GetVolumeForSoundEffect());
         fmodHurtInstance.start();
     }
+
+    /// <summary>
+    /// Methode unity qui libere les sons a la destruction
+    /// </summary>
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        fmodLaughInstance.release();
+        fmodHurtInstance.release();
+    }
 }

@@ -450,6 +450,11 @@ public abstract class IA : NetworkBehaviour, IDamageable
         fmodStepInstance.setVolume(SoundManager.Instance.GetVolumeForSoundEffect());
         fmodStepInstance.start();
     }
+
+    protected virtual void OnDestroy()
+    {
+        fmodStepInstance.release();
+    }
     protected virtual void PlayAlertSound()
     {
     }

@@ -481,4 +481,9 @@ public class NPC : NetworkBehaviour
         fmodDialogueInstance.setVolume(SoundManager.Instance.GetVolumeForSoundEffect());
         fmodDialogueInstance.start();
     }
+
+    void OnDestroy()
+    {
+        fmodDialogueInstance.release();
+    }
 }

@@ -245,4 +245,11 @@ public class Wolf : IA
         fmodHurtInstance.setVolume(SoundManager.Instance.GetVolumeForSoundEffect());
         fmodHurtInstance.start();
     }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        fmodAttackInstance.release();
+        fmodHurtInstance.release();
+    }
 }
