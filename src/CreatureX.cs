@@ -320,7 +320,7 @@ public class CreatureX : IA
         
         PlayAttackSound();
         //Attack
-        if (CheckVisionAngle() && IsVisionClear(attackRange, NetworkClient.spawned[targetNetId].gameObject))
+        if (NetworkClient.spawned.ContainsKey(targetNetId) && CheckVisionAngle() && IsVisionClear(attackRange, NetworkClient.spawned[targetNetId].gameObject))
         {
             NetworkServer.spawned[targetNetId].GetComponent<IDamageable>().TakeDamage(damage, gameObject);
         }
