@@ -942,7 +942,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
         string[] StringItemsSlot = new string[GetComponent<PlayerInventory>().InventorySystem.InventorySlots.Count];
         string[] intItemsSlot = new string[GetComponent<PlayerInventory>().InventorySystem.InventorySlots.Count];
         string[] ItemsSlot = new string[GetComponent<PlayerInventory>().InventorySystem.InventorySlots.Count * 2];
-        string[] ItemsBigSlot = new string[GetComponent<PlayerInventory>().InventorySystem.InventorySlots.Count * 2];
+        string[] ItemsBigSlot = new string[GetComponent<PlayerInventory>().bigInventory.InventorySlots.Count * 2];
         for (int i = 0; i < GetComponent<PlayerInventory>().bigInventory.InventorySlots.Count; i++)
         {
             if (GetComponent<PlayerInventory>().bigInventory.InventorySlots[i].ItemData != null)

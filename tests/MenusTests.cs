@@ -142,6 +142,8 @@ public class MenusTests : GameTest
     {
         Saved("World2");
         World.Register();
+        // A backpack of more than twice the hotbar's slots saves whole.
+        World.PlayerPrefab.GetComponent<PlayerInventory>().Set("bigInventorySize", 24);
         World.Boot();
         SelectSave("World2");
         player = World.Play();
@@ -159,6 +161,7 @@ public class MenusTests : GameTest
         Assert.EndsWith("MONKEY", saved);
 
         World.Register();
+        World.PlayerPrefab.GetComponent<PlayerInventory>().Set("bigInventorySize", 24);
         World.Boot();
         SelectSave("World2");
         player = World.Play();
