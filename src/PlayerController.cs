@@ -1335,8 +1335,9 @@ public class PlayerController : NetworkBehaviour
     }
 
     [Command]
-    private void CmdClearInventory(GameObject _playerTarget)
+    private void CmdClearInventory(GameObject _playerTarget, NetworkConnectionToClient sender = null)
     {
+        if (_playerTarget.GetComponent<NetworkIdentity>().connectionToClient != sender) return;
         RpcClearInventory(_playerTarget);
     }
     [ClientRpc]
