@@ -814,6 +814,7 @@ public class PlayerHability : NetworkBehaviour, IDamageable
                 if (BufferItemLife[i] == null && i < GetNumberBuffersActifLife())
                 {
                     BufferItemLife[i] = _item;
+                    break;
                 }
             }
             ConsumeItemToRegen();

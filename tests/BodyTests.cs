@@ -431,5 +431,20 @@ public class BodyTests : GameTest
         Assert.Equal(240, Body.GetLife());
         Host.Run(2, 0.1f);
         Assert.Equal((200, 0), (Body.GetLife(), Body.GetNumberBuffersActifLife()));
+
+        // With the third buffer alone in use, the next food takes one buffer, the first.
+        Item mushroom = World.Item("Mushroom");
+        (mushroom.buff, mushroom.timerBuff, mushroom.prefab) = (30, 60, World.Item("Berry").prefab);
+        Hotbar("Berry", 2);
+        Hotbar("Meat", 1);
+        Hotbar("Mushroom", 1);
+        void Eat(Key key) { Tap(key); Attack(); Run(1.2f); }
+        Eat(Key.Digit1);
+        Eat(Key.Digit2);
+        Eat(Key.Digit4);
+        Host.Run(16, 0.1f);
+        Eat(Key.Digit1);
+        Assert.Equal(new[] { World.Item("Berry"), null, mushroom }, Body.GetAllBufferLife());
+        Assert.Equal(2, Body.GetNumberBuffersActifLife());
     }
 }
