@@ -35,10 +35,10 @@ public class SkillsPlayer
     //Chaque niveau on augmente le max exp par un multiplicateur + 1
     public void LevelUpSkill()
     {
-        if (lvlExp >= maxLvlExp && currentLvl < maxLvl)
+        while (lvlExp >= maxLvlExp && currentLvl < maxLvl)
         {
             currentLvl++;
-            lvlExp = 0;
+            lvlExp -= maxLvlExp;
             maxLvlExp = maxLvlExp + (int)(maxLvlExp * multiplicatorLvl) + 1;
 
             if (currentLvl % 10 == 5)
