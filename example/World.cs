@@ -165,6 +165,8 @@ public static partial class World
         GameObject player = UnityEngine.Object.Instantiate(PlayerPrefab, Vector3.right * 2 * connectionId, Quaternion.identity);
         NetworkServer.AddPlayerForConnection(conn, player);
         player.GetComponent<PlayerController>().Call("CmdSetupPlayer", username); // as the joining client sends its name
+        ChoosePlayer skin = player.GetComponent<ChoosePlayer>();
+        skin.Call("CmdSetSkinPlayer", skin.choosePlayerSkin); // and its skin, from its own Start
         Host.Frame(0.02f);
         return player;
     }

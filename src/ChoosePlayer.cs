@@ -24,7 +24,7 @@ public class ChoosePlayer : NetworkBehaviour
 
     void Start()
     {
-        CmdSetSkinPlayer(choosePlayerSkin);
+        if (isLocalPlayer) CmdSetSkinPlayer(choosePlayerSkin);
     }
 
     public int GetSkinPlayer() => (int)playerSkin;
