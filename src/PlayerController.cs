@@ -1000,7 +1000,7 @@ public class PlayerController : NetworkBehaviour
             }
             #endregion
             #region Interaction Gameobject
-            if (CheckITemInteractable() != null && !isInInventory)
+            if (CheckITemInteractable() != null && !isInInventory && (CheckITemInteractable() == interactableObject || !interactionText.activeSelf))
             {
                 interactableObject = CheckITemInteractable();
                 if(!interactionText.activeSelf)
