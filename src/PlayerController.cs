@@ -1000,7 +1000,7 @@ public class PlayerController : NetworkBehaviour
             }
             #endregion
             #region Interaction Gameobject
-            if (CheckITemInteractable() != null && !isInInventory)
+            if (CheckITemInteractable() != null && !isInInventory && (CheckITemInteractable() == interactableObject || !interactionText.activeSelf))
             {
                 interactableObject = CheckITemInteractable();
                 if(!interactionText.activeSelf)
@@ -1335,8 +1335,9 @@ public class PlayerController : NetworkBehaviour
     }
 
     [Command]
-    private void CmdClearInventory(GameObject _playerTarget)
+    private void CmdClearInventory(GameObject _playerTarget, NetworkConnectionToClient sender = null)
     {
+        if (_playerTarget.GetComponent<NetworkIdentity>().connectionToClient != sender) return;
         RpcClearInventory(_playerTarget);
     }
     [ClientRpc]
