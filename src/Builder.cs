@@ -103,10 +103,10 @@ public class Builder : NetworkBehaviour
         switch (newheight)
         {
             case height.UP:
-                prefabPosition.y = (-(_prefab.GetComponent<MeshRenderer>().bounds.size.y / 2)) * _prefab.transform.localScale.y;
+                prefabPosition.y = -(_prefab.GetComponent<MeshRenderer>().bounds.size.y / 2);
                 break;
             case height.DOWN:
-                prefabPosition.y = (_prefab.GetComponent<MeshRenderer>().bounds.size.y / 2) * _prefab.transform.localScale.y;
+                prefabPosition.y = _prefab.GetComponent<MeshRenderer>().bounds.size.y / 2;
                 break;
             case height.BASE:
                 break;
@@ -161,7 +161,7 @@ public class Builder : NetworkBehaviour
     private void ChangeControlPoint()
     {
         floorPosition = Vector3.zero;
-        Vector3Int normal = Vector3Int.FloorToInt(hit.normal.normalized);
+        Vector3Int normal = Vector3Int.RoundToInt(hit.normal.normalized);
         if (normal.x > 0)
         {
             newPoint = center.CORNER3;
@@ -561,6 +561,10 @@ public class Builder : NetworkBehaviour
     [Command]
     public void CreateBuilding(Vector3 _hit, string _nameOfBuilding, Quaternion _rotation)
     {
+        if (!ScriptableDictionnary.Instance.itemDictionnary.TryGetValue(_nameOfBuilding, out Item building) || !building.isBuildable)
+        {
+            return;
+        }
         GameObject newbuildingComponent = Instantiate(ScriptableDictionnary.Instance.itemDictionnary[_nameOfBuilding].prefab, _hit, _rotation);
         newbuildingComponent.GetComponent<buildingComponent>().bComponent = gameObject;
         newbuildingComponent.GetComponent<buildingComponent>().buildingComponentName = _nameOfBuilding;
@@ -573,25 +577,25 @@ public class Builder : NetworkBehaviour
     {
         if (!NetworkServer.spawned.TryGetValue(_netId, out NetworkIdentity targetIdentity)
             || targetIdentity == null
-            || !targetIdentity.TryGetComponent(out buildingComponent _))
+            || !targetIdentity.TryGetComponent(out buildingComponent building)
+            || (building.bComponent != null && building.bComponent != gameObject))
         {
             return;
         }
-        if (hittedBuildingType == buildingComponent.buildingComponentType.itemComponent && hit.collider.TryGetComponent(out ChestInventory chestInventory))
+        if (building.componentType == buildingComponent.buildingComponentType.itemComponent && targetIdentity.TryGetComponent(out ChestInventory chestInventory))
         {
             chestInventory.CmdDestroyChest();
         }
-        else if (hittedBuildingType == buildingComponent.buildingComponentType.bed && hit.collider.TryGetComponent(out BuildingObjectInteraction bedScript))
+        else if (building.componentType == buildingComponent.buildingComponentType.bed && targetIdentity.TryGetComponent(out BuildingObjectInteraction bedScript))
         {
             bedScript.resetRespawn();
         }
-        CmdSpawnVFXDestruction();
+        CmdSpawnVFXDestruction(targetIdentity.transform.position);
         NetworkServer.Destroy(targetIdentity.gameObject);
     }
-    [Command]
-    private void CmdSpawnVFXDestruction()
+    [Server]
+    private void CmdSpawnVFXDestruction(Vector3 position)
     {
-        Vector3 position = hit.collider.transform.position;
         GameObject go = Instantiate(vfxDestruction, position, Quaternion.identity);
         scaleVFX(go);
         NetworkServer.Spawn(go);
@@ -639,7 +643,7 @@ public class Builder : NetworkBehaviour
             }
             if (Mouse.current.middleButton.wasPressedThisFrame && GetComponent<PlayerController>().IsInPauseOrInventory())
             {
-                if (hit.collider.gameObject.layer == LayerMask.NameToLayer("Building"))
+                if (hit.collider && hit.collider.gameObject.layer == LayerMask.NameToLayer("Building"))
                 {
                     CmdDestroyBuilding(hit.collider.gameObject.GetComponent<NetworkIdentity>().netId);
                 }
@@ -680,6 +684,7 @@ public class Builder : NetworkBehaviour
 
     private void CraftTheComponent()
     {
+        haveAllItems = true;
         for (int j = 0; j < requiredItems.Count; j++)
         {
             haveAllItems = playerInventory.isInventoryContainsItemWithAmount(ScriptableDictionnary.Instance.itemDictionnary[requiredItems[j].Name], requiredItems[j].Amout);
