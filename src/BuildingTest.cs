@@ -54,10 +54,10 @@ public class BuildingTest : NetworkBehaviour
         switch (newheight)
         {
             case height.UP:
-                prefabPosition.y = -_prefab.GetComponent<MeshRenderer>().bounds.size.y / 2 * _prefab.transform.localScale.y;
+                prefabPosition.y = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.y / 2;
                 break;
             case height.DOWN:
-                prefabPosition.y = _prefab.GetComponent<MeshRenderer>().bounds.size.y / 2 * _prefab.transform.localScale.y;
+                prefabPosition.y = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.y / 2;
                 break;
             case  height.BASE:
                 break;
@@ -71,32 +71,32 @@ public class BuildingTest : NetworkBehaviour
             case center.CENTER:
                 break;
             case center.CORNER1:
-                prefabPosition.z = _prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.z = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
                 break;
             case center.CORNER2:
-                prefabPosition.z = _prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
-                prefabPosition.x = _prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.z = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.x = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER3:
-                prefabPosition.x = _prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.x = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER4:
-                prefabPosition.z = -_prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
-                prefabPosition.x = _prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.z = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.x = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER5:
-                prefabPosition.z = -_prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.z = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
                 break;
             case center.CORNER6:
-                prefabPosition.z = -_prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
-                prefabPosition.x = -_prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.z = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.x = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER7:
-                prefabPosition.x = -_prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.x = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER8:
-                prefabPosition.z = _prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
-                prefabPosition.x = -_prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.z = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.x = -_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             default:
                 newPoint = center.CENTER;
@@ -112,7 +112,7 @@ public class BuildingTest : NetworkBehaviour
     void ChangeControlPoint()
     {
         
-        Vector3Int normal = Vector3Int.FloorToInt(hit.normal.normalized);
+        Vector3Int normal = Vector3Int.RoundToInt(hit.normal.normalized);
         if (normal.x > 0)
         {
             newPoint = center.CORNER3;
@@ -185,6 +185,7 @@ public class BuildingTest : NetworkBehaviour
             {
                 for (int i = 0; i < falsePrefab.transform.childCount; i++)
                 {
+                    if (falsePrefab.transform.GetChild(i).gameObject.GetComponent<Renderer>())
                     falsePrefab.transform.GetChild(i).gameObject.GetComponent<Renderer>().material =
                         transparentMaterial;
                 }
@@ -314,9 +315,9 @@ public class BuildingTest : NetworkBehaviour
 
 
     [Command]
-    void CreateBuilding(Vector3 _hit)
+    void CreateBuilding(Vector3 _position, int _prefabIndex, Quaternion _rotation)
     {
-        GameObject building = Instantiate(basePrefab, GetPos(_hit), prefabRotation, BuildingManager.transform);
+        GameObject building = Instantiate(prefabList[_prefabIndex], _position, _rotation, BuildingManager.transform);
         building.layer = LayerMask.NameToLayer("Building");
         building.GetComponent<Collider>().enabled = true;
         attachPoint = null;
@@ -324,8 +325,21 @@ public class BuildingTest : NetworkBehaviour
         building.GetComponent<NetworkIdentity>().RemoveClientAuthority();
     }
 
+    [Command]
+    void CmdDestroyBuilding(GameObject _building)
+    {
+        if (_building.layer == LayerMask.NameToLayer("Building")
+            && (!_building.TryGetComponent(out buildingComponent piece) || piece.bComponent == null || piece.bComponent == gameObject))
+        {
+            NetworkServer.Destroy(_building);
+        }
+    }
+
     private void Update()
     {
+        if (!isLocalPlayer)
+            return;
+
         if (buldingMode)
         {
             ray = Camera.main.ScreenPointToRay(new Vector2(Camera.main.scaledPixelWidth / 2, Camera.main.scaledPixelHeight / 2));
@@ -338,12 +352,12 @@ public class BuildingTest : NetworkBehaviour
                 ChangeControlPoint();
                 if (Mouse.current.leftButton.wasPressedThisFrame && isLocalPlayer)
                 {
-                    CreateBuilding(hit.point);
+                    CreateBuilding(GetPos(hit.point), prefabList.IndexOf(basePrefab), prefabRotation);
                 }
             }
             if (Mouse.current.middleButton.wasPressedThisFrame && hit.collider != null && hit.collider.gameObject.layer == LayerMask.NameToLayer("Building"))
             {
-                Destroy(hit.collider.gameObject);
+                CmdDestroyBuilding(hit.collider.gameObject);
             }
             
             ChangeRotation();

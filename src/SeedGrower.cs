@@ -38,7 +38,7 @@ public class SeedGrower : NetworkBehaviour
     }
 
 
-    [Server]
+    [ClientRpc]
     void RpcchangeState(Seed.seedPhase _phase)
     {
         switch (_phase)

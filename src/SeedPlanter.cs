@@ -217,14 +217,14 @@ public class SeedPlanter : NetworkBehaviour
                 AttachPrefab();
                 if (Mouse.current.leftButton.wasPressedThisFrame)
                 {
-                    CmdPlantSeed();
+                    CmdPlantSeed(GetPos(hit.point), prefabList.IndexOf(basePrefab), prefabRotation);
                     attachPoint = null;
                 }
             }
             if (Mouse.current.middleButton.wasPressedThisFrame)
             {
                 if (hit.collider && hit.collider.gameObject.layer == LayerMask.NameToLayer("Building"))
-                    Destroy(hit.collider.gameObject);
+                    CmdDestroyBuilding(hit.collider.gameObject);
             }
 
             ChangePrefab();            
@@ -250,14 +250,22 @@ public class SeedPlanter : NetworkBehaviour
     }
 
     [Command]
-    void CmdPlantSeed()
+    void CmdPlantSeed(Vector3 _position, int _prefabIndex, Quaternion _rotation)
     {
-        GameObject _newBuild = Instantiate(basePrefab, GetPos(hit.point), prefabRotation, BuildingManager.transform);
+        GameObject _newBuild = Instantiate(_prefabIndex < 0 ? basePrefab : prefabList[_prefabIndex], _position, _rotation, BuildingManager.transform);
 
         _newBuild.GetComponent<Collider>().enabled = true;
         NetworkServer.Spawn(_newBuild, connectionToClient);
         _newBuild.GetComponent<NetworkIdentity>().RemoveClientAuthority();
     }   
+
+    [Command]
+    void CmdDestroyBuilding(GameObject _building)
+    {
+        if (_building.layer == LayerMask.NameToLayer("Building")
+            && (!_building.TryGetComponent(out buildingComponent piece) || piece.bComponent == null || piece.bComponent == gameObject))
+            NetworkServer.Destroy(_building);
+    }
 
     private void OnDrawGizmos()
     {
