@@ -167,12 +167,12 @@ public class BuildingObjectInteraction : NetworkBehaviour
         if (ForwardAmount >= 0)
         {
             endRotation =
-                Quaternion.Euler(new Vector3(0, startRotation.y + 90 + parentTransform.rotation.eulerAngles.y, 0));
+                Quaternion.Euler(new Vector3(0, 90 + parentTransform.rotation.eulerAngles.y, 0));
         }
         else
         {
             endRotation =
-                Quaternion.Euler(new Vector3(0, startRotation.y - 90 + parentTransform.rotation.eulerAngles.y, 0));
+                Quaternion.Euler(new Vector3(0, -90 + parentTransform.rotation.eulerAngles.y, 0));
         }
 
         // isOpen flips when the swing starts, not when it finishes.
@@ -186,6 +186,7 @@ public class BuildingObjectInteraction : NetworkBehaviour
             yield return null;
         }
 
+        parentTransform.rotation = endRotation;
         isUpdated = false;
     }
 
@@ -205,6 +206,7 @@ public class BuildingObjectInteraction : NetworkBehaviour
             yield return null;
         }
 
+        parentTransform.rotation = endRotation;
         isUpdated = false;
     }
 

@@ -108,7 +108,7 @@ public class SaveterrainScript : NetworkBehaviour
                 Item[] itemRequired = go.transform.GetChild(i).GetComponent<Resource>().toolRequired; // Permet de récupérer les outils requis pour la ressource
                 for (int j = 0; j < itemRequired.Length; j++)
                 {
-                    toolRequirementsDropMin[j] = itemRequired[j].ToString(); // Permet de récupérer les outils requis pour la ressource
+                    toolRequirementsDropMin[i] = itemRequired[j].ToString(); // Permet de récupérer les outils requis pour la ressource
                 }
                 isMainResource[i] = go.transform.GetChild(i).GetComponent<Resource>().isMainResource.ToString(); // Permet de récupérer si la ressource est une ressource principale ou pas
                 saveLines[i] = numberOfBambou[i] + saveSeparator + positionXBambou[i] + saveSeparator + positionYBambou[i] + saveSeparator + positionZBambou[i] + saveSeparator +

@@ -5,11 +5,11 @@ public class SoundBuild : MonoBehaviour
 {
     [SerializeField]
     FMODUnity.EventReference fmodBuildConstructionEvent;
-    static EventInstance fmodBuildConstructionInstance;
+    EventInstance fmodBuildConstructionInstance;
 
     [SerializeField]
     FMODUnity.EventReference fmodBuildDestructionEvent;
-    static EventInstance fmodBuildDestructionInstance;
+    EventInstance fmodBuildDestructionInstance;
 
     public bool isPreview;
 

@@ -24,7 +24,7 @@ public class saveBuilding : NetworkBehaviour
             networkAddress = GameObject.Find("@NetworkManager 2").GetComponent<NetworkManager>().networkAddress; // Récupérer le networkAddress de la partie
         }
 
-        int maxValueLimitBuilding = 1000;
+        int maxValueLimitBuilding = transform.childCount;
         string[] positionBuildingchildX = new string[maxValueLimitBuilding];
         string[] positionBuildingchildY = new string[maxValueLimitBuilding];
         string[] positionBuildingchildZ = new string[maxValueLimitBuilding];
