@@ -41,6 +41,9 @@ public class BuildingTests : GameTest
         Assert.Equal("Hammer", Controller.handItem);
     }
 
+    /// <summary>BuildingTest's own preview of a piece (not spawned).</summary>
+    static Transform TestPreview(string piece) => Manager.Cast<Transform>().Single(t => t.name == piece + "(Clone)" && t.GetComponent<NetworkIdentity>().netId == 0);
+
     GameObject[] Placed(string name) => Manager.Cast<Transform>().Where(t => t.name == name + "(Clone)" && t.GetComponent<NetworkIdentity>().netId != 0).Select(t => t.gameObject).ToArray();
 
     void Pick(string piece)
@@ -103,7 +106,9 @@ public class BuildingTests : GameTest
         Assert.Equal(6, Count("Flax"));
         Assert.All(Manager.Cast<Transform>().Skip(1).Where(t => t.name != "BuildingPreview"), t => Assert.Same(player, t.GetComponent<buildingComponent>().bComponent));
 
-        // A middle click destroys the piece looked at, with its effect and sound.
+        // A middle click at the sky does nothing; one at a piece destroys it, with its effect and sound.
+        Look(new Vector3(3, 20, 6), new Vector3(3, 1.6f, 4));
+        Click(Mouse.current.middleButton);
         Look(new Vector3(3, 0.25f, 6), new Vector3(3, 1.6f, 4));
         Click(Mouse.current.middleButton);
         Assert.Single(Placed("FBX_Fondation"));
@@ -116,20 +121,29 @@ public class BuildingTests : GameTest
         Assert.False(Builder.buildingMode || Controller.isInBuilding);
         Assert.Null(Preview);
 
-        // BuildingTest's own mode: P, numpad 2 (a floor), left click places it, middle click removes it.
+        // BuildingTest's own mode: P, numpad 2 (a floor), left click places it, middle click removes it on the
+        // server. A guest's player here does not take the host's keys.
+        GameObject guest = World.Join(1, "Guest");
         Look(new Vector3(6, 0, 6), new Vector3(6, 1.6f, 3));
         Tap(Key.P); Tap(Key.Numpad2);
+        TestPreview("FBX_Sol");
         Click(Mouse.current.leftButton);
         GameObject floor = Placed("FBX_Sol").Single();
+        uint floorId = floor.GetComponent<NetworkIdentity>().netId;
         Assert.Equal(World.BuildingLayer, floor.layer);
         Click(Mouse.current.middleButton);
         Assert.Empty(Placed("FBX_Sol"));
+        Assert.False(NetworkServer.spawned.ContainsKey(floorId));
+        // The guest's client sends its own piece, spot and turn.
+        guest.GetComponent<BuildingTest>().Call("CreateBuilding", new Vector3(9, 0.1f, 9), 2, Quaternion.Euler(0, 90, 0));
+        Near(new Vector3(9, 0.1f, 9), Placed("FBX_Mur").Single().transform.position);
+        Assert.Equal(90, Placed("FBX_Mur")[0].transform.rotation.eulerAngles.y, 1);
         Assert.Equal("", Errors());
     }
 
-    GameObject Build(string piece, Vector3 at, float yaw = 0)
+    GameObject Build(string piece, Vector3 at, float yaw = 0, Builder by = null)
     {
-        Builder.CreateBuilding(at, piece, Quaternion.Euler(0, yaw, 0));
+        (by ?? Builder).CreateBuilding(at, piece, Quaternion.Euler(0, yaw, 0));
         Frame();
         return Placed(piece).Last();
     }
@@ -223,6 +237,11 @@ public class BuildingTests : GameTest
         World.Join(1, "Guest");
         Assert.Equal(built.Length, Manager.childCount - 1);
         Assert.Equal("", Errors());
+
+        // More than a thousand pieces are all saved.
+        for (int i = 0; i < 1000; i++) Builder.CreateBuilding(new Vector3(i * 3, 0, 60), "FBX_Sol", Quaternion.identity);
+        NetworkManager.singleton.StopHost();
+        Assert.Equal(1 + 9 * (built.Length + 1000), System.IO.File.ReadAllText(System.IO.Path.Combine(dataFolder, world, "WorldData_Building.txt")).Split('\n').Length);
     }
 
     [Fact]
@@ -322,6 +341,59 @@ public class BuildingTests : GameTest
         Click(Mouse.current.middleButton);
         Assert.Empty(Placed("FBX_Lit"));
         Near(new Vector3(49.04f, 1.0249715f, -344.56824f), respawn.position);
+        Assert.Equal("", Errors());
+    }
+
+    [Fact]
+    public void A_guest_builds_destroys_and_plants_through_the_server()
+    {
+        StartWorld();
+        GameObject guest = World.Join(1, "Guest");
+        Builder builder = guest.GetComponent<Builder>();
+        int spawned = NetworkServer.spawned.Count;
+        builder.CreateBuilding(new Vector3(5, 0, 5), "Nope", Quaternion.identity);
+        builder.CreateBuilding(new Vector3(5, 0, 5), "Wood", Quaternion.identity);
+        Assert.Equal(spawned, NetworkServer.spawned.Count);
+
+        // The guest's destroy reaches its own pieces only, with the effect; its bed resets the respawn point.
+        GameObject hosts = Build("FBX_Fondation", new Vector3(0, 0, 6));
+        GameObject floor = Build("FBX_Fondation", new Vector3(6, 0, 6), by: builder);
+        GameObject bed = Build("FBX_Lit", new Vector3(6, 0.25f, 2), by: builder);
+        Transform respawn = NetworkManager.singleton.transform.GetChild(0);
+        respawn.position = bed.transform.position;
+        foreach (GameObject piece in new[] { hosts, floor, bed })
+            builder.Call("CmdDestroyBuilding", piece.GetComponent<NetworkIdentity>().netId);
+        Frame();
+        Assert.True(hosts && !floor && !bed);
+        Assert.NotNull(GameObject.Find("VFXBuildingDestruction(Clone)"));
+        Near(new Vector3(49.04f, 1.0249715f, -344.56824f), respawn.position);
+
+        // The guest's client plants its own seed where it aims.
+        guest.GetComponent<SeedPlanter>().Call("CmdPlantSeed", new Vector3(4, 0, 2), 1, Quaternion.Euler(0, 30, 0));
+        Transform plant = Manager.Find("SeedFlaxPlant(Clone)");
+        Near(new Vector3(4, 0, 2), plant.position);
+        Assert.Equal(30, plant.rotation.eulerAngles.y, 1);
+        Assert.Equal("", Errors());
+    }
+
+    [Fact]
+    public void BuildingTest_preview_sits_on_the_surface_aimed_at()
+    {
+        StartWorld();
+        // A floor twice as thick as its model, over a foundation tilted by a degree: on top, not beside it.
+        World.BuildingPieces[1].transform.localScale = new Vector3(1, 2, 1);
+        Builder.CreateBuilding(new Vector3(0, 0, 6), "FBX_Fondation", Quaternion.Euler(-1, 0, 0));
+        Look(new Vector3(0, 0.25f, 6), new Vector3(0, 1.6f, 4));
+        Tap(Key.P); Tap(Key.Numpad2); Frame();
+        Assert.True(Vector3.Distance(new Vector3(0, 0.45f, 6), TestPreview("FBX_Sol").position) < 0.05f);
+
+        // A chest whose model is its child, beside a child without a renderer: on the ground.
+        GameObject chest = World.BuildingPieces[6];
+        Object.DestroyImmediate(chest.GetComponent<MeshRenderer>());
+        global::Build.Obj("Hinge", chest.transform);
+        Look(new Vector3(3, 0, 3), new Vector3(3, 1.6f, 1));
+        Tap(Key.Numpad7); Frame();
+        Near(new Vector3(3, 0.4f, 3), TestPreview("FBX_Coffre").position);
         Assert.Equal("", Errors());
     }
 }

@@ -132,6 +132,7 @@ public class CreaturesTests : GameTest
         Assert.Equal("True", lines[13]);
         Assert.Equal(new[] { "Bamboo_2", "32", "0", "31" }, lines.Skip(14).Take(4));
         Assert.Equal("False", lines[27]);
+        Assert.Equal(new[] { "Axe", "Axe" }, new[] { lines[12], lines[26] });
     }
 
     [Fact]
