@@ -103,10 +103,10 @@ public class Builder : NetworkBehaviour
         switch (newheight)
         {
             case height.UP:
-                prefabPosition.y = -(_prefab.GetComponent<MeshRenderer>().bounds.size.y / 2);
+                prefabPosition.y = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.y / 2);
                 break;
             case height.DOWN:
-                prefabPosition.y = _prefab.GetComponent<MeshRenderer>().bounds.size.y / 2;
+                prefabPosition.y = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.y / 2;
                 break;
             case height.BASE:
                 break;
@@ -117,32 +117,32 @@ public class Builder : NetworkBehaviour
         switch (newPoint)
         {
             case center.CORNER1:
-                prefabPosition.z = _prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.z = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
                 break;
             case center.CORNER2:
-                prefabPosition.z = _prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
-                prefabPosition.x = _prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.z = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.x = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER3:
-                prefabPosition.x = _prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.x = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER4:
-                prefabPosition.z = -(_prefab.GetComponent<MeshRenderer>().bounds.size.z / 2);
-                prefabPosition.x = _prefab.GetComponent<MeshRenderer>().bounds.size.x / 2;
+                prefabPosition.z = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2);
+                prefabPosition.x = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2;
                 break;
             case center.CORNER5:
-                prefabPosition.z = -(_prefab.GetComponent<MeshRenderer>().bounds.size.z / 2);
+                prefabPosition.z = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2);
                 break;
             case center.CORNER6:
-                prefabPosition.z = -(_prefab.GetComponent<MeshRenderer>().bounds.size.z / 2);
-                prefabPosition.x = -(_prefab.GetComponent<MeshRenderer>().bounds.size.x / 2);
+                prefabPosition.z = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2);
+                prefabPosition.x = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2);
                 break;
             case center.CORNER7:
-                prefabPosition.x = -(_prefab.GetComponent<MeshRenderer>().bounds.size.x / 2);
+                prefabPosition.x = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2);
                 break;
             case center.CORNER8:
-                prefabPosition.z = _prefab.GetComponent<MeshRenderer>().bounds.size.z / 2;
-                prefabPosition.x = -(_prefab.GetComponent<MeshRenderer>().bounds.size.x / 2);
+                prefabPosition.z = _prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z / 2;
+                prefabPosition.x = -(_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.x / 2);
                 break;
             case center.CENTER:
                 break;
