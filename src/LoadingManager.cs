@@ -131,7 +131,7 @@ public class LoadingManager : MonoBehaviour
             }
             isLoading = false;
 
-            isFirstWorldLoad = true;
+            isFirstWorldLoad = false;
         }
         else
         {

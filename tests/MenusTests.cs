@@ -80,7 +80,17 @@ public class MenusTests : GameTest
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.NotNull(Find("MainMenuCanvas"));
 
-        // Without Enter the intro plays its 30 s, then ends by itself and the game begins.
+        // The intro plays on the first world load only: a second load fades the loading sprite out and the game begins.
+        LoadingManager.Instance.LoadSceneWithFade(SceneIndexes.InGame, SceneIndexes.MainMenu);
+        World.RunUntil(() => !LoadingManager.Instance.IsLoading || screen.videoPlayer.isPlaying, 10);
+        Assert.False(screen.videoPlayer.isPlaying || screen.introImage.enabled || screen.loadingSprite.enabled);
+        Assert.Equal(0, screen.blackscreen.color.a);
+
+        // A new start: without Enter the intro plays its 30 s, then ends by itself and the game begins.
+        NetworkManager.singleton.StopHost();
+        World.Register();
+        World.Boot();
+        screen = LoadingManager.Instance.loadingScreen;
         LoadingManager.Instance.LoadSceneWithFade(SceneIndexes.InGame, SceneIndexes.MainMenu);
         World.RunUntil(() => screen.videoPlayer.isPlaying, 10);
         Host.Run(29.8f, 0.1f);
