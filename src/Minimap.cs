@@ -98,6 +98,8 @@ public class Minimap : MonoBehaviour
         if (nbExistingPlayer < GameObject.FindGameObjectsWithTag("Player").Length)
         {
             MinimapIcon currentPlayer = null;
+            // Players seen before already have an icon or a coroutine waiting for their skin.
+            List<GameObject> knownPlayers = tempPlayers;
 
             // Refresh player count
             tempPlayers = GameObject.FindGameObjectsWithTag("Player").ToList();
@@ -119,9 +121,9 @@ public class Minimap : MonoBehaviour
                     }
                 }
 
-                // Only players without an icon start a coroutine; their icon is added once their
-                // skin is known.
-                if (currentPlayer == null)
+                // Only new players without an icon start a coroutine; their icon is added once
+                // their skin is known.
+                if (currentPlayer == null && !knownPlayers.Contains(playerTemp))
                 {
                     StartCoroutine(WaitForOtherPlayerSkinCoroutine(playerTemp));
                 }
@@ -192,7 +194,8 @@ public class Minimap : MonoBehaviour
         {
             // The Y flip and the -180 offset turn world yaw into the icon's z rotation on the map.
             playerIcon.transform.localRotation = Quaternion.Euler(0.0f, 180.0f, player.transform.rotation.eulerAngles.y-180.0f);
-            // playerPos stays unscaled; mapScale is applied when the map is anchored below.
+            // playerPos stays unscaled; mapScale is applied when the arrows are aimed and the map
+            // is anchored below.
             playerPos = ConvertToMapPos(player.transform.position);         
         }
 
@@ -209,18 +212,18 @@ public class Minimap : MonoBehaviour
         {
             if (pointer.GetComponent<MinimapArrow>().Target != null)
             {
-                // Target is an icon, so this distance is in minimap local units and is compared in
-                // those units against pointersTriggerDistance.
+                // Target is an icon, placed at its map position times mapScale, so playerPos is
+                // scaled the same way and the distance is compared against pointersTriggerDistance.
                 Vector2 targetPos = pointer.GetComponent<MinimapArrow>().Target.transform.localPosition;
 
-                if (!IsPlayerInRange(targetPos, playerPos))
+                if (!IsPlayerInRange(targetPos, playerPos * mapScale))
                 {
                     if (!pointer.GetComponentInChildren<Image>().enabled)
                     {
                         pointer.GetComponentInChildren<Image>().enabled = true;
                     }
                     
-                    pointerDirection = new Vector2(targetPos.x - playerPos.x, targetPos.y - playerPos.y);
+                    pointerDirection = new Vector2(targetPos.x - playerPos.x * mapScale, targetPos.y - playerPos.y * mapScale);
 
                     // Atan2(x, y) measures from the up axis, and the result is negated for Unity's
                     // counterclockwise z rotation. A target straight to the right, (1, 0), gives
@@ -300,6 +303,10 @@ public class Minimap : MonoBehaviour
             playerSkin = (Icon_Index)GetPlayerSkin(_player.GetComponent<ChoosePlayer>());
 
             yield return null;
+
+            // A player who leaves before choosing a skin gets no icon.
+            if (_player == null)
+                yield break;
         }
         while (playerSkin == Icon_Index.PLAYER);
 
@@ -311,8 +318,10 @@ public class Minimap : MonoBehaviour
 
         otherPlayersIcon.Add(newPlayerIcon);
 
-        // Requires a pointer with no target; First throws if none is free.
-        GameObject pointer = pointers.Where(x => x.GetComponent<MinimapArrow>().Target == null).First(); // We can take the first one because we know one is free
+        // Takes a pointer with no target; the icon gets no arrow if none is free.
+        GameObject pointer = pointers.Where(x => x.GetComponent<MinimapArrow>().Target == null).FirstOrDefault();
+        if (pointer == null)
+            yield break;
 
         // Assign icon to free pointer
         pointer.GetComponent<MinimapArrow>().Target = newPlayerIcon.IconOnMinimap;

@@ -290,6 +290,19 @@ public class SettingsTests : GameTest
         Assert.Null(arrow.Target);
         Assert.True(otherIcon == null);
 
+        // A guest whose skin comes only after another guest joined gets one icon and one arrow.
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().enabled = false;
+        ChoosePlayer choosing = World.Join(2, "Choosing").GetComponent<ChoosePlayer>();
+        World.PlayerPrefab.GetComponent<ChoosePlayer>().enabled = true;
+        GameObject dog = World.Join(3, "Dog");
+        choosing.SetSkinPlayer((int)ChooseSkinPlayer.RABBIT);
+        choosing.enabled = true;
+        Run(0.1f);
+        Assert.Single(icons.Cast<Transform>(), t => t.name.StartsWith("RabbitIcon"));
+        Assert.Equal(2, minimap.GetComponentsInChildren<MinimapArrow>().Count(a => a.Target != null));
+        GameObject dogIcon = icons.Cast<Transform>().Single(t => t.name.StartsWith("DogIcon")).gameObject;
+        MinimapArrow dogArrow = minimap.GetComponentsInChildren<MinimapArrow>().Single(a => a.Target == dogIcon);
+
         // Zoom one step at a time between 1 and 4; icons keep their size and NPC icons scale their place.
         PlayerController controller = player.GetComponent<PlayerController>();
         for (int i = 0; i < 4; i++) controller.InputZoomInMap(Performed());
@@ -300,6 +313,16 @@ public class SettingsTests : GameTest
         Assert.Equal(3, map.localScale.x);
         for (int i = 0; i < 4; i++) controller.InputZoomOutMap(Performed());
         Assert.Equal(1, map.localScale.x);
+
+        // At zoom 2 the map shows half as far: a guest 10 m to the right is out of range, one 2 m away is in range.
+        controller.InputZoomInMap(Performed());
+        dog.transform.position = new Vector3(20, 0, 20);
+        Frame();
+        Assert.True(dogArrow.GetComponentInChildren<Image>().enabled);
+        Assert.Equal(270, dogArrow.transform.localRotation.eulerAngles.z, 2);
+        dog.transform.position = new Vector3(12, 0, 20);
+        Frame();
+        Assert.False(dogArrow.GetComponentInChildren<Image>().enabled);
     }
 
     [Fact]
