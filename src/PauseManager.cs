@@ -77,7 +77,7 @@ public class PauseManager : MonoBehaviour
 
     /// <summary>
     /// Toggles the pause panel. Closing it locks and hides the cursor and resumes play. Opening it
-    /// frees the cursor for the menu.
+    /// shows the pause panel alone and frees the cursor for the menu.
     /// </summary>
     public void PauseMenuOpening()
     {
@@ -91,7 +91,7 @@ public class PauseManager : MonoBehaviour
         }
         else
         {
-            pauseMenu.SetActive(true);
+            SwitchMenu((int)Menu.PAUSE);
 
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;

@@ -122,6 +122,18 @@ public class MenusTests : GameTest
         Assert.False(pauseMenu.gameObject.activeSelf);
         Assert.Equal("Player", controller.playerInput.currentActionMap.name);
 
+        // Killed while the settings show: after the respawn, Escape opens the pause panel alone, and closes it.
+        controller.Pause(Started);
+        Click(pauseMenu, "SettingsButton");
+        player.GetComponent<PlayerHability>().TakeDamage(250, null);
+        Run(0.1f);
+        Click(ui.Find("RespawnMenu"), "RespawnButton");
+        controller.Pause(Started);
+        Assert.True(pauseMenu.gameObject.activeSelf);
+        Assert.False(settings.gameObject.activeSelf);
+        controller.Pause(Started);
+        Assert.False(pauseMenu.gameObject.activeSelf);
+
         controller.Pause(Started);
         Click(pauseMenu, "BackToMenuButton");
         Assert.False(NetworkServer.active);
