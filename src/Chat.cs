@@ -107,7 +107,6 @@ public class Chat : NetworkBehaviour
                 }
                 if (parameters[1] == "*")
                 {
-                    opPlayers.Clear();
                     foreach (PlayerController player in FindObjectsOfType<PlayerController>())
                     {
                         players.Add(player);
@@ -148,6 +147,8 @@ public class Chat : NetworkBehaviour
                     else if(parameters[1] != "*")
                         TargetRpcLogMessage(conn, parameters[1] + " is already deop'd.");
                 }
+                if (parameters[1] == "*")
+                    opPlayers.Clear();
                 break;
             case "kick":
                 if (!opPlayers.Contains(conn.identity) && conn.connectionId != 0)

@@ -96,7 +96,7 @@ public class LoadingManager : MonoBehaviour
             // active. It is unloaded afterwards.
             handle = SceneManager.LoadSceneAsync((int)_sceneToLoad, LoadSceneMode.Additive);
             handle.allowSceneActivation = false;
-            yield return new WaitUntil(() => handle.progress < 0.9f);
+            yield return new WaitUntil(() => handle.progress >= 0.9f);
 
             handle.allowSceneActivation = true;
             yield return new WaitUntil(() => handle.isDone);
@@ -150,7 +150,7 @@ public class LoadingManager : MonoBehaviour
 
             handle = SceneManager.LoadSceneAsync((int)_sceneToLoad, LoadSceneMode.Single);
             handle.allowSceneActivation = false;
-            yield return new WaitUntil(() => handle.progress < 0.9f);
+            yield return new WaitUntil(() => handle.progress >= 0.9f);
 
             handle.allowSceneActivation = true;
             yield return new WaitUntil(() => handle.isDone);
@@ -178,6 +178,8 @@ public class LoadingManager : MonoBehaviour
 
     IEnumerator LoadMainMenuCoroutine()
     {
+        isLoading = true;
+
         yield return StartCoroutine(loadingScreen.FadeIn(2f, loadingScreen.blackscreen));
 
         AsyncOperation handle;
@@ -185,10 +187,12 @@ public class LoadingManager : MonoBehaviour
         // Build index 1 is used directly here.
         handle = SceneManager.LoadSceneAsync(1, LoadSceneMode.Single);
         handle.allowSceneActivation = false;
-        yield return new WaitUntil(() => handle.progress < 0.9f);
+        yield return new WaitUntil(() => handle.progress >= 0.9f);
 
         handle.allowSceneActivation = true;
         yield return new WaitUntil(() => handle.isDone);
+
+        isLoading = false;
 
         // The loaded scene must contain "MainMenuCanvas" with a VideoPlayer child.
         GameObject tempObj = GameObject.Find("MainMenuCanvas");

@@ -80,9 +80,9 @@ public class QuestInitUI : MonoBehaviour
                         {
                             taskObj.GetComponentsInChildren<Image>()[3].fillAmount = Mathf.Min((float)task.currentValue / task.targetValue, 1);
                         }
-                        // A task counts only at exactly targetValue, and tasks without a target
+                        // A task counts once it reaches targetValue, and tasks without a target
                         // never count. An objective with no tasks shows the completed sprite.
-                        if (task.currentValue == task.targetValue)
+                        if (task.currentValue >= task.targetValue)
                         {
                             completedTasks++;
                         }

@@ -24,4 +24,9 @@ public class SoundButton : MonoBehaviour
         
         ButtonInstance.start();
     }
+
+    private void OnDestroy()
+    {
+        ButtonInstance.release();
+    }
 }

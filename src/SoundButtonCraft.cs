@@ -31,4 +31,10 @@ public class SoundButtonCraft : MonoBehaviour
             CraftInstance.start();
         }
     }
+
+    private void OnDestroy()
+    {
+        CraftInstance.release();
+        CraftClothesInstance.release();
+    }
 }

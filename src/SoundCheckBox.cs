@@ -26,4 +26,9 @@ public class SoundCheckBox : MonoBehaviour
         CheckBoxInstance.set3DAttributes(FMODUnity.RuntimeUtils.To3DAttributes(gameObject));
         CheckBoxInstance.start();
     }
+
+    private void OnDestroy()
+    {
+        CheckBoxInstance.release();
+    }
 }
