@@ -80,7 +80,17 @@ public class MenusTests : GameTest
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.NotNull(Find("MainMenuCanvas"));
 
-        // Without Enter the intro plays its 30 s, then ends by itself and the game begins.
+        // The intro plays on the first world load only: a second load fades the loading sprite out and the game begins.
+        LoadingManager.Instance.LoadSceneWithFade(SceneIndexes.InGame, SceneIndexes.MainMenu);
+        World.RunUntil(() => !LoadingManager.Instance.IsLoading || screen.videoPlayer.isPlaying, 10);
+        Assert.False(screen.videoPlayer.isPlaying || screen.introImage.enabled || screen.loadingSprite.enabled);
+        Assert.Equal(0, screen.blackscreen.color.a);
+
+        // A new start: without Enter the intro plays its 30 s, then ends by itself and the game begins.
+        NetworkManager.singleton.StopHost();
+        World.Register();
+        World.Boot();
+        screen = LoadingManager.Instance.loadingScreen;
         LoadingManager.Instance.LoadSceneWithFade(SceneIndexes.InGame, SceneIndexes.MainMenu);
         World.RunUntil(() => screen.videoPlayer.isPlaying, 10);
         Host.Run(29.8f, 0.1f);
@@ -111,6 +121,18 @@ public class MenusTests : GameTest
         controller.Pause(Started);
         Assert.False(pauseMenu.gameObject.activeSelf);
         Assert.Equal("Player", controller.playerInput.currentActionMap.name);
+
+        // Killed while the settings show: after the respawn, Escape opens the pause panel alone, and closes it.
+        controller.Pause(Started);
+        Click(pauseMenu, "SettingsButton");
+        player.GetComponent<PlayerHability>().TakeDamage(250, null);
+        Run(0.1f);
+        Click(ui.Find("RespawnMenu"), "RespawnButton");
+        controller.Pause(Started);
+        Assert.True(pauseMenu.gameObject.activeSelf);
+        Assert.False(settings.gameObject.activeSelf);
+        controller.Pause(Started);
+        Assert.False(pauseMenu.gameObject.activeSelf);
 
         controller.Pause(Started);
         Click(pauseMenu, "BackToMenuButton");
