@@ -166,7 +166,7 @@ public static partial class World
         NetworkServer.AddPlayerForConnection(conn, player);
         player.GetComponent<PlayerController>().Call("CmdSetupPlayer", username); // as the joining client sends its name
         ChoosePlayer skin = player.GetComponent<ChoosePlayer>();
-        skin.Call("CmdSetSkinPlayer", skin.choosePlayerSkin); // and its skin, from its own Start
+        if (skin.enabled) skin.Call("CmdSetSkinPlayer", skin.choosePlayerSkin); // and its skin, from its own Start
         Host.Frame(0.02f);
         return player;
     }

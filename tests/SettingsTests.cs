@@ -295,8 +295,8 @@ public class SettingsTests : GameTest
         ChoosePlayer choosing = World.Join(2, "Choosing").GetComponent<ChoosePlayer>();
         World.PlayerPrefab.GetComponent<ChoosePlayer>().enabled = true;
         GameObject dog = World.Join(3, "Dog");
-        choosing.SetSkinPlayer((int)ChooseSkinPlayer.RABBIT);
         choosing.enabled = true;
+        choosing.Call("CmdSetSkinPlayer", ChooseSkinPlayer.RABBIT); // as its client sends it from Start
         Run(0.1f);
         Assert.Single(icons.Cast<Transform>(), t => t.name.StartsWith("RabbitIcon"));
         Assert.Equal(2, minimap.GetComponentsInChildren<MinimapArrow>().Count(a => a.Target != null));
