@@ -50,17 +50,21 @@ public class ChestInventory : InventoryHolder
     [Command(requiresAuthority = false)]
     public void CmdAddItemNameInChestInventory(string _itemName)
     {
+        // the server takes only an item that exists
+        if (!ScriptableDictionnary.Instance.itemDictionnary.ContainsKey(_itemName)) return;
         InventoryChestItemsName.Add(_itemName);
     }
     [Command(requiresAuthority = false)]
     public void CmdAddItemAmountInChestInventory(int _itemAmount)
     {
+        if (_itemAmount < 1) return;
         InventoryChestItemsAmount.Add(_itemAmount);
     }
 
     [Command(requiresAuthority = false)]
     public void CmdAddSlotIDInChestInventory(int _SlotID)
     {
+        if (_SlotID < 0 || _SlotID >= inventorySystem.InventorySize) return;
         InventoryChestSlotID.Add(_SlotID);
     }
 
@@ -177,7 +181,7 @@ public class ChestInventory : InventoryHolder
     {
         Destroy(this.gameObject);
 
-        NetworkServer.Spawn(this.gameObject);
+        NetworkServer.UnSpawn(this.gameObject);
     }
 
 

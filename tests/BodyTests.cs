@@ -328,9 +328,11 @@ public class BodyTests : GameTest
         LookAt(chest.transform.Find("Lid").position + Vector3.up * 0.5f);
         Interact();
         InventorySlotUI stone = One<InventoryController>().chestInventory.SlotDictionary.Keys.First();
+        uint chestId = chest.netId;
         Click(stone, Key.LeftCtrl);
         Run(0.1f);
         Assert.False(chest || Controller.isInChest);
+        Assert.False(NetworkServer.spawned.ContainsKey(chestId));   // gone for every client too
         Assert.Equal(10, Inventory.BigInventory.InventorySlots.Sum(s => s.ItemData == null ? 0 : s.StackSize));
         Assert.Equal("", Errors());
 
