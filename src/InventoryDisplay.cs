@@ -99,6 +99,14 @@ public abstract class InventoryDisplay : MonoBehaviour
                     InventoryManager.Instance.chestInventory.CmdAddSlotIDInChestInventory(value);
                     InventoryManager.Instance.chestInventory.CmdFixStackSize(value);
                     playerInventory.RemoveWeightInventory(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
+                    // worn gear moved to the chest takes its armour off, as on the pick-up path
+                    if (clickedSlot.InventorySlot.ItemData.isArmor && (clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Helmet ||
+                       clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Chestplate ||
+                       clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Pants ||
+                       clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Boots))
+                    {
+                        UIManager._instance.player.GetComponent<PlayerHability>().RemoveArmor((uint)clickedSlot.InventorySlot.ItemData.armor);
+                    }
                     clickedSlot.InventorySlot.AssignItem(mouseInventoryItem.mouseInventorySlot);
                     clickedSlot.UpdateUISlot();
                     clickedSlot.ClearSlot();
@@ -237,8 +245,9 @@ public abstract class InventoryDisplay : MonoBehaviour
                     SwapSlots(clickedSlot);
                     if (clickedSlot.InventorySlot.isInChestInventory)
                     {
-                        playerInventory.AddWeightInventory(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
-                        playerInventory.RemoveWeightInventory(mouseInventoryItem.mouseInventorySlot.ItemData, mouseInventoryItem.mouseInventorySlot.StackSize);
+                        // after the swap the chest holds what was in hand and the hand what was in the chest
+                        playerInventory.RemoveWeightInventory(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
+                        playerInventory.AddWeightInventory(mouseInventoryItem.mouseInventorySlot.ItemData, mouseInventoryItem.mouseInventorySlot.StackSize);
                     }
                     return;
 

@@ -69,6 +69,7 @@ public class MouseItemData : NetworkBehaviour
                 itemName = mouseInventorySlot.ItemData.name;
                 itemAmount = mouseInventorySlot.StackSize;
 
+                UIManager._instance.player.GetComponent<PlayerInventory>().RemoveWeightInventory(mouseInventorySlot.ItemData, itemAmount);
                 inventoryHolder.GetComponent<PlayerController>().CmdDropTheItem(itemName, itemAmount);
 
                 inventoryHolder.inventorySystem.OnItemDrop?.Invoke();

@@ -105,7 +105,10 @@ public class InventoryTests : GameTest
         Assert.Equal(("Wood", 5), (bag.itemInThebag.itemName, bag.quantity));
         Assert.Equal(21, Weight);
 
+        Click(slots[1]);                       // stones in hand when the windows close: they fall too
         Tab();
+        Assert.Null(Held);
+        Assert.Equal(11, Weight);
         Assert.False(Controller.isInInventory);
         Assert.False(Windows.playerInventory.gameObject.activeInHierarchy);
         Assert.False(GameObject.Find("UI_Inventory").transform.Find("CraftTab").gameObject.activeSelf);
@@ -150,6 +153,19 @@ public class InventoryTests : GameTest
         Assert.Equal("Stone x7 @0, Flint x4 @5", Synced(chest));
         Assert.Equal("4", ((TextMeshProUGUI)box[5].Get("itemQuantity")).text);
 
+        Click(bag[0]);                         // wood in hand swapped with the chest's stones
+        Click(box[0]);
+        Assert.Equal(("Stone", 7), (Held, HeldCount));
+        Assert.Equal(7, Weight);
+        Click(bag[0]);
+        Add("Helmet", 1);                      // a helmet worn, then moved to the chest: its armour goes with it
+        Click(bag[1]);
+        Click(Gear(0));
+        Assert.Equal(5, Armor);
+        Click(Gear(0), Key.LeftCtrl);
+        Assert.Equal(0, Armor);
+        Assert.Equal("Flint x4 @5, Wood x12 @0, Helmet x1 @1", Synced(chest));
+
         Tab();
         Assert.False(Controller.isInChest || chest.isInChest);
         Assert.False(Windows.chestInventory.gameObject.activeInHierarchy);
@@ -158,7 +174,7 @@ public class InventoryTests : GameTest
         chest.CmdDestroyChest();               // as the hammer does
         Frame();
         var bags = Object.FindObjectsOfType<ItemObject>().OrderBy(i => i.itemName).Select(i => i.itemName + " x" + i.quantity);
-        Assert.Equal(new[] { "Flint x4", "Stone x7" }, bags);
+        Assert.Equal(new[] { "Flint x4", "Helmet x1", "Wood x12" }, bags);
         Assert.Empty(InventoryErrors());
     }
 
