@@ -14,6 +14,8 @@ public class InventorySlotUI : MonoBehaviour
 
     // private part for real implement in UI
     private Button button;
+    // the gear whose armour this slot has given the player, so that a redraw does not give it again
+    private Item armorGiven;
 
     private void Awake()
     {
@@ -40,11 +42,12 @@ public class InventorySlotUI : MonoBehaviour
             // add if item in helmet, boots, pants, chestplate, to send buff arg for player
             if (_slot.ItemData.isArmor)
             {
-                if (_slot.itemAllowed ==InventorySlot.typeOfItem.Helmet ||
+                if ((_slot.itemAllowed ==InventorySlot.typeOfItem.Helmet ||
                     _slot.itemAllowed == InventorySlot.typeOfItem.Chestplate ||
                     _slot.itemAllowed == InventorySlot.typeOfItem.Pants ||
-                    _slot.itemAllowed == InventorySlot.typeOfItem.Boots)
+                    _slot.itemAllowed == InventorySlot.typeOfItem.Boots) && armorGiven != _slot.ItemData)
                 {
+                    armorGiven = _slot.ItemData;
                     UIManager._instance.player.GetComponent<PlayerHability>().AddArmor((uint)_slot.ItemData.armor);
                     // we put the fonction only when a click is done on a gear's slot, not all click in inventory
                     // we need to ask if the sound button component is not null.PS: i got this done before... didn't worked ?!
@@ -69,6 +72,7 @@ public class InventorySlotUI : MonoBehaviour
 
     public void ClearSlot()
     {
+        armorGiven = null;
         inventorySlot?.ClearSlot();   
         itemSprite.sprite = null;
         itemSprite.gameObject.GetComponent<Mask>().showMaskGraphic = false;

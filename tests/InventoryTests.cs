@@ -326,6 +326,7 @@ public class InventoryTests : GameTest
         Assert.Equal(0, Armor);
         Click(Gear(3));
         Assert.Equal("Boots", Gear(3).InventorySlot.ItemData.itemName);
+        Inventory.UpdateHotbarUI(Gear(3).InventorySlot);   // a redraw of the slot
         Assert.Equal(5, Armor);
         Click(Gear(3));                        // taken off again
         Assert.Equal(0, Armor);
