@@ -114,7 +114,7 @@ public class InventorySystem
 
 
         _inventorySlot = InventorySlots.Where(i => i.ItemData == _itemData).ToList();
-        if (_inventorySlot != null)
+        if (_inventorySlot.Count > 0)
         {
             return true;
         }
@@ -143,7 +143,9 @@ public class InventorySystem
 
     public bool isInventoryHasFreeSlot(out InventorySlot _freeSlot)
     {
-        _freeSlot = InventorySlots.FirstOrDefault(i => i.ItemData == null);
+        // the first empty slot that may take any item: a locked or gear slot is skipped
+        _freeSlot = InventorySlots.FirstOrDefault(i => i.ItemData == null && !i.isLock &&
+            (i.itemAllowed == InventorySlot.typeOfItem.All || i.itemAllowed == InventorySlot.typeOfItem.Usable));
         if (_freeSlot != null)
         {
             return true;
@@ -186,7 +188,8 @@ public class InventorySystem
 
     public bool RemoveFromInventory(Item _itemData, int _amount)
     {
-        if (isInventoryContainsItem(_itemData, out List<InventorySlot> invSlot))
+        // nothing is taken unless the whole amount is there
+        if (isInventoryContainsItemWithAmount(_itemData, _amount) && isInventoryContainsItem(_itemData, out List<InventorySlot> invSlot))
         {
             foreach (var item in invSlot)
             {

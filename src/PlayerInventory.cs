@@ -100,6 +100,14 @@ public class PlayerInventory : InventoryHolder
             RemoveWeightInventory(_item, _quantity);
             return true;
         }
+
+        // the amount split between the hotbar and the backpack: the hotbar's part, then the rest
+        int inHotbar = InventorySystem.GetAmoutOfItemInInventory(_item);
+        if (isInventoryContainsItemWithAmount(_item, _quantity) && InventorySystem.RemoveFromInventory(_item, inHotbar))
+        {
+            RemoveWeightInventory(_item, inHotbar);
+            return RemoveItem(_item, _quantity - inHotbar);
+        }
         return false;
     }
 
@@ -126,7 +134,7 @@ public class PlayerInventory : InventoryHolder
         {
             return true;
         }
-        return false;
+        return InventorySystem.GetAmoutOfItemInInventory(_item) + bigInventory.GetAmoutOfItemInInventory(_item) >= _quantity;
     }
 
     // click on hotbar inventory

@@ -266,6 +266,12 @@ public class InventoryTests : GameTest
         Assert.True(Inventory.RemoveItem(I("Axe"), 1));
         Frame();
         Assert.True(GameObject.Find("CraftButton").GetComponent<Button>().enabled);
+
+        // Five axes in the hotbar and one in the backpack count and go together.
+        Assert.True(Inventory.isInventoryContainsItemWithAmount(I("Axe"), 6));
+        Assert.True(Inventory.RemoveItem(I("Axe"), 6));
+        Assert.False(Inventory.isInventoryContainsItemWithAmount(I("Axe"), 1));
+        Assert.Equal(51 + 2 + 16 * 50, Weight);
     }
 
     [Fact]
