@@ -128,6 +128,14 @@ public class DIsplayCraftUI : MonoBehaviour
             inventoryUpdated = false;
         }
     }
+    private void OnDestroy()
+    {
+        // a tab destroyed leaves the player's inventories, which outlive it
+        if (bigInventorySystem == null) return;
+        bigInventorySystem.OnSlotChanged -= InventoryUpdated;
+        dropInventorySystem.OnItemDrop -= InventoryUpdated;
+    }
+
     private void clearIngredientUI()
     {
         foreach (RectTransform child in ingredientsList.GetComponent<RectTransform>())

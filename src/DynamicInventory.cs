@@ -22,7 +22,11 @@ public class DynamicInventory : InventoryDisplay
         // clear the dictionnary
         slotDictionary?.Clear();
 
-        // if not null subscribe the delegate
+        // unsubscribe from the inventory shown before, then if not null subscribe the delegate
+        if (inventorySystem != null)
+        {
+            InventorySystem.OnInventorySlotChanged -= UpdateSlot;
+        }
         inventorySystem = _inventory;
         if (inventorySystem != null)
         {

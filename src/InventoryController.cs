@@ -11,6 +11,7 @@ public class InventoryController : MonoBehaviour
 
 	private int oldWeight = -1;
 	private int newWeight;
+	private int oldStrengh = -1;
 
 
 	private void Awake()
@@ -86,9 +87,10 @@ public class InventoryController : MonoBehaviour
 	private void Update()
 	{
 		newWeight = UIManager._instance.player.GetComponent<PlayerHability>().GetWeight();
-		if (newWeight != oldWeight)
+		if (newWeight != oldWeight || oldStrengh != UIManager._instance.player.GetComponent<PlayerHability>().GetStrengh())
 		{
 			oldWeight = newWeight;
+			oldStrengh = UIManager._instance.player.GetComponent<PlayerHability>().GetStrengh();
 			weightText.text = UIManager._instance.player.GetComponent<PlayerHability>().GetWeight().ToString() + " / "+ UIManager._instance.player.GetComponent<PlayerHability>().GetStrengh().ToString();
 		}
 	}

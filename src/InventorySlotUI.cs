@@ -67,6 +67,7 @@ public class InventorySlotUI : MonoBehaviour
         {
             UpdateUISlot(inventorySlot);
         }
+        else { ClearSlot(); }
     }
 
 

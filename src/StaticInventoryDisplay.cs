@@ -13,7 +13,7 @@ public class StaticInventoryDisplay : InventoryDisplay
     [SerializeField] InventorySlotUI[] inventorySlots;
     [SerializeField] TextMeshProUGUI armorText; 
 
-    private int oldWeight;
+    private int oldWeight = -1;
     private int newWeight;
 
     protected override void Start()
