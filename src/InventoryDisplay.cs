@@ -265,6 +265,14 @@ public abstract class InventoryDisplay : MonoBehaviour
         mouseInventoryItem.ClearSlot();
 
         mouseInventoryItem.UpdateMouseSlot(clickedSlot.InventorySlot);
+        // worn gear swapped out takes its armour off, as on the pick-up path
+        if (clickedSlot.InventorySlot.ItemData.isArmor && (clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Helmet ||
+           clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Chestplate ||
+           clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Pants ||
+           clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Boots))
+        {
+            UIManager._instance.player.GetComponent<PlayerHability>().RemoveArmor((uint)clickedSlot.InventorySlot.ItemData.armor);
+        }
         clickedSlot.ClearSlot();
 
         clickedSlot.InventorySlot.AssignItem(clonedSlot);

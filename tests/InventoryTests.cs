@@ -334,6 +334,11 @@ public class InventoryTests : GameTest
         Assert.Equal("Boots", Gear(3).InventorySlot.ItemData.itemName);
         Inventory.UpdateHotbarUI(Gear(3).InventorySlot);   // a redraw of the slot
         Assert.Equal(5, Armor);
+        Add("Boots", 1);                       // a second pair swapped with the worn one
+        Click(slots[0]);
+        Click(Gear(3));
+        Assert.Equal(("Boots", 5), (Held, Armor));
+        Click(slots[0]);
         Click(Gear(3));                        // taken off again
         Assert.Equal(0, Armor);
         Click(hotbar[0]);                      // armour may wait in the hotbar
