@@ -137,7 +137,7 @@ public class ChestInventory : InventoryHolder
         {
             inventorySystem.AddToInventoryWithID(ScriptableDictionnary.Instance.itemDictionnary[InventoryChestItemsName[i]], InventoryChestItemsAmount[i], InventoryChestSlotID[i]);
         }
-        for (int i = 0; i < 18; i++)
+        for (int i = 0; i < inventorySystem.InventorySize; i++)
         {
             if (inventorySystem.InventorySlots[i].ItemData != null)
             {
