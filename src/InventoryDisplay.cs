@@ -100,13 +100,7 @@ public abstract class InventoryDisplay : MonoBehaviour
                     InventoryManager.Instance.chestInventory.CmdFixStackSize(value);
                     playerInventory.RemoveWeightInventory(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
                     // worn gear moved to the chest takes its armour off, as on the pick-up path
-                    if (clickedSlot.InventorySlot.ItemData.isArmor && (clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Helmet ||
-                       clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Chestplate ||
-                       clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Pants ||
-                       clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Boots))
-                    {
-                        UIManager._instance.player.GetComponent<PlayerHability>().RemoveArmor((uint)clickedSlot.InventorySlot.ItemData.armor);
-                    }
+                    RemoveWornArmor(clickedSlot.InventorySlot);
                     clickedSlot.InventorySlot.AssignItem(mouseInventoryItem.mouseInventorySlot);
                     clickedSlot.UpdateUISlot();
                     clickedSlot.ClearSlot();
@@ -266,13 +260,7 @@ public abstract class InventoryDisplay : MonoBehaviour
 
         mouseInventoryItem.UpdateMouseSlot(clickedSlot.InventorySlot);
         // worn gear swapped out takes its armour off, as on the pick-up path
-        if (clickedSlot.InventorySlot.ItemData.isArmor && (clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Helmet ||
-           clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Chestplate ||
-           clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Pants ||
-           clickedSlot.InventorySlot.itemAllowed == InventorySlot.typeOfItem.Boots))
-        {
-            UIManager._instance.player.GetComponent<PlayerHability>().RemoveArmor((uint)clickedSlot.InventorySlot.ItemData.armor);
-        }
+        RemoveWornArmor(clickedSlot.InventorySlot);
         clickedSlot.ClearSlot();
 
         clickedSlot.InventorySlot.AssignItem(clonedSlot);
@@ -288,6 +276,18 @@ public abstract class InventoryDisplay : MonoBehaviour
 
 
         clickedSlot.UpdateUISlot();
+    }
+
+    // remove the armour of the item worn in a gear slot
+    private void RemoveWornArmor(InventorySlot _slot)
+    {
+        if (_slot.ItemData.isArmor && (_slot.itemAllowed == InventorySlot.typeOfItem.Helmet ||
+           _slot.itemAllowed == InventorySlot.typeOfItem.Chestplate ||
+           _slot.itemAllowed == InventorySlot.typeOfItem.Pants ||
+           _slot.itemAllowed == InventorySlot.typeOfItem.Boots))
+        {
+            UIManager._instance.player.GetComponent<PlayerHability>().RemoveArmor((uint)_slot.ItemData.armor);
+        }
     }
 
     // manage the allowance of item in certain slot
