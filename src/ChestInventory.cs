@@ -12,19 +12,19 @@ public class ChestInventory : InventoryHolder
 
     [SerializeField] GameObject bagPrefab;
     public int newStackSize;
-    private int tmpCpt;
+    private int entriesInSlot;
 
     void Start()
     {
         isInChest = false;
 
-        int cpt = 0;
+        int index = 0;
 
         foreach (InventorySlot slot in inventorySystem.InventorySlots)
         {
             slot.isInChestInventory = true;
-            slot.slotID = cpt;
-            cpt++;
+            slot.slotID = index;
+            index++;
 
         }
 
@@ -72,16 +72,16 @@ public class ChestInventory : InventoryHolder
     public void CmdRemoveItemInChestInventory(int _SlotID)
     {
 
-        int idTmp = InventoryChestSlotID.IndexOf(_SlotID);
+        int entryIndex = InventoryChestSlotID.IndexOf(_SlotID);
 
-        if (idTmp < 0 || idTmp >= InventoryChestItemsName.Count || idTmp >= InventoryChestItemsAmount.Count)
+        if (entryIndex < 0 || entryIndex >= InventoryChestItemsName.Count || entryIndex >= InventoryChestItemsAmount.Count)
         {
             return;
         }
 
-        InventoryChestItemsName.RemoveAt(idTmp);
-        InventoryChestItemsAmount.RemoveAt(idTmp);
-        InventoryChestSlotID.RemoveAt(idTmp);
+        InventoryChestItemsName.RemoveAt(entryIndex);
+        InventoryChestItemsAmount.RemoveAt(entryIndex);
+        InventoryChestSlotID.RemoveAt(entryIndex);
 
     }
 
@@ -95,12 +95,12 @@ public class ChestInventory : InventoryHolder
             if (InventoryChestSlotID[i] == _slotForUpdate)
             {
                 newStackSize += InventoryChestItemsAmount[i];
-                tmpCpt++;
+                entriesInSlot++;
             }
 
         }
 
-        if (tmpCpt >= 2)
+        if (entriesInSlot >= 2)
         {
             for (int i = InventoryChestSlotID.Count; i > 0; i--)
             {
@@ -113,7 +113,7 @@ public class ChestInventory : InventoryHolder
 
                 }
             }
-            tmpCpt = 0;
+            entriesInSlot = 0;
             InventoryChestItemsName.Add(itemName);
             InventoryChestItemsAmount.Add(newStackSize);
             InventoryChestSlotID.Add(_slotForUpdate);
@@ -169,7 +169,7 @@ public class ChestInventory : InventoryHolder
                 item.GetComponent<ItemObject>().itemName = slot.ItemData.name;
                 item.GetComponent<ItemObject>().quantity = slot.StackSize;
 
-                item.GetComponent<ItemObject>().SetITemDropped();
+                item.GetComponent<ItemObject>().SetItemDropped();
 
                 NetworkServer.Spawn(item);
             }
