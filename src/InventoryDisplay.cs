@@ -90,14 +90,14 @@ public abstract class InventoryDisplay : MonoBehaviour
             // add everything in my chest inventory i want to keep that in mind. maybe in script.
             else if (ctrlPressed && UIManager._instance.player.GetComponent<PlayerController>().isInChest && !clickedSlot.InventorySlot.isInChestInventory)
             {
-                int value = InventoryManager.Instance.chestInventory.inventorySystem.AddToInventoryAndGetSlotID(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
-                if (value != -1)
+                int chestSlotID = InventoryManager.Instance.chestInventory.inventorySystem.AddToInventoryAndGetSlotID(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
+                if (chestSlotID != -1)
                 {
                     //remove la quantité de stack, besoin de repasser le stacksize en 0 a l'ancien slot du joueur
                     InventoryManager.Instance.chestInventory.CmdAddItemNameInChestInventory(clickedSlot.InventorySlot.ItemData.itemName);
                     InventoryManager.Instance.chestInventory.CmdAddItemAmountInChestInventory(clickedSlot.InventorySlot.StackSize);
-                    InventoryManager.Instance.chestInventory.CmdAddSlotIDInChestInventory(value);
-                    InventoryManager.Instance.chestInventory.CmdFixStackSize(value);
+                    InventoryManager.Instance.chestInventory.CmdAddSlotIDInChestInventory(chestSlotID);
+                    InventoryManager.Instance.chestInventory.CmdFixStackSize(chestSlotID);
                     playerInventory.RemoveWeightInventory(clickedSlot.InventorySlot.ItemData, clickedSlot.InventorySlot.StackSize);
                     // worn gear moved to the chest takes its armour off, as on the pick-up path
                     RemoveWornArmor(clickedSlot.InventorySlot);
