@@ -13,8 +13,8 @@ public class StaticInventoryDisplay : InventoryDisplay
     [SerializeField] InventorySlotUI[] inventorySlots;
     [SerializeField] TextMeshProUGUI armorText; 
 
-    private int oldWeight = -1;
-    private int newWeight;
+    private int oldArmor = -1;
+    private int newArmor;
 
     protected override void Start()
     {
@@ -38,10 +38,10 @@ public class StaticInventoryDisplay : InventoryDisplay
     private void Update()
     {
         // The armour text is rewritten only when the value differs from the last frame's.
-        newWeight = UIManager._instance.player.GetComponent<PlayerHability>().GetArmor();
-        if (newWeight != oldWeight)
+        newArmor = UIManager._instance.player.GetComponent<PlayerHability>().GetArmor();
+        if (newArmor != oldArmor)
         {
-            oldWeight = newWeight;
+            oldArmor = newArmor;
             armorText.text = UIManager._instance.player.GetComponent<PlayerHability>().GetArmor().ToString();
         }
 
