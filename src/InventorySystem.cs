@@ -35,12 +35,12 @@ public class InventorySystem
 
         if (isInventoryContainsItem(_itemData, out List<InventorySlot> invSlot))
         {
-            foreach (var item in invSlot)
+            foreach (var slot in invSlot)
             {
-                if (item.RoomLeftInStack(_amount))
+                if (slot.RoomLeftInStack(_amount))
                 {
-                    item.AddToSlot(_amount);
-                    OnInventorySlotChanged?.Invoke(item);
+                    slot.AddToSlot(_amount);
+                    OnInventorySlotChanged?.Invoke(slot);
                     OnSlotChanged?.Invoke();
                     return true;
 
@@ -71,14 +71,14 @@ public class InventorySystem
 
         if (isInventoryContainsItem(_itemData, out List<InventorySlot> invSlot))
         {
-            foreach (var item in invSlot)
+            foreach (var slot in invSlot)
             {
-                if (item.RoomLeftInStack(_amount))
+                if (slot.RoomLeftInStack(_amount))
                 {
-                    item.AddToSlot(_amount);
-                    OnInventorySlotChanged?.Invoke(item);
+                    slot.AddToSlot(_amount);
+                    OnInventorySlotChanged?.Invoke(slot);
                     OnSlotChanged?.Invoke();
-                    return item.slotID;
+                    return slot.slotID;
 
                 }
 
@@ -128,7 +128,7 @@ public class InventorySystem
 
     public bool isInventoryHasFreeSlotWithLimit(out InventorySlot _freeSlot)
     {
-        List<InventorySlot> maxhotbarslot = InventorySlots.GetRange(0, 6);
+        List<InventorySlot> maxhotbarslot = InventorySlots.GetRange(0, hotbarSize);
         _freeSlot = maxhotbarslot.FirstOrDefault(i => i.ItemData == null);
 
         if (_freeSlot != null)
@@ -191,24 +191,24 @@ public class InventorySystem
         // nothing is taken unless the whole amount is there
         if (isInventoryContainsItemWithAmount(_itemData, _amount) && isInventoryContainsItem(_itemData, out List<InventorySlot> invSlot))
         {
-            foreach (var item in invSlot)
+            foreach (var slot in invSlot)
             {
-                if (item.StackSize >= _amount)
+                if (slot.StackSize >= _amount)
                 {
-                    item.RemoveFromSlot(_amount);
-                    if (item.StackSize == 0) item.ClearSlot();
-                    OnInventorySlotChanged?.Invoke(item);
+                    slot.RemoveFromSlot(_amount);
+                    if (slot.StackSize == 0) slot.ClearSlot();
+                    OnInventorySlotChanged?.Invoke(slot);
                     OnSlotChanged?.Invoke();
 
                     return true;
                 }
-                else if (item.StackSize < _amount)
+                else if (slot.StackSize < _amount)
                 {
-                    int removed = item.StackSize;
-                    item.RemoveFromSlot(item.StackSize);
-                    item.ClearSlot();
+                    int removed = slot.StackSize;
+                    slot.RemoveFromSlot(slot.StackSize);
+                    slot.ClearSlot();
                     RemoveFromInventory(_itemData, _amount - removed);
-                    OnInventorySlotChanged?.Invoke(item);
+                    OnInventorySlotChanged?.Invoke(slot);
                     OnSlotChanged?.Invoke();
                     return true;
                 }
@@ -224,9 +224,9 @@ public class InventorySystem
         int currentAmount = 0;
         if (isInventoryContainsItem(_itemData, out List<InventorySlot> slots))
         {
-            foreach (var item in slots)
+            foreach (var slot in slots)
             {
-                currentAmount += item.StackSize;
+                currentAmount += slot.StackSize;
             }
             if (currentAmount >= _amount)
             {
@@ -248,9 +248,9 @@ public class InventorySystem
         int count = 0;
         if (isInventoryContainsItem(_itemData, out List<InventorySlot> slots))
         {
-            foreach (var item in slots)
+            foreach (var slot in slots)
             {
-                count += item.StackSize;
+                count += slot.StackSize;
             }
         }
         return count;
