@@ -25,12 +25,12 @@ public class ItemObject : NetworkBehaviour
     /// <summary>
     /// Marks the item as dropped and destroys it 300 seconds (five minutes) later.
     /// </summary>
-    public void SetITemDropped()
+    public void SetItemDropped()
     {
         isDropped = true;
-        StartCoroutine(updatePickItem());
+        StartCoroutine(destroyAfterDelay());
     }
-    IEnumerator updatePickItem()
+    IEnumerator destroyAfterDelay()
     {
         yield return new WaitForSeconds(300);
         Destroy(gameObject);

@@ -568,7 +568,7 @@ public class PlayerController : NetworkBehaviour
         Transform _t = gameObject.transform;
         GameObject bag = Instantiate(bagPrefab, _t.position + _t.forward, _t.rotation);
         bag.GetComponent<Rigidbody>().velocity = _t.forward * 4;
-        bag.GetComponent<ItemObject>().SetITemDropped();
+        bag.GetComponent<ItemObject>().SetItemDropped();
         bag.GetComponent<ItemObject>().itemName = _itemName;
         bag.GetComponent<ItemObject>().quantity = _itemSize;
         bag.GetComponent<ItemObject>().enabled = true;
@@ -1362,7 +1362,7 @@ public class PlayerController : NetworkBehaviour
         _bag.GetComponent<ItemObject>().ReduceVelocity();
         _bag.GetComponent<ItemObject>().itemName = _itemName;
         _bag.GetComponent<ItemObject>().quantity = _amount;
-        _bag.GetComponent<ItemObject>().SetITemDropped();
+        _bag.GetComponent<ItemObject>().SetItemDropped();
         NetworkServer.Spawn(_bag, (NetworkConnection)null);
     }
     private void DropStuffOnGround(GameObject _player)
