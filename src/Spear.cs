@@ -41,24 +41,24 @@ public class Spear : NetworkBehaviour
                 //On octroi des dÈgats
                 other.transform.gameObject.GetComponent<IDamageable>().TakeDamage(damage, player);
 
-                lvlBeforeExp = player.GetComponent<PlayerHability>().GetSkills(5).GetLevel();
-                player.GetComponent<PlayerHability>().GetSkills(5).SetExp(5);
-                lvlAfterExp = player.GetComponent<PlayerHability>().GetSkills(5).GetLevel();
+                lvlBeforeExp = player.GetComponent<PlayerHability>().GetSkills((int)Skills.Fight).GetLevel();
+                player.GetComponent<PlayerHability>().GetSkills((int)Skills.Fight).SetExp(5);
+                lvlAfterExp = player.GetComponent<PlayerHability>().GetSkills((int)Skills.Fight).GetLevel();
 
                 if (lvlBeforeExp < lvlAfterExp)
                 {
-                    player.GetComponent<PlayerHability>().skillPopUp.AddToMainList(player.GetComponent<PlayerHability>().GetSkills(5).GetName(), lvlAfterExp);
+                    player.GetComponent<PlayerHability>().skillPopUp.AddToMainList(player.GetComponent<PlayerHability>().GetSkills((int)Skills.Fight).GetName(), lvlAfterExp);
                 }
             }
 
-            CmdSetSpear(GetComponent<NetworkIdentity>());
+            RpcSetSpear(GetComponent<NetworkIdentity>());
             Destroy(GetComponent<Rigidbody>());
         }
     }
 
     //Fonction call par tous les clients, permettant de changer le collider des objets "Spear"
     [ClientRpc]
-    void CmdSetSpear(NetworkIdentity _id)
+    void RpcSetSpear(NetworkIdentity _id)
     {
         _id.GetComponent<CapsuleCollider>().enabled = false;
         _id.GetComponent<MeshCollider>().enabled = true;
