@@ -50,7 +50,7 @@ public class CraftItem : MonoBehaviour
             Debug.Log("Votre inventaire est plein, craft impossible");
         }
         //Ajout exp métier cuisiner
-        playerInventory.gameObject.GetComponent<PlayerHability>().GetSkills(7).SetExp(5);
+        playerInventory.gameObject.GetComponent<PlayerHability>().GetSkills((int)Skills.Craft).SetExp(5);
     }
 
 }

@@ -51,55 +51,55 @@ public class Weapon : MonoBehaviour
                     {
                         Resource resource = other.GetComponent<Resource>();
                         //Fonction du resource qui caculate l'ajout au packpack
-                        resource.SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills(3).GetSecondEffect().GetValueEffet());
+                        resource.SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills((int)Skills.ChopWood).GetSecondEffect().GetValueEffet());
                         ResourceManager.instance.CmdSpawnVFXImpactWood(transform.position);
                         resource.PlaySoundAxeWood();
                         playerHability.PlayerConsumeStaminaHitting(Skills.ChopWood);
 
-                        lvlBeforeExp = playerHability.GetSkills(3).GetLevel();
+                        lvlBeforeExp = playerHability.GetSkills((int)Skills.ChopWood).GetLevel();
 
-                        playerHability.GetSkills(3).SetExp(5);
+                        playerHability.GetSkills((int)Skills.ChopWood).SetExp(5);
 
-                        lvlAfterExp = playerHability.GetSkills(3).GetLevel();
+                        lvlAfterExp = playerHability.GetSkills((int)Skills.ChopWood).GetLevel();
 
                         if (lvlBeforeExp < lvlAfterExp)
                         {
-                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills(3).GetName(), lvlAfterExp);
+                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills((int)Skills.ChopWood).GetName(), lvlAfterExp);
                         }
                     }
                     else if (item.id == "Pickaxe" && playerHability.GetStaminaPlayer() >= playerHability.GetStaminaConsume(Skills.Mine))
                     {
                         Resource resource = other.GetComponent<Resource>();
-                        resource.SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills(2).GetSecondEffect().GetValueEffet());
+                        resource.SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills((int)Skills.Mine).GetSecondEffect().GetValueEffet());
                         ResourceManager.instance.CmdSpawnVFXImpactRock(transform.position);
                         resource.PlaySoundPickaxeStone();
                         playerHability.PlayerConsumeStaminaHitting(Skills.Mine);
 
-                        lvlBeforeExp = playerHability.GetSkills(2).GetLevel();
+                        lvlBeforeExp = playerHability.GetSkills((int)Skills.Mine).GetLevel();
 
-                        playerHability.GetSkills(2).SetExp(5);
+                        playerHability.GetSkills((int)Skills.Mine).SetExp(5);
 
-                        lvlAfterExp = playerHability.GetSkills(2).GetLevel();
+                        lvlAfterExp = playerHability.GetSkills((int)Skills.Mine).GetLevel();
 
                         if (lvlBeforeExp < lvlAfterExp)
                         {
-                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills(2).GetName(), lvlAfterExp);
+                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills((int)Skills.Mine).GetName(), lvlAfterExp);
                         }
                     }
                     else if (item.id == "Knife" && playerHability.GetStaminaPlayer() >= playerHability.GetStaminaConsume(Skills.Fight))
                     {
-                        other.GetComponent<ResourceCorpse>().SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills(5).GetSecondEffect().GetValueEffet());
+                        other.GetComponent<ResourceCorpse>().SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills((int)Skills.Fight).GetSecondEffect().GetValueEffet());
                         playerHability.PlayerConsumeStaminaHitting(Skills.Fight);
 
-                        lvlBeforeExp = playerHability.GetSkills(5).GetLevel();
+                        lvlBeforeExp = playerHability.GetSkills((int)Skills.Fight).GetLevel();
 
-                        playerHability.GetSkills(5).SetExp(5);
+                        playerHability.GetSkills((int)Skills.Fight).SetExp(5);
 
-                        lvlAfterExp = playerHability.GetSkills(5).GetLevel();
+                        lvlAfterExp = playerHability.GetSkills((int)Skills.Fight).GetLevel();
 
                         if (lvlBeforeExp < lvlAfterExp)
                         {
-                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills(5).GetName(), lvlAfterExp);
+                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills((int)Skills.Fight).GetName(), lvlAfterExp);
                         }
                     }
                 }
@@ -115,18 +115,18 @@ public class Weapon : MonoBehaviour
                     }
                     if (item.id == "Knife" && playerHability.GetStaminaPlayer() >= playerHability.GetStaminaConsume(Skills.Fight))
                     {
-                        other.GetComponent<ResourceCorpse>().SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills(5).GetSecondEffect().GetValueEffet());
+                        other.GetComponent<ResourceCorpse>().SetHarvestRecoltAmount(playerInventory, Random.Range(5, 8) + specialBonusHarvest + (int)playerHability.GetSkills((int)Skills.Fight).GetSecondEffect().GetValueEffet());
                         playerHability.PlayerConsumeStaminaHitting(Skills.Fight);
 
-                        lvlBeforeExp = playerHability.GetSkills(5).GetLevel();
+                        lvlBeforeExp = playerHability.GetSkills((int)Skills.Fight).GetLevel();
 
-                        playerHability.GetSkills(5).SetExp(5);
+                        playerHability.GetSkills((int)Skills.Fight).SetExp(5);
 
-                        lvlAfterExp = playerHability.GetSkills(5).GetLevel();
+                        lvlAfterExp = playerHability.GetSkills((int)Skills.Fight).GetLevel();
 
                         if (lvlBeforeExp < lvlAfterExp)
                         {
-                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills(5).GetName(), lvlAfterExp);
+                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills((int)Skills.Fight).GetName(), lvlAfterExp);
                         }
                     }
                 }
@@ -134,18 +134,18 @@ public class Weapon : MonoBehaviour
                 {
                     if (playerHability.GetStaminaPlayer() >= playerHability.GetStaminaConsume(Skills.Shoot))
                     {
-                        other.transform.gameObject.GetComponent<IDamageable>().TakeDamage(item.damage + (int)playerHability.GetSkills(6).GetSecondEffect().GetValueEffet(), parentPlayer);
+                        other.transform.gameObject.GetComponent<IDamageable>().TakeDamage(item.damage + (int)playerHability.GetSkills((int)Skills.Shoot).GetSecondEffect().GetValueEffet(), parentPlayer);
                         playerHability.PlayerConsumeStaminaHitting(Skills.Shoot);
 
-                        lvlBeforeExp = playerHability.GetSkills(6).GetLevel();
+                        lvlBeforeExp = playerHability.GetSkills((int)Skills.Shoot).GetLevel();
 
-                        playerHability.GetSkills(6).SetExp(5);
+                        playerHability.GetSkills((int)Skills.Shoot).SetExp(5);
 
-                        lvlAfterExp = playerHability.GetSkills(6).GetLevel();
+                        lvlAfterExp = playerHability.GetSkills((int)Skills.Shoot).GetLevel();
 
                         if (lvlBeforeExp < lvlAfterExp)
                         {
-                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills(6).GetName(), lvlAfterExp);
+                            playerHability.skillPopUp.AddToMainList(playerHability.GetSkills((int)Skills.Shoot).GetName(), lvlAfterExp);
                         }
                     }
                 }
