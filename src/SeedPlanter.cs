@@ -87,12 +87,12 @@ public class SeedPlanter : NetworkBehaviour
                 for (int j = 0; j < falsePrefab.transform.childCount; j++)
                 {
                     Transform _target = hit.collider.gameObject.transform.GetChild(i);
-                    Transform _m_false = falsePrefab.transform.GetChild(j);
+                    Transform _falsePrefabPoint = falsePrefab.transform.GetChild(j);
 
-                    if(Vector3.Distance(_target.position, _m_false.position) <0.5f)
+                    if(Vector3.Distance(_target.position, _falsePrefabPoint.position) <0.5f)
                     {
                         
-                        if(CanAttach(_target.gameObject, _m_false.gameObject))
+                        if(CanAttach(_target.gameObject, _falsePrefabPoint.gameObject))
                         {
                             attachPoint = _target;
                         }
