@@ -113,7 +113,7 @@ public class saveBuilding : NetworkBehaviour
         if (!isServer) { return; } // Only execute the following code on the server
         prefabList = GameObject.FindGameObjectWithTag("Player").GetComponent<Builder>().prefabList; // Récupération de la liste des prefabs
 
-        string networkAddress1; // Déclaration des variables
+        string networkAddress; // Déclaration des variables
         string[] load;
 
         int i;
@@ -122,10 +122,10 @@ public class saveBuilding : NetworkBehaviour
 
         if (GameObject.Find("@NetworkManager 2")) // Vérifier si vous utilisez une transport telepathy
         {
-            networkAddress1 = GameObject.Find("@NetworkManager 2").GetComponent<NetworkManager>().networkAddress; // Récupérer le networkAddress de la partie
-            if (!File.Exists(Application.persistentDataPath + "/" + networkAddress1 + "/" + "WorldData_Building" + ".txt")) { return; } // Vérifier si le fichier existe
+            networkAddress = GameObject.Find("@NetworkManager 2").GetComponent<NetworkManager>().networkAddress; // Récupérer le networkAddress de la partie
+            if (!File.Exists(Application.persistentDataPath + "/" + networkAddress + "/" + "WorldData_Building" + ".txt")) { return; } // Vérifier si le fichier existe
 
-            load = File.ReadAllText(Application.persistentDataPath + "/" + networkAddress1 + "/" + "WorldData_Building" + ".txt").Split(saveSeparator); // Split permet de séparer les données (avec saveSeparator qui est un slash n) (lecture des données) / File.ReadAllText() lit le fichier texte et retourne une string
+            load = File.ReadAllText(Application.persistentDataPath + "/" + networkAddress + "/" + "WorldData_Building" + ".txt").Split(saveSeparator); // Split permet de séparer les données (avec saveSeparator qui est un slash n) (lecture des données) / File.ReadAllText() lit le fichier texte et retourne une string
 
             Debug.Log(load.Length);
             for (i = 1; i < load.Length; i += 9)
@@ -148,27 +148,27 @@ public class saveBuilding : NetworkBehaviour
         }
         else // Sinon, utilisation de steam
         {
-            networkAddress1 = MainMenuManager.instance.saveNameLobby; // Récupérer le networkAddress du détenteur du lobby steam
-            if (!File.Exists(Application.persistentDataPath + "/" + networkAddress1 + "/" + "WorldData_Building" + ".txt")) { return; } // Vérifier si le fichier existe
+            networkAddress = MainMenuManager.instance.saveNameLobby; // Récupérer le networkAddress du détenteur du lobby steam
+            if (!File.Exists(Application.persistentDataPath + "/" + networkAddress + "/" + "WorldData_Building" + ".txt")) { return; } // Vérifier si le fichier existe
 
-            string data = File.ReadAllText(Application.persistentDataPath + "/" + networkAddress1 + "/" + "WorldData_Building" + ".txt"); // lit tout les données du fichier texte
-            string[] data2 = data.Split(saveSeparator); // Split permet de séparer les données (avec saveSeparator qui est un slash n) (lecture des données) / File.ReadAllText() lit le fichier texte et retourne une string
+            string data = File.ReadAllText(Application.persistentDataPath + "/" + networkAddress + "/" + "WorldData_Building" + ".txt"); // lit tout les données du fichier texte
+            string[] lines = data.Split(saveSeparator); // Split permet de séparer les données (avec saveSeparator qui est un slash n) (lecture des données) / File.ReadAllText() lit le fichier texte et retourne une string
 
-            for (int i1 = 1; i1 < data2.Length; i1 += 9)
+            for (int lineIndex = 1; lineIndex < lines.Length; lineIndex += 9)
             {
-                if (data2[i1] == "") { return; } // Si le fichier est vide, on ne fait rien
-                float x1 = float.Parse(data2[i1 + 2]); // Parse permet de convertir un string en float
-                float y1 = float.Parse(data2[i1 + 3]);
-                float z1 = float.Parse(data2[i1 + 4]);
-                float rotX1 = float.Parse(data2[i1 + 5]);
-                float rotY1 = float.Parse(data2[i1 + 6]);
-                float rotZ1 = float.Parse(data2[i1 + 7]);
-                float rotW1 = float.Parse(data2[i1 + 8]);
-                int assetID = int.Parse(data2[i1 + 1]);
+                if (lines[lineIndex] == "") { return; } // Si le fichier est vide, on ne fait rien
+                float positionX = float.Parse(lines[lineIndex + 2]); // Parse permet de convertir un string en float
+                float positionY = float.Parse(lines[lineIndex + 3]);
+                float positionZ = float.Parse(lines[lineIndex + 4]);
+                float rotationX = float.Parse(lines[lineIndex + 5]);
+                float rotationY = float.Parse(lines[lineIndex + 6]);
+                float rotationZ = float.Parse(lines[lineIndex + 7]);
+                float rotationW = float.Parse(lines[lineIndex + 8]);
+                int assetID = int.Parse(lines[lineIndex + 1]);
 
                 GameObject[] player = GameObject.FindGameObjectsWithTag("Player");
                 Debug.Log(player[0]);
-                player[0].GetComponent<Builder>().LoadBuildingCMD(x1, y1, z1, data2[i1], rotX1, rotY1, rotZ1, rotW1); // Appel de la fonction LoadBuildingCMD qui créer le prefab
+                player[0].GetComponent<Builder>().LoadBuildingCMD(positionX, positionY, positionZ, lines[lineIndex], rotationX, rotationY, rotationZ, rotationW); // Appel de la fonction LoadBuildingCMD qui créer le prefab
                 //Inutile de spawn le prefab, il est automatiquement spawn par le player qui le crée
             }
         }
