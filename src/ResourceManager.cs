@@ -127,11 +127,11 @@ public class ResourceManager : NetworkBehaviour
     [Command(requiresAuthority = false)]
     public void CmdSpawnVFXDestruction(Vector3 _position, float _resourceScale)
     {
-        Vector3 temp = _position;
-        temp.y = Random.Range(0.8f, 1.5f);
-        GameObject tempobj = Instantiate(vfxDestruction, temp, Quaternion.identity);
-        scaleVFX(tempobj, _resourceScale);
-        NetworkServer.Spawn(tempobj);
+        Vector3 spawnPosition = _position;
+        spawnPosition.y = Random.Range(0.8f, 1.5f);
+        GameObject vfx = Instantiate(vfxDestruction, spawnPosition, Quaternion.identity);
+        scaleVFX(vfx, _resourceScale);
+        NetworkServer.Spawn(vfx);
     }
 
     [Command(requiresAuthority = false)]
@@ -148,8 +148,8 @@ public class ResourceManager : NetworkBehaviour
 
     private void scaleVFX(GameObject _go, float _resourceScale)
     {
-        Vector3 temp = _go.transform.localScale;
-        temp *= _resourceScale;
-        _go.transform.localScale = temp;
+        Vector3 scale = _go.transform.localScale;
+        scale *= _resourceScale;
+        _go.transform.localScale = scale;
     }
 }
