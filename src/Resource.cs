@@ -150,15 +150,15 @@ public class Resource : MonoBehaviour
     /// </summary>
     private bool isResourceEmpty()
     {
-        bool b = true;
+        bool isEmpty = true;
         foreach (int i in amountHarvestedResources)
         {
             if (i > 0)
             {
-                b = false;
+                isEmpty = false;
             }
         }
-        return b;
+        return isEmpty;
     }
 
     public void PlaySoundPickaxeStone()
