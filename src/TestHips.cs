@@ -1,5 +1,5 @@
 using Mirror;
 
-public class TEstHips : NetworkBehaviour
+public class TestHips : NetworkBehaviour
 {
 }
