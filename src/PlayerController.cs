@@ -505,7 +505,7 @@ public class PlayerController : NetworkBehaviour
     {
         if (isLocalPlayer && _context.performed)
         {
-            GameObject item = CheckITemInteractable();
+            GameObject item = CheckItemInteractable();
             if (item != null)
             {
                 if(item.TryGetComponent<ItemObject>(out ItemObject _item))
@@ -576,7 +576,7 @@ public class PlayerController : NetworkBehaviour
         bag.GetComponent<NetworkIdentity>().RemoveClientAuthority();
         bag.GetComponent<ItemObject>().enabled = true;
     }
-    private GameObject CheckITemInteractable()
+    private GameObject CheckItemInteractable()
     {
         RaycastHit[] hitSphere = Physics.RaycastAll(Camera.main.ScreenPointToRay(new Vector2(Camera.main.scaledPixelWidth / 2, Camera.main.scaledPixelHeight / 2)), 10f, interactableMask);
 
@@ -631,7 +631,7 @@ public class PlayerController : NetworkBehaviour
                     m_anim.SetBool("IsGrounded", !isGrounded);
                     Debug.Log(isGrounded);
                     velocity.y = jump;
-                    StartCoroutine(wait(.2f));
+                    StartCoroutine(JumpAfterDelay(.2f));
                 }
             }
         }
@@ -641,7 +641,7 @@ public class PlayerController : NetworkBehaviour
         }
     }
 
-    IEnumerator wait(float waitTime)
+    IEnumerator JumpAfterDelay(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
         velocity.y = Mathf.Sqrt(jump * (-2f - GetComponent<PlayerHability>().GetSkills(1).GetSecondEffect().GetValueEffet()) * gravity);
@@ -1000,9 +1000,9 @@ public class PlayerController : NetworkBehaviour
             }
             #endregion
             #region Interaction Gameobject
-            if (CheckITemInteractable() != null && !isInInventory && (CheckITemInteractable() == interactableObject || !interactionText.activeSelf))
+            if (CheckItemInteractable() != null && !isInInventory && (CheckItemInteractable() == interactableObject || !interactionText.activeSelf))
             {
-                interactableObject = CheckITemInteractable();
+                interactableObject = CheckItemInteractable();
                 if(!interactionText.activeSelf)
                 {
                     if(interactableObject.GetComponent<Outline>() != null)
@@ -1047,26 +1047,24 @@ public class PlayerController : NetworkBehaviour
 
     private void Hand()
     {
-        string _testhandItem = GetComponent<PlayerHability>().GetWeapon();
+        string _weaponInHand = GetComponent<PlayerHability>().GetWeapon();
 
-        if (handItem != _testhandItem)
+        if (handItem != _weaponInHand)
         {
-            if (_testhandItem == string.Empty)
+            if (_weaponInHand == string.Empty)
             {
                 handInPlayerRig.GetComponent<BoxCollider>().enabled = true;
             }
 
             CmdOnHandItemChanged();
-            CmdChangeHandItem(_testhandItem);
+            CmdChangeHandItem(_weaponInHand);
         }
     }
 
     [Command]
     private void CmdChangeHandItem(string _item)
     {
-        GameObject test = gameObject;
-
-        handItem = test.GetComponent<PlayerHability>().GetWeapon();
+        handItem = gameObject.GetComponent<PlayerHability>().GetWeapon();
         if (handItem != string.Empty && handItem != null)
         {
             if (ScriptableDictionnary.Instance.itemDictionnary[handItem].isTool || ScriptableDictionnary.Instance.itemDictionnary[handItem].isConsumable)
@@ -1327,7 +1325,7 @@ public class PlayerController : NetworkBehaviour
     }
 
     [Command]
-    private void CmdfillCHestWithStuff(string _itemName, int _stackSize, int _slotId)
+    private void CmdFillChestWithStuff(string _itemName, int _stackSize, int _slotId)
     {
         chestAtDeath.GetComponent<ChestInventory>().InventoryChestItemsName.Add(_itemName);
         chestAtDeath.GetComponent<ChestInventory>().InventoryChestItemsAmount.Add(_stackSize);
@@ -1378,7 +1376,7 @@ public class PlayerController : NetworkBehaviour
             {
                 if (slot.StackSize != -1)
                 {
-                    CmdfillCHestWithStuff(slot.ItemData.name, slot.StackSize, slot.slotID);
+                    CmdFillChestWithStuff(slot.ItemData.name, slot.StackSize, slot.slotID);
                 }
             }
         }
