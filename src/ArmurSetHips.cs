@@ -25,11 +25,11 @@ public class ArmurSetHips : NetworkBehaviour
             for (int i = 0; i < skinnedMeshRenderer.bones.Length; i++)
             {
                 Transform[] transformPlayer = player.GetComponent<PlayerController>().Hips.GetComponentsInChildren<Transform>();
-                foreach (Transform _player in transformPlayer)
+                foreach (Transform _bone in transformPlayer)
                 {
-                    if (_player.name == skinnedMeshRenderer.bones[i].name)
+                    if (_bone.name == skinnedMeshRenderer.bones[i].name)
                     {
-                        newBones[i] = _player;
+                        newBones[i] = _bone;
                     }
                 }
             }

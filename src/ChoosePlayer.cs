@@ -54,8 +54,8 @@ public class ChoosePlayer : NetworkBehaviour
 
         Destroy(transform.GetChild(0).GetChild(0).gameObject);
 
-        GameObject gameObject = Instantiate(prefabsSkinPlayer[(int)playerSkin], transform.GetChild(0));
-        gameObject.GetComponent<AutoRootChoosePlayer>().player = base.gameObject.transform.root.gameObject;
-        base.gameObject.GetComponent<PlayerController>().SetAnimator(gameObject.GetComponent<Animator>());
+        GameObject skin = Instantiate(prefabsSkinPlayer[(int)playerSkin], transform.GetChild(0));
+        skin.GetComponent<AutoRootChoosePlayer>().player = base.gameObject.transform.root.gameObject;
+        base.gameObject.GetComponent<PlayerController>().SetAnimator(skin.GetComponent<Animator>());
     }
 }
