@@ -644,7 +644,7 @@ public class PlayerController : NetworkBehaviour
     IEnumerator JumpAfterDelay(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
-        velocity.y = Mathf.Sqrt(jump * (-2f - GetComponent<PlayerHability>().GetSkills(1).GetSecondEffect().GetValueEffet()) * gravity);
+        velocity.y = Mathf.Sqrt(jump * (-2f - GetComponent<PlayerHability>().GetSkills((int)Skills.Jump).GetSecondEffect().GetValueEffet()) * gravity);
         GetComponent<PlayerHability>().PlayerConsumeStaminaJumping();
     }
 
@@ -1172,7 +1172,7 @@ public class PlayerController : NetworkBehaviour
         // Check if Player is running or Crouching and Stamina not 0 and and weight ratio < 1
         if (m_running && GetComponent<PlayerHability>().GetStaminaPlayer() >= GetComponent<PlayerHability>().GetStaminaConsume(Skills.Run) && GetComponent<PlayerHability>().GetWeightRatio() < 1)
         {
-            speed += m_speedRunning + GetComponent<PlayerHability>().GetSkills(0).GetSecondEffect().GetValueEffet();
+            speed += m_speedRunning + GetComponent<PlayerHability>().GetSkills((int)Skills.Run).GetSecondEffect().GetValueEffet();
             GetComponent<PlayerHability>().PlayerConsumeStaminaRunning();
         }
         else if (m_crouching && GetComponent<PlayerHability>().GetWeightRatio() < 1.5f)
@@ -1190,7 +1190,7 @@ public class PlayerController : NetworkBehaviour
  
         if (m_running && ph.GetStaminaPlayer() >= ph.GetStaminaConsume(Skills.Run) && ph.GetWeightRatio() < 1)
         {
-            return (m_inputMove.normalized.magnitude >= 0.1f) ? m_speedRunning + ph.GetSkills(0).GetSecondEffect().GetValueEffet() + m_speedPlayer : 0;
+            return (m_inputMove.normalized.magnitude >= 0.1f) ? m_speedRunning + ph.GetSkills((int)Skills.Run).GetSecondEffect().GetValueEffet() + m_speedPlayer : 0;
         }
         else if (m_crouching && ph.GetWeightRatio() < 1.5f)
         {

@@ -524,8 +524,8 @@ public class PlayerHability : NetworkBehaviour, IDamageable
         // Si le bouclier est actif on réduit avec le parade (Pourcentage)
         if (GetComponent<PlayerController>().IsBlocking())
         {
-            GetSkills(4).SetExp(5);
-            damage -= _amount * (m_paradeValue + (int)GetSkills(4).GetSecondEffect().GetValueEffet()) / 100;
+            GetSkills((int)Skills.Block).SetExp(5);
+            damage -= _amount * (m_paradeValue + (int)GetSkills((int)Skills.Block).GetSecondEffect().GetValueEffet()) / 100;
         }
 
         CmdCallOnDamage(damage);
@@ -687,12 +687,12 @@ public class PlayerHability : NetworkBehaviour, IDamageable
         {
             stamina -= GetStaminaConsume(Skills.Run);
 
-            int previousLvl = GetSkills(0).GetLevel();
-            GetSkills(0).SetExp(5);
-            int newLvl = GetSkills(0).GetLevel();
+            int previousLvl = GetSkills((int)Skills.Run).GetLevel();
+            GetSkills((int)Skills.Run).SetExp(5);
+            int newLvl = GetSkills((int)Skills.Run).GetLevel();
             if (previousLvl < newLvl)
             {
-                skillPopUp.AddToMainList(GetSkills(0).GetName(), newLvl);
+                skillPopUp.AddToMainList(GetSkills((int)Skills.Run).GetName(), newLvl);
             }
         }
         timerStaminaRegen = 0;
@@ -709,12 +709,12 @@ public class PlayerHability : NetworkBehaviour, IDamageable
         stamina -= GetStaminaConsume(Skills.Jump);
         timerStaminaRegen = 0;
 
-        int previousLvl = GetSkills(1).GetLevel();
-        GetSkills(1).SetExp(5);
-        int newLvl = GetSkills(1).GetLevel();
+        int previousLvl = GetSkills((int)Skills.Jump).GetLevel();
+        GetSkills((int)Skills.Jump).SetExp(5);
+        int newLvl = GetSkills((int)Skills.Jump).GetLevel();
         if (previousLvl < newLvl)
         {
-            skillPopUp.AddToMainList(GetSkills(1).GetName(), newLvl);
+            skillPopUp.AddToMainList(GetSkills((int)Skills.Jump).GetName(), newLvl);
         }
 
         CallStamChange();

@@ -20,9 +20,9 @@ public class Punch : MonoBehaviour
                 {
                     if (other.gameObject.transform.gameObject.GetComponent<IDamageable>() != null)
                     {
-                        other.gameObject.transform.gameObject.GetComponent<IDamageable>().TakeDamage(damagePunch + (int)parentPlayer.GetComponent<PlayerHability>().GetSkills(5).GetSecondEffect().GetValueEffet(), parentPlayer);
+                        other.gameObject.transform.gameObject.GetComponent<IDamageable>().TakeDamage(damagePunch + (int)parentPlayer.GetComponent<PlayerHability>().GetSkills((int)Skills.Fight).GetSecondEffect().GetValueEffet(), parentPlayer);
                         parentPlayer.GetComponent<PlayerHability>().PlayerConsumeStaminaHitting(Skills.Fight);
-                        parentPlayer.GetComponent<PlayerHability>().GetSkills(5).SetExp(5);
+                        parentPlayer.GetComponent<PlayerHability>().GetSkills((int)Skills.Fight).SetExp(5);
                     }
                 }
             }
