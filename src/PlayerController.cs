@@ -505,7 +505,7 @@ public class PlayerController : NetworkBehaviour
     {
         if (isLocalPlayer && _context.performed)
         {
-            GameObject item = CheckITemInteractable();
+            GameObject item = CheckItemInteractable();
             if (item != null)
             {
                 if(item.TryGetComponent<ItemObject>(out ItemObject _item))
@@ -576,7 +576,7 @@ public class PlayerController : NetworkBehaviour
         bag.GetComponent<NetworkIdentity>().RemoveClientAuthority();
         bag.GetComponent<ItemObject>().enabled = true;
     }
-    private GameObject CheckITemInteractable()
+    private GameObject CheckItemInteractable()
     {
         RaycastHit[] hitSphere = Physics.RaycastAll(Camera.main.ScreenPointToRay(new Vector2(Camera.main.scaledPixelWidth / 2, Camera.main.scaledPixelHeight / 2)), 10f, interactableMask);
 
@@ -631,7 +631,7 @@ public class PlayerController : NetworkBehaviour
                     m_anim.SetBool("IsGrounded", !isGrounded);
                     Debug.Log(isGrounded);
                     velocity.y = jump;
-                    StartCoroutine(wait(.2f));
+                    StartCoroutine(JumpAfterDelay(.2f));
                 }
             }
         }
@@ -641,10 +641,10 @@ public class PlayerController : NetworkBehaviour
         }
     }
 
-    IEnumerator wait(float waitTime)
+    IEnumerator JumpAfterDelay(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
-        velocity.y = Mathf.Sqrt(jump * (-2f - GetComponent<PlayerHability>().GetSkills(1).GetSecondEffect().GetValueEffet()) * gravity);
+        velocity.y = Mathf.Sqrt(jump * (-2f - GetComponent<PlayerHability>().GetSkills((int)Skills.Jump).GetSecondEffect().GetValueEffet()) * gravity);
         GetComponent<PlayerHability>().PlayerConsumeStaminaJumping();
     }
 
@@ -1000,9 +1000,9 @@ public class PlayerController : NetworkBehaviour
             }
             #endregion
             #region Interaction Gameobject
-            if (CheckITemInteractable() != null && !isInInventory && (CheckITemInteractable() == interactableObject || !interactionText.activeSelf))
+            if (CheckItemInteractable() != null && !isInInventory && (CheckItemInteractable() == interactableObject || !interactionText.activeSelf))
             {
-                interactableObject = CheckITemInteractable();
+                interactableObject = CheckItemInteractable();
                 if(!interactionText.activeSelf)
                 {
                     if(interactableObject.GetComponent<Outline>() != null)
@@ -1047,26 +1047,24 @@ public class PlayerController : NetworkBehaviour
 
     private void Hand()
     {
-        string _testhandItem = GetComponent<PlayerHability>().GetWeapon();
+        string _weaponInHand = GetComponent<PlayerHability>().GetWeapon();
 
-        if (handItem != _testhandItem)
+        if (handItem != _weaponInHand)
         {
-            if (_testhandItem == string.Empty)
+            if (_weaponInHand == string.Empty)
             {
                 handInPlayerRig.GetComponent<BoxCollider>().enabled = true;
             }
 
             CmdOnHandItemChanged();
-            CmdChangeHandItem(_testhandItem);
+            CmdChangeHandItem(_weaponInHand);
         }
     }
 
     [Command]
     private void CmdChangeHandItem(string _item)
     {
-        GameObject test = gameObject;
-
-        handItem = test.GetComponent<PlayerHability>().GetWeapon();
+        handItem = gameObject.GetComponent<PlayerHability>().GetWeapon();
         if (handItem != string.Empty && handItem != null)
         {
             if (ScriptableDictionnary.Instance.itemDictionnary[handItem].isTool || ScriptableDictionnary.Instance.itemDictionnary[handItem].isConsumable)
@@ -1174,7 +1172,7 @@ public class PlayerController : NetworkBehaviour
         // Check if Player is running or Crouching and Stamina not 0 and and weight ratio < 1
         if (m_running && GetComponent<PlayerHability>().GetStaminaPlayer() >= GetComponent<PlayerHability>().GetStaminaConsume(Skills.Run) && GetComponent<PlayerHability>().GetWeightRatio() < 1)
         {
-            speed += m_speedRunning + GetComponent<PlayerHability>().GetSkills(0).GetSecondEffect().GetValueEffet();
+            speed += m_speedRunning + GetComponent<PlayerHability>().GetSkills((int)Skills.Run).GetSecondEffect().GetValueEffet();
             GetComponent<PlayerHability>().PlayerConsumeStaminaRunning();
         }
         else if (m_crouching && GetComponent<PlayerHability>().GetWeightRatio() < 1.5f)
@@ -1192,7 +1190,7 @@ public class PlayerController : NetworkBehaviour
  
         if (m_running && ph.GetStaminaPlayer() >= ph.GetStaminaConsume(Skills.Run) && ph.GetWeightRatio() < 1)
         {
-            return (m_inputMove.normalized.magnitude >= 0.1f) ? m_speedRunning + ph.GetSkills(0).GetSecondEffect().GetValueEffet() + m_speedPlayer : 0;
+            return (m_inputMove.normalized.magnitude >= 0.1f) ? m_speedRunning + ph.GetSkills((int)Skills.Run).GetSecondEffect().GetValueEffet() + m_speedPlayer : 0;
         }
         else if (m_crouching && ph.GetWeightRatio() < 1.5f)
         {
@@ -1327,7 +1325,7 @@ public class PlayerController : NetworkBehaviour
     }
 
     [Command]
-    private void CmdfillCHestWithStuff(string _itemName, int _stackSize, int _slotId)
+    private void CmdFillChestWithStuff(string _itemName, int _stackSize, int _slotId)
     {
         chestAtDeath.GetComponent<ChestInventory>().InventoryChestItemsName.Add(_itemName);
         chestAtDeath.GetComponent<ChestInventory>().InventoryChestItemsAmount.Add(_stackSize);
@@ -1378,7 +1376,7 @@ public class PlayerController : NetworkBehaviour
             {
                 if (slot.StackSize != -1)
                 {
-                    CmdfillCHestWithStuff(slot.ItemData.name, slot.StackSize, slot.slotID);
+                    CmdFillChestWithStuff(slot.ItemData.name, slot.StackSize, slot.slotID);
                 }
             }
         }
