@@ -472,15 +472,15 @@ public class Boss : IA
         switch (id)
         {
             case 0:
-                 StartCoroutine(waiter());
+                 StartCoroutine(SpawnClawVFXCoroutine());
                 break;
             case 1:
-                GameObject cac = Instantiate(VFXtrail, trailpoint.transform.position, trailpoint.transform.rotation);
-                NetworkServer.Spawn(cac, connectionToClient);
-                StartCoroutine(waiter3(cac));
+                GameObject vfx = Instantiate(VFXtrail, trailpoint.transform.position, trailpoint.transform.rotation);
+                NetworkServer.Spawn(vfx, connectionToClient);
+                StartCoroutine(DestroyTrailVFXCoroutine(vfx));
                 break;
             case 2:
-                 StartCoroutine(waiter2());
+                 StartCoroutine(SpawnJumpVFXCoroutine());
                 break;
                 
             default:
@@ -489,26 +489,26 @@ public class Boss : IA
         hitPlayers.Clear();
     }
 
-    IEnumerator waiter()
+    IEnumerator SpawnClawVFXCoroutine()
     {
         yield return new WaitForSeconds(0.8f);
         
-        GameObject cac = Instantiate(VFXClaw, clawpoint.transform.position, clawpoint.transform.rotation);
-        NetworkServer.Spawn(cac, connectionToClient);
+        GameObject vfx = Instantiate(VFXClaw, clawpoint.transform.position, clawpoint.transform.rotation);
+        NetworkServer.Spawn(vfx, connectionToClient);
     }
 
-    IEnumerator waiter2()
+    IEnumerator SpawnJumpVFXCoroutine()
     {
         yield return new WaitForSeconds(1.8f);
-        GameObject cac = Instantiate(VFXJump, transform.position, transform.rotation);
-        NetworkServer.Spawn(cac, connectionToClient);
+        GameObject vfx = Instantiate(VFXJump, transform.position, transform.rotation);
+        NetworkServer.Spawn(vfx, connectionToClient);
     }
 
-    IEnumerator waiter3(GameObject _qsd)
+    IEnumerator DestroyTrailVFXCoroutine(GameObject _trail)
     {
         yield return new WaitForSeconds(1.2f);
     
-        Destroy(_qsd);
+        Destroy(_trail);
     }
 
     [ClientRpc]
@@ -535,10 +535,10 @@ public class Boss : IA
     private NavMeshHit SearchBetterPos(Vector3 newPos)
     {
         NavMeshHit hit;
-        float cmpt = 1f;
-        while (!NavMesh.SamplePosition(newPos, out hit, cmpt, NavMesh.AllAreas))
+        float maxDistance = 1f;
+        while (!NavMesh.SamplePosition(newPos, out hit, maxDistance, NavMesh.AllAreas))
         {
-            cmpt++;
+            maxDistance++;
         };
 
         return hit;
