@@ -43,13 +43,13 @@ public class Spawner : NetworkBehaviour
 
     private bool spawnerSynced;
     private GameObject tempAI;
-    private bool qsd;
+    private bool mobListPicked;
 
     private void Start()
     {
         timer = spawnTimer;
         nbMobsList = spawnableMobs.Count;
-        qsd = false;
+        mobListPicked = false;
     }
 
     private void OnDrawGizmos()
@@ -74,9 +74,8 @@ public class Spawner : NetworkBehaviour
         {
             if (_mobNetId == syncSpawnedMobs[i])
             {
-                int j = i;
                 NetworkServer.UnSpawn(spawnedMob);
-                syncSpawnedMobs.Remove(syncSpawnedMobs[j]);
+                syncSpawnedMobs.Remove(syncSpawnedMobs[i]);
                 Destroy(spawnedMob);
                 RpcDespawn();
                 break;
@@ -108,7 +107,7 @@ public class Spawner : NetworkBehaviour
                 {
                     spawnableMobs.Add(spawnableMobsFor1p[i]);
                 }
-                qsd = true;
+                mobListPicked = true;
                 break;
             case 2:
                 spawnableMobs.Clear();
@@ -117,7 +116,7 @@ public class Spawner : NetworkBehaviour
                 {
                     spawnableMobs.Add(spawnableMobsFor2p[i]);
                 }
-                qsd = true;
+                mobListPicked = true;
                 break;
             case 3:
                 Debug.Log(30);
@@ -126,7 +125,7 @@ public class Spawner : NetworkBehaviour
                 {
                     spawnableMobs.Add(spawnableMobsFor3p[i]);
                 }
-                qsd = true;
+                mobListPicked = true;
                 break;
             case 4:
                 Debug.Log(40);
@@ -135,7 +134,7 @@ public class Spawner : NetworkBehaviour
                 {
                     spawnableMobs.Add(spawnableMobsFor4p[i]);
                 }
-                qsd = true;
+                mobListPicked = true;
                 break;
             default:
                 break;
@@ -172,33 +171,33 @@ public class Spawner : NetworkBehaviour
 
         NavMeshHit point = SearchBetterPos(randomPoint);
 
-        GameObject tempAI = spawnableMobs[indexList].mob;
+        GameObject mobPrefab = spawnableMobs[indexList].mob;
         point = SearchBetterPos(randomPoint);
-        GameObject tempSpawnable = Instantiate(tempAI, point.position, Quaternion.identity, transform);
-        if (tempSpawnable.GetComponent<CreatureX>())
+        GameObject spawnedMob = Instantiate(mobPrefab, point.position, Quaternion.identity, transform);
+        if (spawnedMob.GetComponent<CreatureX>())
         {
-            tempSpawnable.GetComponent<CreatureX>().SpawnerIdNet = netId;
+            spawnedMob.GetComponent<CreatureX>().SpawnerIdNet = netId;
         }
 
-        else if (tempSpawnable.GetComponent<Wolf>())
+        else if (spawnedMob.GetComponent<Wolf>())
         {
-            tempSpawnable.GetComponent<Wolf>().SpawnerIdNet = netId;
+            spawnedMob.GetComponent<Wolf>().SpawnerIdNet = netId;
         }
         
-        else if (tempSpawnable.GetComponent<Fox>())
+        else if (spawnedMob.GetComponent<Fox>())
         {
-            tempSpawnable.GetComponent<Fox>().SpawnerIdNet = netId;
+            spawnedMob.GetComponent<Fox>().SpawnerIdNet = netId;
         }
         
-        else if (tempSpawnable.GetComponent<Goat>())
+        else if (spawnedMob.GetComponent<Goat>())
         {
-            tempSpawnable.GetComponent<Goat>().SpawnerIdNet = netId;
+            spawnedMob.GetComponent<Goat>().SpawnerIdNet = netId;
         }
         
-        NetworkServer.Spawn(tempSpawnable);
+        NetworkServer.Spawn(spawnedMob);
         if (isServer)
         {
-            syncSpawnedMobs.Add(tempSpawnable.GetComponent<NetworkIdentity>().netId);
+            syncSpawnedMobs.Add(spawnedMob.GetComponent<NetworkIdentity>().netId);
         }
         RpcSpawner();
     }
@@ -219,7 +218,7 @@ public class Spawner : NetworkBehaviour
     {
         NavMeshHit point;
         float newRayon = 1;
-        while (!NavMesh.SamplePosition(_newPos, out point, newRayon, -1))
+        while (!NavMesh.SamplePosition(_newPos, out point, newRayon, NavMesh.AllAreas))
         {
             newRayon++;
             if (newRayon > 50)
@@ -232,7 +231,7 @@ public class Spawner : NetworkBehaviour
 
     private void Update()
     {
-        if (qsd == false && nbExistingPlayer > 0)
+        if (mobListPicked == false && nbExistingPlayer > 0)
         {
             switch (nbExistingPlayer)
             {
@@ -271,19 +270,19 @@ public class Spawner : NetworkBehaviour
             }
 
             nbMobsList = spawnableMobs.Count;
-            qsd = true;
+            mobListPicked = true;
         }
         if (nbExistingPlayer < (GameObject.FindGameObjectsWithTag("Player")).Length)
         {
             players = GameObject.FindGameObjectsWithTag("Player");
             nbExistingPlayer = GameObject.FindGameObjectsWithTag("Player").Length;
-            qsd = false; // The mob list for the new count is picked on the next frame
+            mobListPicked = false; // The mob list for the new count is picked on the next frame
         }
         else if (nbExistingPlayer > (GameObject.FindGameObjectsWithTag("Player")).Length)
         {
             players = GameObject.FindGameObjectsWithTag("Player");
             nbExistingPlayer = GameObject.FindGameObjectsWithTag("Player").Length;
-            qsd = false;
+            mobListPicked = false;
         }
         
         if (players != null)
