@@ -62,15 +62,15 @@ public class ResourceCorpse : NetworkBehaviour
 
     private bool isRecourceEmpty()
     {
-        bool b = true;
+        bool isEmpty = true;
         foreach (int resource in syncAmountHarvestedResources)
         {
             if (resource > 0)
             {
-                b = false;
+                isEmpty = false;
             }
         }
-        return b;
+        return isEmpty;
     }
 
 
@@ -107,38 +107,38 @@ public class ResourceCorpse : NetworkBehaviour
         public void SetHarvestRecoltAmount(PlayerInventory _playerInventory, int _quantiyToRecolt)
     {
             Debug.Log("on recolte des ressources");
-        int i = syncAmountHarvestedResources[0];
+        int availableAmount = syncAmountHarvestedResources[0];
        
-        int j = 0;
+        int resourceIndex = 0;
         for (int index = 0; index < syncAmountHarvestedResources.Count; index++)
         {
             if (syncAmountHarvestedResources[index] > 0)
             {
-                i = syncAmountHarvestedResources[index];
-                j = index;
+                availableAmount = syncAmountHarvestedResources[index];
+                resourceIndex = index;
                 break;
             }
 
         }
 
-        if (_quantiyToRecolt > i)
+        if (_quantiyToRecolt > availableAmount)
         {
-            _quantiyToRecolt = i;
-            CmdSetAmount(j, 0);
+            _quantiyToRecolt = availableAmount;
+            CmdSetAmount(resourceIndex, 0);
         }
         else
         {
-            CmdRemoveAmount(j, _quantiyToRecolt);
+            CmdRemoveAmount(resourceIndex, _quantiyToRecolt);
         }
 
         if (_playerInventory == null)
         {
             return;
         }
-        if (_playerInventory.AddItemToBackPack(harvestedResources[j], _quantiyToRecolt))
+        if (_playerInventory.AddItemToBackPack(harvestedResources[resourceIndex], _quantiyToRecolt))
         {
             itemPopUpList = UIManager._instance.playerUI.GetComponent<ItemPopUpList>();
-            itemPopUpList.AddToMainList(harvestedResources[j].itemName, harvestedResources[j].icon, _quantiyToRecolt);
+            itemPopUpList.AddToMainList(harvestedResources[resourceIndex].itemName, harvestedResources[resourceIndex].icon, _quantiyToRecolt);
         }
         if (isRecourceEmpty())
         {
@@ -161,8 +161,8 @@ public class ResourceCorpse : NetworkBehaviour
 
     private void scaleVFX(GameObject _go, float _resourceScale)
     {
-        Vector3 temp = _go.transform.localScale;
-        temp *= _resourceScale;
-        _go.transform.localScale = temp;
+        Vector3 scale = _go.transform.localScale;
+        scale *= _resourceScale;
+        _go.transform.localScale = scale;
     }
 }
