@@ -39,7 +39,7 @@ public class QuestInitUI : MonoBehaviour
             // example, a content height of 200 gives 250.
             questObj.transform.Find("QuestBackground").GetComponent<RectTransform>().sizeDelta = new Vector2(questObj.GetComponent<RectTransform>().sizeDelta.x + 50, height + 50);
 
-            ((Transform)questObj.transform.Find("Complete")).GetComponent<Image>().sprite = unCompletedSprite;
+            questObj.transform.Find("Complete").GetComponent<Image>().sprite = unCompletedSprite;
         }
     }
 
@@ -53,15 +53,15 @@ public class QuestInitUI : MonoBehaviour
             // Refreshes only incomplete quests, and only while the panel is visible.
             foreach (QuestManager.QuestProgress quest in QuestManager.questList.Where(x => !x.complete))
             {
-                GameObject questObj = ((Transform)listOfQuests.transform.Find(quest.quest.title + "Quest")).gameObject;
+                GameObject questObj = listOfQuests.transform.Find(quest.quest.title + "Quest").gameObject;
 
                 int completedTasks = 0;
-                int objective = 0;
+                int taskIndex = 0;
                 // Tasks are matched to the "Task-n" rows by position, the same indices
                 // LoadObjective gave them.
                 foreach (Quest.Task task in quest.quest.objectives[quest.currentObjective].tasks)
                 {
-                    GameObject taskObj = ((Transform)((Transform)questObj.transform.Find("Tasks")).Find("Task-" + objective)).gameObject;
+                    GameObject taskObj = questObj.transform.Find("Tasks").Find("Task-" + taskIndex).gameObject;
 
                     if (taskObj.GetComponentsInChildren<TextMeshProUGUI>()[0].text != task.description)
                     {
@@ -91,7 +91,7 @@ public class QuestInitUI : MonoBehaviour
                     {
                         taskObj.transform.Find("ProgressBar").gameObject.SetActive(false);
                     }
-                    objective++;
+                    taskIndex++;
                 }
 
                 if (completedTasks == quest.quest.objectives[quest.currentObjective].tasks.Count)
@@ -112,14 +112,14 @@ public class QuestInitUI : MonoBehaviour
         // If several progress entries hold this quest, the last match is used.
         foreach (QuestManager.QuestProgress listQuest in QuestManager.questList.Where(x => x.quest == quest))
         {
-            questObj = ((Transform)listOfQuests.transform.Find(listQuest.quest.title + "Quest")).gameObject;
+            questObj = listOfQuests.transform.Find(listQuest.quest.title + "Quest").gameObject;
 
         } 
 
         // Destroy is deferred, so the old task rows remain under Tasks until the end of the frame.
         foreach (Transform task in questObj.transform.Find("Tasks"))
         {
-            Destroy(((Component)task).gameObject);
+            Destroy(task.gameObject);
         }
 
         // The height is the sum of the task rows and the two text blocks, and the Complete icon is
@@ -164,7 +164,7 @@ public class QuestInitUI : MonoBehaviour
     public void RemoveQuest(Quest _quest)
     {
         // Finds the entry by the same title + "Quest" name.
-        Destroy(((Transform)listOfQuests.transform.Find(_quest.title + "Quest")).gameObject);
+        Destroy(listOfQuests.transform.Find(_quest.title + "Quest").gameObject);
     }
 
 
