@@ -350,11 +350,11 @@ public class NPC : NetworkBehaviour
     {
         PlayerInventory playerInv = NetworkClient.localPlayer.GetComponent<PlayerInventory>();
         playerInv.GetBigInventory();
-        GameObject g = Instantiate(shop);
-        RectTransform buyContent = g.transform.Find("Scroll View").Find("ViewportBuy").Find("BuyContent").GetComponent<RectTransform>();
-        RectTransform sellContent = g.transform.Find("Scroll View").Find("ViewportSell").Find("SellContent").GetComponent<RectTransform>();
-        g.transform.Find("BuyBt").GetComponent<Button>().onClick.AddListener(()=>ChangeContentAlpha("BuyContent", buyContent.gameObject,sellContent.gameObject));
-        g.transform.Find("SellBt").GetComponent<Button>().onClick.AddListener(() => ChangeContentAlpha("SellContent", buyContent.gameObject, sellContent.gameObject));
+        GameObject shopObj = Instantiate(shop);
+        RectTransform buyContent = shopObj.transform.Find("Scroll View").Find("ViewportBuy").Find("BuyContent").GetComponent<RectTransform>();
+        RectTransform sellContent = shopObj.transform.Find("Scroll View").Find("ViewportSell").Find("SellContent").GetComponent<RectTransform>();
+        shopObj.transform.Find("BuyBt").GetComponent<Button>().onClick.AddListener(()=>ChangeContentAlpha("BuyContent", buyContent.gameObject,sellContent.gameObject));
+        shopObj.transform.Find("SellBt").GetComponent<Button>().onClick.AddListener(() => ChangeContentAlpha("SellContent", buyContent.gameObject, sellContent.gameObject));
 
         int playerItemCount = 0;
         int npcItemCount = 0;
@@ -452,7 +452,7 @@ public class NPC : NetworkBehaviour
 
             yield return null;
         }
-        Destroy(g);
+        Destroy(shopObj);
     }
 
     public void ChangeContentAlpha(string _content, GameObject _buyContent, GameObject _sellContent)

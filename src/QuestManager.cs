@@ -168,25 +168,25 @@ public class QuestManager : MonoBehaviour
         {
             File.WriteAllText(persistentFilePath, "");
         }
-        StreamWriter sr = new StreamWriter(persistentFilePath);
+        StreamWriter writer = new StreamWriter(persistentFilePath);
         foreach (QuestProgress x in questList)
         {
-            sr.WriteLine("_quest_");
-            sr.WriteLine(x.quest.name);
-            sr.WriteLine(x.currentObjective);
-            sr.WriteLine(x.complete);
+            writer.WriteLine("_quest_");
+            writer.WriteLine(x.quest.name);
+            writer.WriteLine(x.currentObjective);
+            writer.WriteLine(x.complete);
             foreach (Quest.Objective y in x.quest.objectives)
             {
-                sr.WriteLine("_objective_");
+                writer.WriteLine("_objective_");
                 foreach (Quest.Task z in y.tasks)
                 {
-                    sr.WriteLine(z.currentValue);
+                    writer.WriteLine(z.currentValue);
                 }
             }
         }
 
-        sr.Close();
-        sr.Dispose();
+        writer.Close();
+        writer.Dispose();
     }
     
     public static void Load()
