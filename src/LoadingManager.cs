@@ -26,9 +26,9 @@ public class LoadingManager : MonoBehaviour
         {
             if (instance == null)
             {
-                GameObject obj = new GameObject("LoadingManager");
-                instance = obj.AddComponent<LoadingManager>();
-                DontDestroyOnLoad(obj);
+                GameObject loadingManagerObject = new GameObject("LoadingManager");
+                instance = loadingManagerObject.AddComponent<LoadingManager>();
+                DontDestroyOnLoad(loadingManagerObject);
             }
             return instance;
         }
@@ -184,8 +184,7 @@ public class LoadingManager : MonoBehaviour
 
         AsyncOperation handle;
 
-        // Build index 1 is used directly here.
-        handle = SceneManager.LoadSceneAsync(1, LoadSceneMode.Single);
+        handle = SceneManager.LoadSceneAsync((int)SceneIndexes.MainMenu, LoadSceneMode.Single);
         handle.allowSceneActivation = false;
         yield return new WaitUntil(() => handle.progress >= 0.9f);
 
@@ -195,11 +194,11 @@ public class LoadingManager : MonoBehaviour
         isLoading = false;
 
         // The loaded scene must contain "MainMenuCanvas" with a VideoPlayer child.
-        GameObject tempObj = GameObject.Find("MainMenuCanvas");
+        GameObject mainMenuCanvas = GameObject.Find("MainMenuCanvas");
 
-        tempObj.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().Prepare();
-        yield return new WaitUntil(() => tempObj.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().isPrepared);
-        tempObj.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().Play();
+        mainMenuCanvas.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().Prepare();
+        yield return new WaitUntil(() => mainMenuCanvas.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().isPrepared);
+        mainMenuCanvas.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().Play();
         // The menu video plays for one second before the fade starts.
         yield return new WaitForSeconds(1);
         yield return StartCoroutine(loadingScreen.FadeOut(2f, loadingScreen.blackscreen));
