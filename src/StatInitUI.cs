@@ -39,7 +39,7 @@ public class StatInitUI : MonoBehaviour
             }
             else
             {
-                ((Transform)skillObj.transform.Find("ProgressBar")).gameObject.SetActive(false);
+                skillObj.transform.Find("ProgressBar").gameObject.SetActive(false);
             }
 
 
