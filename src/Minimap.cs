@@ -137,15 +137,15 @@ public class Minimap : MonoBehaviour
         {
             // Destroyed players compare equal to null in Unity, which is how absent entries are
             // found below.
-            List<MinimapIcon> existingIcon = new List<MinimapIcon>();
+            List<MinimapIcon> iconsToRemove = new List<MinimapIcon>();
             List<GameObject> tempPlayerToRemove = new List<GameObject>();
 
             nbExistingPlayer = GameObject.FindGameObjectsWithTag("Player").Length;
 
             // Remove abscent player from ref list
-            foreach (GameObject temp in tempPlayers.Where(x => x == null))
+            foreach (GameObject absentPlayer in tempPlayers.Where(x => x == null))
             {
-                tempPlayerToRemove.Add(temp);
+                tempPlayerToRemove.Add(absentPlayer);
             }
 
             // Removal happens after the loop because changing a list while enumerating it throws.
@@ -173,17 +173,17 @@ public class Minimap : MonoBehaviour
                 Destroy(icon.IconOnMinimap);
                 icon.IconOnMinimap = null;
                 
-                existingIcon.Add(icon);
+                iconsToRemove.Add(icon);
             }
 
             // Removed outside the enumeration above for the same reason.
-            for (int i = 0; i < existingIcon.Count; i++)
+            for (int i = 0; i < iconsToRemove.Count; i++)
             {
-                otherPlayersIcon.Remove(existingIcon[i]);
-                existingIcon[i] = null;
+                otherPlayersIcon.Remove(iconsToRemove[i]);
+                iconsToRemove[i] = null;
             }
 
-            existingIcon = null;
+            iconsToRemove = null;
         }
     }
 
@@ -360,12 +360,12 @@ public class Minimap : MonoBehaviour
         }
     }
 
-    private Vector2 ConvertToMapPos(Vector3 _posOnMap)
+    private Vector2 ConvertToMapPos(Vector3 _worldPos)
     {
         // The -50/+50 shifts the world origin, and the x ratio scales both axes. With a 1024-pixel
         // texture and mapSize.x 200 the factor is 5.12, so world (60, y, 10) maps to (10, 60) *
         // 5.12 = (51.2, 307.2).
-        return new Vector2(_posOnMap.x - 50, _posOnMap.z + 50) * (minimapSpriteSize.x / mapSize.x);
+        return new Vector2(_worldPos.x - 50, _worldPos.z + 50) * (minimapSpriteSize.x / mapSize.x);
     }
 
     private Vector2 GetIconPosOnMinimap(Vector3 _iconPos)
