@@ -633,7 +633,7 @@ public class Builder : NetworkBehaviour
 
                 AttachPrefab();
                 CraftTheComponent();
-                if (Mouse.current.leftButton.wasPressedThisFrame && canBePlaced && canBeCraft && GetComponent<PlayerController>().IsInPauseOrInventory())
+                if (Mouse.current.leftButton.wasPressedThisFrame && canBePlaced && canBeCraft && GetComponent<PlayerController>().IsNotInPauseOrInventory())
                 {
                     UseResourcesTobuild();
                     CreateBuilding(GetPos(hit.point), basePrefab.name, prefabRotation);
@@ -641,7 +641,7 @@ public class Builder : NetworkBehaviour
                     attachPoint = null;
                 }
             }
-            if (Mouse.current.middleButton.wasPressedThisFrame && GetComponent<PlayerController>().IsInPauseOrInventory())
+            if (Mouse.current.middleButton.wasPressedThisFrame && GetComponent<PlayerController>().IsNotInPauseOrInventory())
             {
                 if (hit.collider && hit.collider.gameObject.layer == LayerMask.NameToLayer("Building"))
                 {

@@ -432,7 +432,7 @@ public class Chat : NetworkBehaviour
     {
         if (!chatInput.isFocused)
         {
-            if (Keyboard.current.enterKey.wasPressedThisFrame && UIManager._instance.player.GetComponent<PlayerController>().IsInPauseOrInventory() && !UIManager._instance.player.GetComponent<Builder>().buildingMode && !UIManager._instance.player.GetComponent<PlayerController>().isInBuilding)
+            if (Keyboard.current.enterKey.wasPressedThisFrame && UIManager._instance.player.GetComponent<PlayerController>().IsNotInPauseOrInventory() && !UIManager._instance.player.GetComponent<Builder>().buildingMode && !UIManager._instance.player.GetComponent<PlayerController>().isInBuilding)
             {
                 if (!isActive)
                 {
@@ -469,7 +469,7 @@ public class Chat : NetworkBehaviour
         if (string.IsNullOrWhiteSpace(chatInput.text))
             submittedNav = 0;
 
-        if (chatInput.isFocused && UIManager._instance.player.GetComponent<PlayerController>().IsInPauseOrInventory() && !UIManager._instance.player.GetComponent<Builder>().buildingMode && !UIManager._instance.player.GetComponent<PlayerController>().isInBuilding)
+        if (chatInput.isFocused && UIManager._instance.player.GetComponent<PlayerController>().IsNotInPauseOrInventory() && !UIManager._instance.player.GetComponent<Builder>().buildingMode && !UIManager._instance.player.GetComponent<PlayerController>().isInBuilding)
         {
             chatBackground.enabled = true;
             chatInput.GetComponent<CanvasGroup>().enabled = false;

@@ -346,7 +346,7 @@ public class PlayerController : NetworkBehaviour
             LockCamera();
         }
     }
-    public bool IsInPauseOrInventory()
+    public bool IsNotInPauseOrInventory()
     {
         return !(isInPause || isInInventory || isInChest || LoadingManager.Instance.IsLoading);
     }

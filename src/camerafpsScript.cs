@@ -14,8 +14,8 @@ public class camerafpsScript : MonoBehaviour
     
     void Update()
     {
-        // Look runs only while IsInPauseOrInventory returns true.
-        if (transform.root.GetComponent<PlayerController>().IsInPauseOrInventory())
+        // Look runs only while IsNotInPauseOrInventory returns true.
+        if (transform.root.GetComponent<PlayerController>().IsNotInPauseOrInventory())
         {
             float mouseX = Mouse.current.delta.x.ReadValue() * mouseSensitivity * Time.deltaTime;
             float mouseY = Mouse.current.delta.y.ReadValue() * mouseSensitivity * Time.deltaTime;
